@@ -5,8 +5,6 @@ namespace SelteRex.DesktopClient.WPF
     using System.Xml.Serialization;
     using System.Collections.Generic;
     using System.ComponentModel;
-    using SelteRex.Pop3;
-    using SelteRex.Imap;
     using System.Windows.Controls;
     using System.Windows.Threading;
 

@@ -13,7 +13,6 @@ using System.Windows.Media;
 
 using Microsoft.Win32;
 
-using DesktopRichTextBox;
 using System.Windows.Threading;
 
 namespace SelteRex.DesktopClient.WPF

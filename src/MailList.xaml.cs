@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ActiveUp.Net.Mail;
 
-using SelteRex.DesktopClient.WPF.Views;
 
 using CheckBox = System.Windows.Controls.CheckBox;
 using DataGridCell = System.Windows.Controls.DataGridCell;

@@ -6,7 +6,6 @@ using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 
-using SelteRex.Base;
 using SelteRex;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;

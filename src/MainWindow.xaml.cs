@@ -2,10 +2,6 @@ namespace SelteRex.DesktopClient.WPF
 {
     using ActiveUp.Net.Mail;
     using SelteRex.DesktopClient.WPF.Properties;
-    using SelteRexGraph.BLL;
-    using REghZyFramework.ComponentsLib;
-    using REghZyFramework.Helper;
-    using REghZyFramework.WPF;
     using Smith.WPF.HtmlEditor;
     using System;
     using System.CodeDom;

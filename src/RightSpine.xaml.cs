@@ -10,15 +10,11 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 
-using SelteRex.BusinessLogic;
-using SelteRex.Mail;
 using System.ComponentModel;
 using System.IO;
 using ActiveUp.Net.Mail;
 using System.Threading;
 using System.Windows.Threading;
-using SelteRex.DesktopClient.WPF.Global;
-using SelteRex.LorriLix;
 
 namespace SelteRex.DesktopClient.WPF
 {

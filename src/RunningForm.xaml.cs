@@ -15,7 +15,6 @@ using System.Windows.Documents;
 
 using Microsoft.Win32;
 
-using DesktopRichTextBox;
 using System.Windows.Threading;
 
 namespace SelteRex.DesktopClient.WPF

@@ -1,6 +1,3 @@
-using SelteRex.DesktopClient.WPF.HtmlRenderer.Interfaces;
-using SelteRex.DesktopClient.WPF.MarkDowner;
-using SelteRex.DesktopClient.WPF.WPFLocalizeExtension.Engine;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
