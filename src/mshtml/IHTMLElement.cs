@@ -9,6 +9,7 @@ namespace mshtml
     /// </summary>
     [Guid("3050F1FF-98B5-11CF-BB82-00AA00BDCE0B")]
     [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport]
     public interface IHTMLElement
     {

@@ -11,6 +11,7 @@ namespace mshtml
     /// </summary>
     [Guid("3050F21F-98B5-11CF-BB82-00AA00BDCE0B")]
     [TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport]
     [DefaultMember("item")]
     public interface IHTMLElementCollection : IEnumerable
