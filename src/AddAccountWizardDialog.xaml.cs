@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using SelteRex.DesktopClient.WPF;
 
-using AccountSettings;
+using static SelteRex.DesktopClient.WPF.AccountSettings;
 using ActiveUp.Net.Mail;
 using System.Windows.Threading;
 using System.Windows.Interop;

@@ -1967,7 +1967,7 @@ namespace SelteRex.DesktopClient.WPF
                 // For POP3 accounts only the inbox is cleared. The other folders return here, and
                 // also skip the disconnect at the end.
                 if (Facade._CurrentAccountInfo.MailAccountType ==
-                             AccountSettings.MailAccountTypes.POP3)
+                             AccountType.POP3)
                 {
                     return;
                 }
@@ -1977,7 +1977,7 @@ namespace SelteRex.DesktopClient.WPF
                 messageStore = Facade._CurrentOneFacade.GetMessageStoreSent();
 
                 if (Facade._CurrentAccountInfo.MailAccountType ==
-                             AccountSettings.MailAccountTypes.POP3)
+                             AccountType.POP3)
                 {
                     return;
                 }
@@ -1987,7 +1987,7 @@ namespace SelteRex.DesktopClient.WPF
                 messageStore = Facade._CurrentOneFacade.GetMessageStoreJunkEmail();
 
                 if (Facade._CurrentAccountInfo.MailAccountType ==
-                             AccountSettings.MailAccountTypes.POP3)
+                             AccountType.POP3)
                 {
                     return;
                 }
@@ -1997,7 +1997,7 @@ namespace SelteRex.DesktopClient.WPF
                 messageStore = Facade._CurrentOneFacade.GetMessageStoreDrafts();
 
                 if (Facade._CurrentAccountInfo.MailAccountType ==
-                             AccountSettings.MailAccountTypes.POP3)
+                             AccountType.POP3)
                 {
                     return;
                 }

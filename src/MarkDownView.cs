@@ -75,7 +75,7 @@ public partial class MarkDownView : UserControl
         // "MarkDownTag".
         if (GetSelectedMarkDownsViewNodeName() != "MarkDownsRootFolder")
         {
-            MessageBox.Show("只能在 [ MarkDown笔记根文件夹 ] 创建用户MarkDown笔记文件夹!", MainWindow._ClientName, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBox.Show("只能在 [ MarkDown笔记根文件夹 ] 创建用户MarkDown笔记文件夹!", Constants.MessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             return;
         }
 
@@ -109,7 +109,7 @@ public partial class MarkDownView : UserControl
         }
         else
         {
-            MessageBox.Show("只能对MarkDown笔记子文件夹重命名！", MainWindow._ClientName, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBox.Show("只能对MarkDown笔记子文件夹重命名！", Constants.MessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
     }
 
@@ -160,7 +160,7 @@ public partial class MarkDownView : UserControl
     {
         if (GetSelectedMarkDownsViewNodeName() != "MarkDownsSubFolder")
         {
-            MessageBox.Show("只能在 [ 用户MarkDown笔记文件夹 ] 里，创建MarkDown笔记！", MainWindow._ClientName, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBox.Show("只能在 [ 用户MarkDown笔记文件夹 ] 里，创建MarkDown笔记！", Constants.MessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             return;
         }
     

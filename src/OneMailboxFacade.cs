@@ -1445,7 +1445,7 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         newmessage.Reply = "Forward";
                     }
-                    else if (sendertype == MailSenderType.Send)
+                    else if (sendertype == MailSenderType.NewMessage)
                     {
                         newmessage.Reply = "None";
                     }
@@ -1508,7 +1508,7 @@ namespace SelteRex.DesktopClient.WPF
                             {
                                 _fromMessageStore.Messages[index].Reply = "Forward";
                             }
-                            else if (sendertype == MailSenderType.Send)
+                            else if (sendertype == MailSenderType.NewMessage)
                             {
                                 _fromMessageStore.Messages[index].Reply = "None";
                             }

@@ -1,5 +1,6 @@
 // Replaces the outside library ActiveUp.Net.Mail for this program; the work is handed to
 // MailKit and MimeKit.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using MailKit;
@@ -47,9 +48,9 @@ namespace ActiveUp.Net.Mail
         public bool _GetStreamFailure;
 
         /// <summary>
-        /// INBOX, SENT, TRASH, JUNK and DRAFTS to the server's mailbox names.
+        /// INBOX, SENT, TRASH, JUNK and DRAFTS to the server's mailbox names, in any case.
         /// </summary>
-        public Dictionary<string, string> _DicMailBoxs = new Dictionary<string, string>();
+        public Dictionary<string, string> _DicMailBoxs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public bool IsConnected
         {
