@@ -869,6 +869,7 @@ namespace SelteRex.DesktopClient.WPF
                                 MainWindow._MainWindow.treeViewSelectedText.Text = "[邮件][\"" + accountinfo.UserName + "\" <" + accountinfo.EmailAddress + ">][收件箱]";
                             }
                             mw.rightSpine._isNotMailboxMailMessage = false;
+                            Facade._CurrentCustomFolder = null;
 
                             if (CurrentSelectFolderViewNode._TreeNodeHeader._TreeNodeType == TREE_NODE_TYPE.MailBox
                                                     || CurrentSelectFolderViewNode._TreeNodeHeader._TreeNodeType == TREE_NODE_TYPE.MailAccount)

@@ -298,7 +298,7 @@ namespace SelteRex.DesktopClient.WPF
 
             string path = MainWindow._MainWindow.GetSelectedFolder();
 
-            if (messageListType == MessageListType.All || path.Contains("@"))
+            if (messageListType == MessageListType.Inbox || path.Contains("@"))
             {
                 _store = onefacade.GetMessageStore();
             }
@@ -1472,7 +1472,7 @@ namespace SelteRex.DesktopClient.WPF
                         }
                         else
                         {
-                            nextCustomFolder.DeleteSeletedMessages(delMessageList);
+                            nextCustomFolder.DeleteSeletedMessages(delMessageList, false);
                         }
 
                         delOneFacade = null;
@@ -1740,8 +1740,8 @@ namespace SelteRex.DesktopClient.WPF
 
                         mailMessage.BaseIndex = Facade._AllMailboxFacade.GetMessageStoreDelete().Messages.Count + 1;
                         Facade._AllMailboxFacade.GetMessageStoreDelete().Messages.Add(mailMessage);
-                        facade.SaveMailMessages("Trash",
-                            Facade._AllMailboxFacade.GetMessageStoreDelete().Messages, currentaccount);
+                        Facade._AllMailboxFacade.SaveAllMailMessages("Trash",
+                            Facade._AllMailboxFacade.GetMessageStoreDelete().Messages);
                     }
 
 

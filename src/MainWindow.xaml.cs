@@ -1627,9 +1627,7 @@ namespace SelteRex.DesktopClient.WPF
                     AccountSettings.AccountInfo accountInfo = Facade._CurrentAccountInfo;
                     this._CurrentMailboxSendReceiveString = "正在连接" + " {" + Facade._CurrentAccountInfo.EmailAddress + "} " + "的邮件服务器 . . . . . . ";
                     Facade._CurrentOneFacade.ConnectMailServer();
-                    // This checks the error of the Facade instance, not of the current mailbox
-                    // facade that just tried to connect.
-                    if (Facade.GetInstance()._ErrorInfoString != "")
+                    if (Facade._CurrentOneFacade._ErrorInfoString != "")
                     {
                         _CurrentMailboxSendReceiveString = "请检查网络，无法连接邮件服务器！";
                         Facade._IsSelteRexMailBusy = false;

@@ -460,6 +460,10 @@ namespace SelteRex.DesktopClient.WPF
             {
                 sXmlFileName = Path.Combine(MyAccountPath, "Drafts.xml");
             }
+            else if (mailbox == "Custom Folders")
+            {
+                sXmlFileName = Path.Combine(MyAccountPath, "Custom Folders.xml");
+            }
 
             if (Directory.Exists(MyAccountPath))
             {

@@ -292,7 +292,7 @@ namespace SelteRex.DesktopClient.WPF
         /// <summary> 
         /// 展示邮件信息 
         /// </summary> 
-        public void ShwoMailContent(String mailbox, String FolderName,ActiveUp.Net.Mail.Message _fileMessage = null)
+        public void ShwoMailContent(String mailbox, String FolderName = null,ActiveUp.Net.Mail.Message _fileMessage = null)
         {
             Thread newThread = new Thread(() => System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Background,
                 new GetMailMessage(_GetMailMessage), mailbox, FolderName, _fileMessage));
@@ -315,9 +315,9 @@ namespace SelteRex.DesktopClient.WPF
                 this._CurrentMessage = this.MSG;
                 String TheMessage = null;
                 String messageFolderPath = "";
-                if (SelteRex.Mail.Facade._CurrentCustomFolder != null)
+                if (Facade._CurrentCustomFolder != null)
                 {
-                    messageFolderPath = SelteRex.Mail.Facade._CurrentCustomFolder._CustomFolderPath;
+                    messageFolderPath = Facade._CurrentCustomFolder._CustomFolderPath;
                 }
                 else if ((_fileMessage == null) && (_mailMessage != null))
                 {
@@ -328,18 +328,18 @@ namespace SelteRex.DesktopClient.WPF
                     messageFolderPath = null;
                 }
 
-                TheMessage = SelteRex.Mail.Facade.CreateBodyHtmlFromMessage(this.MSG, messageFolderPath,(int)this.Width,true);
+                TheMessage = Facade.CreateBodyHtmlFromMessage(this.MSG, messageFolderPath,(int)this.Width,true);
                 this.mailHtmlEditor._needDisplayedString = TheMessage;
                 this.mailHtmlEditor.BodyHtml = TheMessage;
                 this.AttFileNames.Clear();
                 this.EmbeddedNames.Clear();
 
-                foreach (String tmpStr in SelteRex.Mail.Facade.AttFileNames)
+                foreach (String tmpStr in Facade.AttFileNames)
                 {
                     this.AttFileNames.Add(tmpStr);
                 }
 
-                foreach (String tmpStr in SelteRex.Mail.Facade.EmbeddedNames)
+                foreach (String tmpStr in Facade.EmbeddedNames)
                 {
                     this.EmbeddedNames.Add(tmpStr);
                 }
@@ -397,7 +397,7 @@ namespace SelteRex.DesktopClient.WPF
                 this.istAttachments.TryGetValue(tmpBaseName,
                     out tmpImage);
                 itemAttachment.AttachmentIcon.Source = tmpImage.Source;
-                itemAttachment.Tag = SelteRex.Mail.Facade.AttFileNames[currentAttCount];
+                itemAttachment.Tag = Facade.AttFileNames[currentAttCount];
                 itemAttachment.ToolTip = "附件文件名：" + tmpFileInfo.FullName;
                 this.AttachmentsPanel.Children.Add(itemAttachment);
                 currentAttCount++;
@@ -498,13 +498,12 @@ namespace SelteRex.DesktopClient.WPF
             }
             else
             {
-                if (SelteRex.Mail.Facade._CurrentCustomFolder != null)
+                if (Facade._CurrentCustomFolder != null)
                 {
                     if (mailMessage == null)
                         return null;
 
-                    tmpFileFullName = System.IO.Path.Combine(SelteRex.Mail.
-                        Facade._CurrentCustomFolder._CustomFolderPath,
+                    tmpFileFullName = System.IO.Path.Combine(Facade._CurrentCustomFolder._CustomFolderPath,
                         mailMessage.Id + ".eml");
                     if (System.IO.File.Exists(tmpFileFullName))
                     {
@@ -1579,10 +1578,10 @@ namespace SelteRex.DesktopClient.WPF
             {
                 return;
             }
-            AccountSettings.AccountInfo _currentMailAccount = SelteRex.Mail.Facade._CurrentAccountInfo;
+            AccountSettings.AccountInfo _currentMailAccount = Facade._CurrentAccountInfo;
             foreach (MailMessage tmpMailMessage in newMailMessages)
             {
-                MSG = SelteRex.Mail.Facade._CurrentOneFacade.GetMessage(tmpMailMessage, "INBOX");
+                MSG = Facade._CurrentOneFacade.GetMessage(tmpMailMessage, "INBOX");
                 if (MSG != null)
                 {
                     String tmpMessageBody = MSG.BodyHtml.Text;
@@ -1981,7 +1980,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             _FolderName_bgWorker = null;
             _Mailbox_bgWorker = null;
-            SelteRex.Mail.Facade.GetInstance()._rightSpineWidth = (int)this.Width;
+            Facade.GetInstance()._rightSpineWidth = (int)this.Width;
             this.MessageDisplayAttacment();
             this.mailHtmlEditor.WordCount();
             _LoadSelectedMessageBgWorkerIsBusy = false;
