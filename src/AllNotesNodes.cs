@@ -510,9 +510,7 @@ namespace SelteRex.DesktopClient.WPF
                     matchedNode._notesStore.Notes.Add(noteInfo);
 
                     matchedNode._tagCount++;
-                    // The counter shown is updated on the nodes of
-                    // MarkDownView._AllMarkDownTagsNode, not on this tree.
-                    foreach (TreeNodeExt node in MarkDownView._AllMarkDownTagsNode._Node.Items)
+                    foreach (TreeNodeExt node in _Node.Items)
                     {
                         if (node._TreeNodeHeader.Text == tagText)
                         {
@@ -550,7 +548,7 @@ namespace SelteRex.DesktopClient.WPF
                     int tempCount = matchedNode._tagCount;
                     if (tempCount > 0)
                     {
-                        foreach (TreeNodeExt node in MarkDownView._AllMarkDownTagsNode._Node.Items)
+                        foreach (TreeNodeExt node in _Node.Items)
                         {
                             if (node._TreeNodeHeader.Text == tagText)
                             {

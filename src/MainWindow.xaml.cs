@@ -405,7 +405,7 @@ namespace SelteRex.DesktopClient.WPF
                 this.folderView._AllCustomFolderNodes._CustomFolderList[i]._CustomFolderPath = this.folderView._AllCustomFolderNodes._AllCustomFolderCfgPath + this.folderView._AllCustomFolderNodes._CustomFolderList[i]._CustomFolderInfo._FolderName;
                 this.folderView._AllCustomFolderNodes._CustomFolderList[i]._CustomFolderInfo._FolderPath = this.folderView._AllCustomFolderNodes._CustomFolderList[i]._CustomFolderPath;
             }
-            NoteView._AllNotesFoldersNode._AllNotesFolderCfgFileName = _NotesFolder + @"\All Notes Folders.xml";
+            NoteView._AllNotesFoldersNode._AllNotesFolderCfgFileName = _NotesFolder + @"\Notes Root Folders.xml";
             NoteView._AllNotesFoldersNode._AllNotesFolderCfgPath = _NotesFolder + @"\";
             for (int i = 0; i < NoteView._AllNotesFoldersNode._NotesFolderList.Count; i++)
             {

@@ -440,7 +440,7 @@ namespace SelteRex.DesktopClient.WPF
                     }
                 }
                 else
-                    if (selectFolderNode.Name == "NotesRootTag")
+                    if (selectFolderNode.Name == "NoteTag")
                     {
                         // Under the tag root the selected notes can come from different folders.
                         if (noteListView.SelectedItems.Count > 0)
@@ -584,7 +584,7 @@ namespace SelteRex.DesktopClient.WPF
                     }
                 }
                 else
-                    if (treeNodeExt.Name == "NotesRootTag")
+                    if (treeNodeExt.Name == "NoteTag")
                     {
                         if (noteListView.SelectedItems.Count > 0)
                         {
