@@ -412,7 +412,7 @@ namespace SelteRex.DesktopClient.WPF
                 NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderPath = NoteView._AllNotesFoldersNode._AllNotesFolderCfgPath + NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderInfo._FolderName;
                 NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderInfo._FolderPath = NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderPath;
             }
-            MarkDownView._AllMarkDownsFoldersNode._AllMarkDownsFolderCfgFileName = _MarkDownsFolder + @"\All MarkDowns Folders.xml";
+            MarkDownView._AllMarkDownsFoldersNode._AllMarkDownsFolderCfgFileName = _MarkDownsFolder + @"\MarkDowns Root Folders.xml";
             MarkDownView._AllMarkDownsFoldersNode._AllMarkDownsFolderCfgPath = _MarkDownsFolder + @"\";
             for (int i = 0; i < MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList.Count; i++)
             {
@@ -3017,7 +3017,7 @@ namespace SelteRex.DesktopClient.WPF
                          }
                      }
             }
-            else if (_LastGotFocuseControl == MainWindow.FOCUSE_CONTROL.NoteView)
+            else if (_LastGotFocuseControl == MainWindow.FOCUSE_CONTROL.MarkDownView)
             {
                 TreeNodeExt selectedNode = this.markDownView.GetSelectedMarkDownsViewNode();
                 if ((selectedNode.Name == "MarkDownsSubFolder") && (System.Windows.MessageBox.Show("确定要删除MarkDown笔记文件夹吗？", "SelteRex Desktop Client", MessageBoxButton.OKCancel, MessageBoxImage.Information) == MessageBoxResult.OK))

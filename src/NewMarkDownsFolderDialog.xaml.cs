@@ -135,7 +135,7 @@ namespace SelteRex.DesktopClient.WPF
                 // are copied.
                 RightSpine._markDownInfo = null;
                 MainWindow._MainWindow.rightSpine.markDownEditor.Text = "";
-                MainWindow._MainWindow.rightSpine.TxtNoteTitle.Text = "";
+                MainWindow._MainWindow.rightSpine.TxtMarkDownTitle.Text = "";
 
                 blReload = true;
                 string fromFolderName = ((MarkDownsFolderNode)_Node._TreeNodeHeader.Tag)._MarkDownsFolderInfo._FolderName;

@@ -1528,7 +1528,7 @@ namespace SelteRex.DesktopClient.WPF
                 MainWindow._MainWindow.markDownList._CurrTagNodeMarkDownInfoIndex = MainWindow._MainWindow.markDownList._CurrMarkDownInfoIndex;
                 MainWindow._MainWindow.markDownList._focuseCurrMarkDownInfoPos = true;
                 RightSpine.NeedRefreshAllRightMarkDownSpine();
-                MainWindow._MainWindow.noteView.noteTreeView.InvalidateVisual();
+                MainWindow._MainWindow.markDownView.markDownTreeView.InvalidateVisual();
                 MainWindow._MainWindow.markDownList.markDownListView.InvalidateVisual();
             }
             else
