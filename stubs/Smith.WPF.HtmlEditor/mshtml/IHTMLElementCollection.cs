@@ -1,3 +1,5 @@
+// Part of the stand-in for the outside library Smith.WPF.HtmlEditor: the MSHTML (Internet Explorer
+// document) COM interfaces that the editor and the program use, declared once here.
 using System.Collections;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -6,11 +8,9 @@ using System.Runtime.InteropServices;
 namespace mshtml
 {
     /// <summary>
-    /// TypeIdentifier lets this local declaration stand in for the MSHTML interop type with the
-    /// same GUID.
+    /// This local declaration stands in for the MSHTML interop type with the same GUID.
     /// </summary>
     [Guid("3050F21F-98B5-11CF-BB82-00AA00BDCE0B")]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport]
     [DefaultMember("item")]

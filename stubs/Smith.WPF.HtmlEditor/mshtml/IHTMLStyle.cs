@@ -1,3 +1,5 @@
+// Part of the stand-in for the outside library Smith.WPF.HtmlEditor: the MSHTML (Internet Explorer
+// document) COM interfaces that the editor and the program use, declared once here.
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -7,7 +9,6 @@ namespace mshtml
     /// Only setAttribute is declared, reached through IDispatch by its DispId.
     /// </summary>
     [Guid("3050F25E-98B5-11CF-BB82-00AA00BDCE0B")]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport]
     public interface IHTMLStyle

@@ -1,3 +1,5 @@
+// Part of the stand-in for the outside library Smith.WPF.HtmlEditor: the MSHTML (Internet Explorer
+// document) COM interfaces that the editor and the program use, declared once here.
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -7,7 +9,6 @@ namespace mshtml
     /// Only src is declared; members left out are not reachable through this interface.
     /// </summary>
     [Guid("3050F240-98B5-11CF-BB82-00AA00BDCE0B")]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport]
     public interface IHTMLImgElement
