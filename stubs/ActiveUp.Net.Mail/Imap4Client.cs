@@ -62,8 +62,12 @@ namespace ActiveUp.Net.Mail
             _client.Connect(host, port, ssl ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.None);
         }
 
+        /// <summary>
+        /// Logs in once, with the LOGIN command.
+        /// </summary>
         public void Login(string username, string password)
         {
+            _client.AuthenticationMechanisms.Clear();
             _client.Authenticate(username, password);
         }
 
@@ -106,15 +110,12 @@ namespace ActiveUp.Net.Mail
         }
 
         /// <summary>
-        /// Opens the mailbox and returns how many messages it holds.
+        /// Opens the mailbox, afresh each time, and returns how many messages it holds.
         /// </summary>
         public int SelectMailbox(string mailbox)
         {
-            if (_selected == null || _selected.FullName != mailbox || !_selected.IsOpen)
-            {
-                _selected = _client.GetFolder(mailbox);
-                _selected.Open(FolderAccess.ReadOnly);
-            }
+            _selected = _client.GetFolder(mailbox);
+            _selected.Open(FolderAccess.ReadOnly);
             return _selected.Count;
         }
 

@@ -33,8 +33,12 @@ namespace ActiveUp.Net.Mail
             _client.Connect(host, port, ssl ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.None);
         }
 
+        /// <summary>
+        /// Logs in once, with the USER and PASS commands.
+        /// </summary>
         public void Login(string username, string password)
         {
+            _client.AuthenticationMechanisms.Clear();
             _client.Authenticate(username, password);
         }
 
