@@ -15,7 +15,7 @@ namespace SelteRex.DesktopClient.WPF
     /// </summary>
     public class MarkDownsFolder
     {
-        public const string MarkDownsListFileName = "MarkDowns Folder.xml";
+        private const string MarkDownsListFileName = "MarkDowns Folder.xml";
 
         public string _MarkDownsFolderPath = "";
         public MarkDownsStore _markDownsStore = new MarkDownsStore();

@@ -16,7 +16,7 @@ namespace SelteRex.DesktopClient.WPF
     /// </summary>
     public class NotesFolder
     {
-        public const string NotesListFileName = "Notes Folder.xml";
+        private const string NotesListFileName = "Notes Folder.xml";
 
         public string _NotesFolderPath = "";
         public NotesStore _noteStore = new NotesStore();
