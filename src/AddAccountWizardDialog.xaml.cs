@@ -371,6 +371,10 @@ namespace SelteRex.DesktopClient.WPF
             try
             {
                 _mailbxoFacade.ConnectMailServer();
+                if (_mailbxoFacade._ErrorInfoString != "")
+                {
+                    throw new Exception(_mailbxoFacade._ErrorInfoString);
+                }
 
                 retMsg = "邮箱连接测试成功！";
                 WpfApplication.DoEvents();
@@ -381,6 +385,31 @@ namespace SelteRex.DesktopClient.WPF
                 retMsg = "无效收信邮箱设置，请重新设置并验证！";
             }
             labelStatus.Content = retMsg;
+            // 连接成功，测试发送邮件；发送成功才保存邮箱账户
+            if (isSuccess == true)
+            {
+                labelStatus.Content = "发送测试邮件......";
+
+                bool bSaveToSentBox = false;
+
+                try
+                {
+                    _mailbxoFacade._smtpController.SendMessage(_accInfo,_accInfo.EmailAddress, "", Codec.CNStringEncodeing("SelteRex DesktopClient 发送邮件测试"), "SelteRex DesktopClient WPF 添加邮箱测试, 邮箱账户设置正确！", new string[0], new string[0], out bSaveToSentBox);
+                    WpfApplication.DoEvents();
+                    if (!bSaveToSentBox)
+                    {
+                        throw new Exception(_mailbxoFacade._smtpController._SentMailMessageError);
+                    }
+                }
+                catch (Exception)
+                {
+                    isSuccess = false;
+                    retMsg = "无效发信邮箱设置，请重新设置并验证！";
+                }
+
+
+
+            }
             // Only a new account is added to Facade._DicOneMailboxFacade, keyed by email address;
             // Dictionary.Add throws if that address is already present, which is why the address
             // box is read-only when editing.
@@ -426,27 +455,6 @@ namespace SelteRex.DesktopClient.WPF
                 WpfApplication.DoEvents();
             }
             labelStatus.Content = retMsg;
-            // 添加修改邮箱成功，测试发送邮件
-            if (isSuccess == true)
-            {
-                labelStatus.Content = "发送测试邮件......";
-
-                bool bSaveToSentBox = false;
-
-                try
-                {
-                    _mailbxoFacade._smtpController.SendMessage(_accInfo,_accInfo.EmailAddress, "", Codec.CNStringEncodeing("SelteRex DesktopClient 发送邮件测试"), "SelteRex DesktopClient WPF 添加邮箱测试, 邮箱账户设置正确！", new string[0], new string[0], out bSaveToSentBox);
-                    WpfApplication.DoEvents();
-                }
-                catch (Exception)
-                {
-                    isSuccess = false;
-                    retMsg = "无效发信邮箱设置，请重新设置并验证！";
-                }
-
-
-
-            }
 
             if (isSuccess == true && _propertiesChange == false)
             {

@@ -144,6 +144,10 @@ namespace SelteRex.DesktopClient.WPF
            {
                   System.Windows.Application.Current.Dispatcher.Invoke(new DoTask(() =>
                   {
+                 // The folders are built anew: what the old ones hold is saved, and they go.
+                 SaveAllCustomFolderMessage();
+                 _CustomFolderList.Clear();
+                 CustomFolderNodeList.Clear();
                  foreach (CustomFolderInfo cfInfo in _AllCustomFoldersInfo.CustomFolderInfoList)
                  {
                         CustomFolderNode cfNode = new CustomFolderNode(_FolderTreeView, cfInfo, this, _AllCustomFoldersInfo);

@@ -26,6 +26,10 @@ namespace SelteRex.DesktopClient.WPF
         public const string ArquiveFolders = "Arquive Folders";
         public const string Empty = "Empty";
         public const string MailHome = "Mail Home";
+        /// <summary>
+        /// In each account's folder: the ids of the messages received from the server, one a line.
+        /// </summary>
+        public const string TakenIdsFileName = "Taken Ids.txt";
 
 
         /// <summary>

@@ -71,20 +71,24 @@ namespace SelteRex.DesktopClient.WPF
 
         /// <summary>
         /// The messages at positions first (1-based) to first + count - 1 that the store does not
-        /// hold yet; a fetch that fails is counted, and after Constants.MaxFailureCount failures
-        /// the rest is left for the next time.
+        /// hold yet and that this account has not taken before (the mailbox and id of each
+        /// message handed back are kept in Constants.TakenIdsFileName, one a line); a fetch that
+        /// fails is counted, and after Constants.MaxFailureCount failures the rest is left for
+        /// the next time.
         /// </summary>
         public List<MailMessage> RetrieveMessages(MessageStore store, string mailboxName, int first, int count)
         {
             List<MailMessage> mailMessages = new List<MailMessage>();
             int total = _imap4Client.SelectMailbox(MailboxName(mailboxName));
+            string takenFile = Path.Combine(_OneFacade._AccountPath, Constants.TakenIdsFileName);
+            HashSet<string> taken = new HashSet<string>(File.Exists(takenFile) ? File.ReadAllLines(takenFile) : new string[0]);
             for (int i = first; i < first + count && i <= total && _FailureCount < Constants.MaxFailureCount; i++)
             {
                 try
                 {
                     string id = _imap4Client.GetMessageId(i);
                     MailMessage known = new MailMessage() { Id = id };
-                    if (store != null && store.Messages.Contains(known))
+                    if (store != null && store.Messages.Contains(known) || taken.Contains(MailboxName(mailboxName) + " " + id))
                     {
                         continue;
                     }
@@ -97,6 +101,7 @@ namespace SelteRex.DesktopClient.WPF
                     mailMessage.FillMessage((Header)Parser.ParseMessage(File.ReadAllBytes(file)));
                     mailMessage.Id = id;
                     mailMessages.Add(mailMessage);
+                    File.AppendAllLines(takenFile, new[] { MailboxName(mailboxName) + " " + id });
                 }
                 catch (Exception ex)
                 {

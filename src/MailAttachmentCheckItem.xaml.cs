@@ -41,7 +41,7 @@ namespace SelteRex.DesktopClient.WPF
         private void mailAttachmentCheckItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // Tag must hold a path or other target Process.Start can open; a null Tag throws here.
-            Process.Start(Tag.ToString());
+            Process.Start(new ProcessStartInfo(Tag.ToString()) { UseShellExecute = true });
         }
 
         private void checkBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)

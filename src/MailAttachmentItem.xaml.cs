@@ -23,7 +23,7 @@ namespace SelteRex.DesktopClient.WPF
         private void MailAttachmentItemControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {            
             // Tag is read as a file path; a null Tag throws here.
-            Process.Start(Tag.ToString());
+            Process.Start(new ProcessStartInfo(Tag.ToString()) { UseShellExecute = true });
         }
 
         private void DownloadMenuItem_Click(object sender, RoutedEventArgs e)
@@ -73,7 +73,7 @@ namespace SelteRex.DesktopClient.WPF
 
         private void openAttachmentMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start(Tag.ToString());
+            Process.Start(new ProcessStartInfo(Tag.ToString()) { UseShellExecute = true });
         }
     }
 }

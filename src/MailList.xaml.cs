@@ -48,8 +48,7 @@ namespace SelteRex.DesktopClient.WPF
         public bool IsDeleteingMessages = false;
         public MailMessage delMailMessage;
         List<MailMessage> delMessageList = new List<MailMessage>();
-        List<ListViewItem> delRowsList = new List<ListViewItem>();
-        List<ListViewItem> delrows;
+        List<MailMessage> delrows;
         int delMessageIndex;
 
         public MailList()
@@ -1426,33 +1425,30 @@ namespace SelteRex.DesktopClient.WPF
 
 
             delMessageList.Clear();
-            delRowsList.Clear();
 
-            delrows = new List<ListViewItem>();
+            delrows = new List<MailMessage>();
 
-            // Row containers are collected before anything is removed, because removing items from
-            // ItemsSource changes SelectedItems and the list could no longer be walked.
+            // The selected messages are collected before anything is removed, because removing
+            // items from ItemsSource changes SelectedItems and the list could no longer be walked.
+            // (Rows out of view have no container: the list virtualizes.)
             foreach (var item in mailListView.SelectedItems)
             {
-                delrows.Add(mailListView.ItemContainerGenerator.ContainerFromItem(item) as ListViewItem);
+                delrows.Add(item as MailMessage);
             }
 
 
-            // Walks backwards so each row is read before its message leaves ItemsSource.
-            // delRowsList and delMessageList skip duplicates, so a message is queued once even if
-            // it appears twice.
+            // Walks backwards so each message is read before it leaves ItemsSource.
+            // delMessageList skips duplicates, so a message is queued once even if it appears
+            // twice.
             for (var i = delrows.Count - 1; i >= 0; i--)
             {
-                delMailMessage = delrows[i].Content as MailMessage;
-
-                if (!delRowsList.Contains(delrows[i]))
-                    delRowsList.Add(delrows[i]);
+                delMailMessage = delrows[i];
 
                 if (!delMessageList.Contains(delMailMessage))
                     delMessageList.Add(delMailMessage);
 
                 (mailListView.ItemsSource as IList<MailMessage>).Remove(
-                    delrows[i].Content as MailMessage);
+                    delrows[i]);
             }
 
             // Messages in a user folder are removed locally by the folder itself; no worker is
@@ -1934,7 +1930,6 @@ namespace SelteRex.DesktopClient.WPF
             MainWindow._MainWindow._CurrentSelectFolderNodeName = MainWindow._MainWindow.GetSelectedFolderNode()._TreeNodeHeader.Name;
 
             Facade facade = Facade.GetInstance();
-            Facade._CurrentOneFacade.ConnectMailServer();
 
             delMessageMailbox = MainWindow._MainWindow.GetSelectedMailbox();
             string path = MainWindow._MainWindow.GetSelectedFolder();
@@ -1952,9 +1947,10 @@ namespace SelteRex.DesktopClient.WPF
             {
                 MessageBox.Show("无法清除此邮箱！", "SelteRex Desktop Client",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                Facade._CurrentOneFacade.DisconnectMailServer();
                 return;
             }
+            // Only an account's own mailbox gets here; user folders have no current account.
+            Facade._CurrentOneFacade.ConnectMailServer();
 
             if (delMessageMailbox.Contains("收件箱"))
             {

@@ -183,7 +183,7 @@ namespace SelteRex.DesktopClient.WPF
             // Opens the file with its associated program; a missing file is ignored silently.
             if (File.Exists(this._filePath))
             {
-                System.Diagnostics.Process.Start(this._filePath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this._filePath) { UseShellExecute = true });
             }
         }
 
@@ -195,7 +195,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             if (File.Exists(this._filePath))
             {
-                System.Diagnostics.Process.Start(this._filePath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this._filePath) { UseShellExecute = true });
             }
         }
 
@@ -203,7 +203,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             if (File.Exists(this._filePath))
             {
-                System.Diagnostics.Process.Start(this._filePath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this._filePath) { UseShellExecute = true });
             }
         }
 
@@ -211,7 +211,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             if (File.Exists(this._filePath))
             {
-                System.Diagnostics.Process.Start(this._filePath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this._filePath) { UseShellExecute = true });
             }
         }
 
@@ -219,7 +219,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             if (File.Exists(this._filePath))
             {
-                System.Diagnostics.Process.Start(this._filePath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this._filePath) { UseShellExecute = true });
             }
         }
 

@@ -744,7 +744,7 @@ namespace SelteRex.DesktopClient.WPF
             foreach (KeyValuePair<string, OneMailboxFacade> mailboxoracle in Facade._DicOneMailboxFacade)
             {
                 accountEmailMark = mailboxoracle.Value._AccountInfo.EmailAddress;
-                if (currOneFacade._AccountInfo.EmailAddress == accountEmailMark)
+                if (currOneFacade != null && currOneFacade._AccountInfo.EmailAddress == accountEmailMark)
                 {
                     selectedIndex = tabcount;
                 }

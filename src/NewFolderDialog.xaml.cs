@@ -23,6 +23,7 @@ namespace SelteRex.DesktopClient.WPF {
 
         private void BtnCancel_Click(object sender, RoutedEventArgs e) {
             this._IsRightClose = true;
+            Facade._IsSelteRexMailBusy = false;
             this.DialogResult = false;
             this.Close();
         }
@@ -32,7 +33,8 @@ namespace SelteRex.DesktopClient.WPF {
             // resets it to false.
             this._IsRightClose = true;
 
-            // This stays true even when validation fails and the dialog remains open.
+            // This stays true even when validation fails and the dialog remains open, until the
+            // dialog ends, or a rename's copy has finished (RunningForm.RenameFolderFinished).
             Facade._IsSelteRexMailBusy = true;
 
             String FolderName = TxtCustomFolderName.Text;
@@ -129,6 +131,7 @@ namespace SelteRex.DesktopClient.WPF {
             if(!IsReNamed)
                 allcfn._Node.IsExpanded = true;
 
+            Facade._IsSelteRexMailBusy = IsReNamed;
             this.DialogResult = true;
             this.Close();
         }

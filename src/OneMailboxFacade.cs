@@ -645,10 +645,10 @@ namespace SelteRex.DesktopClient.WPF
 
                 mailMessages = DownloadMailMessage(mailbox, mailMessages);
 
+                // What was fetched before a stop is still stored: the controllers hand it back once.
                 if (Facade._UserInterrupte)
                 {
                     DisconnectMailServer();
-                    return;
                 }
                 
                 if (_messageStore.Messages != null)

@@ -64,19 +64,27 @@ namespace SelteRex.DesktopClient.WPF
         }
 
         /// <summary>
-        /// The messages at positions first (1-based) to first + count - 1, each downloaded once
-        /// into its .eml file; a fetch that fails is counted, and after
-        /// Constants.MaxFailureCount failures the rest is left for the next time.
+        /// The messages at positions first (1-based) to first + count - 1 that this account has
+        /// not taken before (the uid of each message handed back is kept in
+        /// Constants.TakenIdsFileName, one a line), each downloaded once into its .eml file; a
+        /// fetch that fails is counted, and after Constants.MaxFailureCount failures the rest is
+        /// left for the next time.
         /// </summary>
         public List<MailMessage> RetrieveMessages(int first, int count)
         {
             List<MailMessage> mailMessages = new List<MailMessage>();
             int total = _pop3Client.MessageCount;
+            string takenFile = Path.Combine(_OneFacade._AccountPath, Constants.TakenIdsFileName);
+            HashSet<string> taken = new HashSet<string>(File.Exists(takenFile) ? File.ReadAllLines(takenFile) : new string[0]);
             for (int i = first; i < first + count && i <= total && _FailureCount < Constants.MaxFailureCount; i++)
             {
                 try
                 {
                     string uid = _pop3Client.GetUid(i);
+                    if (taken.Contains(uid))
+                    {
+                        continue;
+                    }
                     string file = Path.Combine(_OneFacade._AccountPath, uid + ".eml");
                     if (!File.Exists(file))
                     {
@@ -86,6 +94,7 @@ namespace SelteRex.DesktopClient.WPF
                     mailMessage.FillMessage((Header)Parser.ParseMessage(File.ReadAllBytes(file)));
                     mailMessage.Id = uid;
                     mailMessages.Add(mailMessage);
+                    File.AppendAllLines(takenFile, new[] { uid });
                 }
                 catch (Exception ex)
                 {

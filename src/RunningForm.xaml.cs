@@ -162,6 +162,7 @@ namespace SelteRex.DesktopClient.WPF
                 _UserParam = null;
                 _UserFolderName= "";
             }
+            Facade._IsSelteRexMailBusy = false;
         }
 
         public void RenameNotesFolderFinished()

@@ -16,7 +16,8 @@ namespace SelteRex.DesktopClient.WPF
             _TreeNodeHeader = header;
             _TreeNodeType = header._TreeNodeType;
             this.Header = header.CreateTreeNodeHeader();
-            this.Name = header.Name;
+            // A WPF Name takes letters, digits and '_' only; an address may hold '-' or '+'.
+            this.Name = System.Text.RegularExpressions.Regex.Replace(header.Name, @"\W", "_");
             this.ToolTip = header.ToolTipText;
             this.Tag = header;
             header.Parent = this;

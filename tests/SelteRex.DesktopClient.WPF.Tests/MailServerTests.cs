@@ -106,9 +106,8 @@ namespace SelteRex.DesktopClient.WPF.Tests
 
             facade.ConnectMailServer();
             AssertReceived(mail, facade._AccountPath, controller.GetMessage("INBOX", mail));
-            MessageStore store = new MessageStore();
-            store.Messages.Add(mail);
-            Assert.DoesNotContain(controller.RetrieveMessages(store, "INBOX", 1, controller.GetMessageCount("INBOX")), m => m.Id == mail.Id);
+            // Taken once, then moved out of the Inbox store: the next receive does not bring it back.
+            Assert.DoesNotContain(controller.RetrieveMessages(new MessageStore(), "INBOX", 1, controller.GetMessageCount("INBOX")), m => m.Id == mail.Id);
             facade.DisconnectMailServer();
         }
 
@@ -131,11 +130,14 @@ namespace SelteRex.DesktopClient.WPF.Tests
             });
             facade.ConnectMailServer();
             AssertReceived(mail, facade._AccountPath, controller.GetMessage(mail));
+            // Taken once: the next receive does not bring it back while the server still has it.
+            Assert.DoesNotContain(controller.RetrieveMessages(1, controller.GetMessageCount()), m => m.Id == mail.Id);
+            Assert.NotEqual(0, controller._pop3Client.IndexOfUid(mail.Id));
 
             controller.DeleteMessage(mail.Id);
 
             facade.ConnectMailServer();
-            Assert.DoesNotContain(controller.RetrieveMessages(1, controller.GetMessageCount()), m => m.Id == mail.Id);
+            Assert.Equal(0, controller._pop3Client.IndexOfUid(mail.Id));
             facade.DisconnectMailServer();
         }
 
