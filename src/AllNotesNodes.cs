@@ -240,7 +240,8 @@ namespace SelteRex.DesktopClient.WPF
 
             if (rmnf is not null)
             {
-                _AllNotesFoldersInfo.NotesFolderInfoList.Remove(nfinfo);
+                // By name: the list is static, and the move dialog's tree refills it with new objects.
+                _AllNotesFoldersInfo.NotesFolderInfoList.RemoveAll(info => info._FolderName == nfinfo._FolderName);
                 NotesFolderNodeList.Remove(nfn);
                 _NotesFolderList.Remove(rmnf);
                 _Node.Items.Remove(node);

@@ -204,7 +204,8 @@ namespace SelteRex.DesktopClient.WPF
             }
             if (nfolder != null)
             {
-                _AllMarkDownsFoldersInfo.MarkDownsFolderInfoList.Remove(finfo);
+                // By name: the list is static, and the move dialog's tree refills it with new objects.
+                _AllMarkDownsFoldersInfo.MarkDownsFolderInfoList.RemoveAll(info => info._FolderName == finfo._FolderName);
                 _MarkDownsFolderNodeList.Remove(fnode);
                 _MarkDownsFolderList.Remove(nfolder);
                 _Node.Items.Remove(fTreeNode);

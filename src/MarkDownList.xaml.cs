@@ -303,6 +303,7 @@ namespace SelteRex.DesktopClient.WPF
                             sourceFolder.RefreshMarkDownsFolder();
                     }
                     targetFolder.RefreshMarkDownsFolder();
+                    MarkDownView._AllMarkDownTagsNode.ReLoad();
                     // Going back to zero raises MoveCopyFinished, unless nothing was moved.
                     BusyForm._Count_Flag_MarkDownsFolder_Operations = 0;
                     if (sourceFolders.Count == 0)

@@ -2117,14 +2117,14 @@ namespace SelteRex.DesktopClient.WPF
                     }
 
                     String tmpAttFile = System.IO.Path.Combine(tmpNoteInfoPath,
-                        System.IO.Path.GetFileName(openFileDialog.FileName));
-                    if (!System.IO.File.Exists(tmpAttFile.Replace(" ", "_")))
+                        System.IO.Path.GetFileName(openFileDialog.FileName).Replace(" ", "_"));
+                    if (!System.IO.File.Exists(tmpAttFile))
                     {
-                        System.IO.File.Copy(openFileDialog.FileName, tmpAttFile.Replace(" ", "_"));
+                        System.IO.File.Copy(openFileDialog.FileName, tmpAttFile);
                         
                         
                         AttachmentListItem tmpAttItem = new AttachmentListItem();
-                        tmpAttItem.ShowListItem(tmpAttFile.Replace(" ", "_"));
+                        tmpAttItem.ShowListItem(tmpAttFile);
                         AttachmentsListPanel.Children.Add(tmpAttItem);
 
                         _noteInfo.HasAttachments = true;

@@ -365,6 +365,7 @@ namespace SelteRex.DesktopClient.WPF
                                             BusyForm._Count_Flag_NotesFolder_Operations = 0;
                                             notesFolder.RefreshNotesFolder();
                                             targetNotesFolder.RefreshNotesFolder();
+                                            NoteView._AllTagsNode.ReLoad();
                                         }), System.Windows.Threading.DispatcherPriority.Background, null);
                                     });
                                     newThread.Start();
@@ -428,6 +429,7 @@ namespace SelteRex.DesktopClient.WPF
                                         BusyForm._Count_Flag_NotesFolder_Operations = 0;
                                         notesFolder.RefreshNotesFolder();
                                         targetNotesFolder.RefreshNotesFolder();
+                                        NoteView._AllTagsNode.ReLoad();
                                     }), System.Windows.Threading.DispatcherPriority.Background, null);
                                 });
                                 newThread.Start();
@@ -573,6 +575,7 @@ namespace SelteRex.DesktopClient.WPF
                                         BusyForm._Count_Flag_NotesFolder_Operations = 0;
                                         notesFolder.RefreshNotesFolder();
                                         targetNotesFolder.RefreshNotesFolder();
+                                        NoteView._AllTagsNode.ReLoad();
                                     }), System.Windows.Threading.DispatcherPriority.Background, null);
                                 });
                                 newThread.Start();
@@ -626,6 +629,7 @@ namespace SelteRex.DesktopClient.WPF
                                         {
                                             BusyForm._Count_Flag_NotesFolder_Operations = 0;
                                             targetNotesFolder.RefreshNotesFolder();
+                                            NoteView._AllTagsNode.ReLoad();
                                         }), System.Windows.Threading.DispatcherPriority.Background, null);
                                     });
                                     newThread.Start();
