@@ -39,6 +39,7 @@ namespace SelteRex.DesktopClient.WPF
             {
                 MessageBox.Show("已经有一个 SelteRex.DesktopClient.WPF 的实例在运行！\n请点击 [ 确定 ] 或者 [ OK ] 退出！", "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Warning);
 
+                Shutdown();
                 return;
             }
 

@@ -49,6 +49,7 @@ namespace SelteRex.DesktopClient.WPF {
 
         private void BtnCancel_Click(object sender, RoutedEventArgs e) {
             _IsBtnClose = true;
+            Facade._IsSelteRexMailBusy = false;
             this.Close();
             // Clears the main window's reference to this dialog after closing.
             MainWindow._dataFolderDialog = null;

@@ -33,7 +33,11 @@ namespace SelteRex.DesktopClient.WPF
             {
                 _listView = listView;
                 IsHitTestVisible = false;
-                _listView.LayoutUpdated += (s, e) => InvalidateVisual();
+                // Redrawn when the lines move: the list scrolls, changes size or its columns
+                // (both change the scroll extent), or its items change.
+                _listView.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler((s, e) => InvalidateVisual()));
+                _listView.SizeChanged += (s, e) => InvalidateVisual();
+                ((System.Collections.Specialized.INotifyCollectionChanged)_listView.Items).CollectionChanged += (s, e) => InvalidateVisual();
             }
 
             protected override void OnRender(DrawingContext drawingContext)

@@ -405,19 +405,26 @@ namespace SelteRex.DesktopClient.WPF
                 this.folderView._AllCustomFolderNodes._CustomFolderList[i]._CustomFolderPath = this.folderView._AllCustomFolderNodes._AllCustomFolderCfgPath + this.folderView._AllCustomFolderNodes._CustomFolderList[i]._CustomFolderInfo._FolderName;
                 this.folderView._AllCustomFolderNodes._CustomFolderList[i]._CustomFolderInfo._FolderPath = this.folderView._AllCustomFolderNodes._CustomFolderList[i]._CustomFolderPath;
             }
-            NoteView._AllNotesFoldersNode._AllNotesFolderCfgFileName = _NotesFolder + @"\Notes Root Folders.xml";
-            NoteView._AllNotesFoldersNode._AllNotesFolderCfgPath = _NotesFolder + @"\";
-            for (int i = 0; i < NoteView._AllNotesFoldersNode._NotesFolderList.Count; i++)
+            // A tree not loaded yet (its tab not shown) reads the new folder when it loads.
+            if (NoteView._AllNotesFoldersNode != null)
             {
-                NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderPath = NoteView._AllNotesFoldersNode._AllNotesFolderCfgPath + NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderInfo._FolderName;
-                NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderInfo._FolderPath = NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderPath;
+                NoteView._AllNotesFoldersNode._AllNotesFolderCfgFileName = _NotesFolder + @"\Notes Root Folders.xml";
+                NoteView._AllNotesFoldersNode._AllNotesFolderCfgPath = _NotesFolder + @"\";
+                for (int i = 0; i < NoteView._AllNotesFoldersNode._NotesFolderList.Count; i++)
+                {
+                    NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderPath = NoteView._AllNotesFoldersNode._AllNotesFolderCfgPath + NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderInfo._FolderName;
+                    NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderInfo._FolderPath = NoteView._AllNotesFoldersNode._NotesFolderList[i]._NotesFolderPath;
+                }
             }
-            MarkDownView._AllMarkDownsFoldersNode._AllMarkDownsFolderCfgFileName = _MarkDownsFolder + @"\MarkDowns Root Folders.xml";
-            MarkDownView._AllMarkDownsFoldersNode._AllMarkDownsFolderCfgPath = _MarkDownsFolder + @"\";
-            for (int i = 0; i < MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList.Count; i++)
+            if (MarkDownView._AllMarkDownsFoldersNode != null)
             {
-                MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList[i]._MarkDownsFolderPath = MarkDownView._AllMarkDownsFoldersNode._AllMarkDownsFolderCfgPath + MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList[i]._MarkDownsFolderInfo._FolderName;
-                MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList[i]._MarkDownsFolderInfo._FolderPath = MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList[i]._MarkDownsFolderPath;
+                MarkDownView._AllMarkDownsFoldersNode._AllMarkDownsFolderCfgFileName = _MarkDownsFolder + @"\MarkDowns Root Folders.xml";
+                MarkDownView._AllMarkDownsFoldersNode._AllMarkDownsFolderCfgPath = _MarkDownsFolder + @"\";
+                for (int i = 0; i < MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList.Count; i++)
+                {
+                    MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList[i]._MarkDownsFolderPath = MarkDownView._AllMarkDownsFoldersNode._AllMarkDownsFolderCfgPath + MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList[i]._MarkDownsFolderInfo._FolderName;
+                    MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList[i]._MarkDownsFolderInfo._FolderPath = MarkDownView._AllMarkDownsFoldersNode._MarkDownsFolderList[i]._MarkDownsFolderPath;
+                }
             }
         }
         public void LoadMessages(MessageListType messageListType, AccountSettings.AccountInfo accountInfo)
@@ -3096,6 +3103,14 @@ namespace SelteRex.DesktopClient.WPF
         private void exitApp_Click(object sender, RoutedEventArgs e)
         {
             _MainWindow.Close();
+            // A close that MainForm_Closing cancelled leaves the window in the application's list.
+            foreach (Window window in System.Windows.Application.Current.Windows)
+            {
+                if (window == _MainWindow)
+                {
+                    return;
+                }
+            }
             this.notifyIcon.Dispose();   // 隐藏notifyIcon
             System.Windows.Application.Current.Shutdown();
         }

@@ -225,7 +225,7 @@ namespace SelteRex.DesktopClient.WPF
             Facade._clientSettings.NeedPassword = false;
 
             MessageBox.Show("成功初始化设置！需要重启应用！", "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            System.Diagnostics.Process.Start(System.Windows.Application.ResourceAssembly.Location);
+            System.Diagnostics.Process.Start(Environment.ProcessPath);
             System.Windows.Application.Current.Shutdown();
         }
         /// <summary>
@@ -258,7 +258,7 @@ namespace SelteRex.DesktopClient.WPF
 
                     MessageBox.Show("成功导入设置！需要重启应用！", "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     Facade._clientSettings.NeedPassword = false;
-                    System.Diagnostics.Process.Start(System.Windows.Application.ResourceAssembly.Location);
+                    System.Diagnostics.Process.Start(Environment.ProcessPath);
                     System.Windows.Application.Current.Shutdown();
                 }
             }

@@ -308,7 +308,7 @@ namespace SelteRex.DesktopClient.WPF
                     Facade._clientSettings.NeedPassword = false;
                     // Starts a new instance from the application assembly's location, then shuts
                     // this one down.
-                    Process.Start(System.Windows.Application.ResourceAssembly.Location);
+                    Process.Start(Environment.ProcessPath);
                     System.Windows.Application.Current.Shutdown();
 
                     break;
@@ -321,7 +321,7 @@ namespace SelteRex.DesktopClient.WPF
                     
                     MainWindow._dataFolderDialog = null;
                     Facade._clientSettings.NeedPassword = false;
-                    Process.Start(System.Windows.Application.ResourceAssembly.Location);
+                    Process.Start(Environment.ProcessPath);
                     System.Windows.Application.Current.Shutdown();
 
                     break;
@@ -337,7 +337,7 @@ namespace SelteRex.DesktopClient.WPF
 
                     MainWindow._dataFolderDialog = null;
                     Facade._clientSettings.NeedPassword = false;
-                    Process.Start(System.Windows.Application.ResourceAssembly.Location);
+                    Process.Start(Environment.ProcessPath);
                     System.Windows.Application.Current.Shutdown();
 
                     break;

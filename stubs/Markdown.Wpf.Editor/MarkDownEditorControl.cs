@@ -68,6 +68,15 @@ namespace Markdown.Wpf.Editor
             _editor.TextBox.TextChanged += (s, e) => _viewer.Markdown = _editor.TextBox.Text;
             // Ctrl+S inside the control saves too.
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Save, (s, e) => Save()));
+            // The preview's own Print (Ctrl+P, its menu) would pass the host's licence gate: the
+            // host prints through PrintMarkDown.
+            CommandManager.AddPreviewExecutedHandler(this, (s, e) =>
+            {
+                if (e.Command == ApplicationCommands.Print)
+                {
+                    e.Handled = true;
+                }
+            });
         }
 
         /// <summary>

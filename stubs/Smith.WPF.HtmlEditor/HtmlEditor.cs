@@ -29,9 +29,10 @@ namespace Smith.WPF.HtmlEditor
         public static bool _DarkThemeFlag = false;
 
         /// <summary>
-        /// True while the last licence verification failed and the trial has run out.
+        /// True while the last licence verification failed and the trial has run out; closed
+        /// until the first verification.
         /// </summary>
-        public static bool _IsExpire = false;
+        public static bool _IsExpire = true;
 
         public System.Windows.Forms.WebBrowser wb;
         public mshtml.HTMLDocument _doc;
@@ -72,7 +73,14 @@ namespace Smith.WPF.HtmlEditor
 
         public HtmlEditor()
         {
-            wb = new System.Windows.Forms.WebBrowser();
+            wb = new EditorBrowser();
+            // The browser's own menu offers printing past the host's licence gate: this one has
+            // the editing commands only.
+            wb.IsWebBrowserContextMenuEnabled = false;
+            wb.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
+            wb.ContextMenuStrip.Items.Add("剪切", null, (s, e) => Cut());
+            wb.ContextMenuStrip.Items.Add("复制", null, (s, e) => Copy());
+            wb.ContextMenuStrip.Items.Add("粘贴", null, (s, e) => Paste());
             // Subscribed before any host, so _doc is set when the hosts' handlers run.
             wb.DocumentCompleted += Wb_DocumentCompleted;
 
@@ -97,6 +105,24 @@ namespace Smith.WPF.HtmlEditor
             Unloaded += (s, e) => _verifyTimer.Stop();
         }
 
+        /// <summary>
+        /// The browser without its own Ctrl+P, which would print past the host's licence gate;
+        /// the other shortcuts (copy, cut, paste ...) stay.
+        /// </summary>
+        private class EditorBrowser : System.Windows.Forms.WebBrowser
+        {
+            public override bool PreProcessMessage(ref System.Windows.Forms.Message msg)
+            {
+                const int WM_KEYDOWN = 0x0100;
+                if (msg.Msg == WM_KEYDOWN && (System.Windows.Forms.Keys)(int)msg.WParam == System.Windows.Forms.Keys.P
+                    && (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Control) != 0)
+                {
+                    return true;
+                }
+                return base.PreProcessMessage(ref msg);
+            }
+        }
+
         private static Button ToolButton(string text, RoutedEventHandler click)
         {
             Button button = new Button() { Content = text, Margin = new Thickness(2, 0, 2, 0) };
@@ -110,7 +136,8 @@ namespace Smith.WPF.HtmlEditor
             {
                 bool verified = _copyRightVerifyMethod();
                 _HaveVerifyCopyRight = true;
-                _IsExpire = !verified && _RunDaysWithoutCopyRight >= TrialDays;
+                // A negative day count (the clock set back, or a future trial mark) is no trial.
+                _IsExpire = !verified && (_RunDaysWithoutCopyRight < 0 || _RunDaysWithoutCopyRight >= TrialDays);
             }
         }
 
