@@ -133,6 +133,12 @@ namespace SelteRex.DesktopClient.WPF
                         MainWindow._MainWindow.folderView._MailboxNodes.Remove(selMailbox._MailboxNode);
                         //删除MailboxFacade(应用层)
                         Facade._DicOneMailboxFacade.Remove(selAccInfo.EmailAddress);
+                        // An account added again receives as a new one.
+                        string takenFile = System.IO.Path.Combine(selMailbox._AccountPath, Constants.TakenIdsFileName);
+                        if (System.IO.File.Exists(takenFile))
+                        {
+                            System.IO.File.Delete(takenFile);
+                        }
 
                         //刷新MailAllMailboxFacade
                         Facade._AllMailboxFacade.LoadMessageStore("INBOX", Facade._AllMailboxFacade.GetMessageStore());
@@ -174,6 +180,8 @@ namespace SelteRex.DesktopClient.WPF
 
                     //更新账户列表在ListBox中
                     ReloadListBox();
+                    // The wizard's edit reloaded the tree, which lost its selection.
+                    MainWindow._MainWindow.RefreshCurrAccountComboBox();
                 }
                 // This is outside the dialog-result check, so the busy flag is cleared whether the
                 // wizard was accepted or cancelled.

@@ -264,8 +264,15 @@ namespace SelteRex.DesktopClient.WPF
             foreach (MimePart attachment in message.Attachments)
             {
                 string name = Codec.RFC2047Decode(attachment.Filename);
-                string extension = name.Contains(".") ? name.Substring(name.LastIndexOf(".")) : ".eml";
-                name = ValidFileName(name.Contains(".") ? name.Substring(0, name.LastIndexOf(".")) : name) + ValidFileName(extension);
+                string extension = ValidFileName(name.Contains(".") ? name.Substring(name.LastIndexOf(".")) : ".eml");
+                string stem = ValidFileName(name.Contains(".") ? name.Substring(0, name.LastIndexOf(".")) : name);
+                name = stem + extension;
+                // A name that an earlier attachment of this message took gets a number:
+                // image.jpeg, image(2).jpeg, image(3).jpeg.
+                for (int number = 2; AttFileNames.Exists(f => string.Equals(f, Path.Combine(partFolder, name), StringComparison.OrdinalIgnoreCase)); number++)
+                {
+                    name = stem + "(" + number + ")" + extension;
+                }
                 string file = StorePart(attachment, partFolder, name);
                 AttFileNames.Add(file);
                 if (FileValidation.IsPicture(file, GlobalClass._G_Pic_FileEx))

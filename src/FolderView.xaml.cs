@@ -277,8 +277,23 @@ namespace SelteRex.DesktopClient.WPF
         {
         }
 
+        /// <summary>
+        /// Deletes the selected user folder; the caller has asked first. Other folders are refused.
+        /// </summary>
         public void DeleteSelectedFolder()
         {
+            TreeNodeExt node = GetSelectedFolderNode();
+            if (node != null && node._TreeNodeHeader.Name.Contains("__Custom_Folder_"))
+            {
+                MainWindow._MainWindow.rightSpine._mailMessage = null;
+                MainWindow._MainWindow.rightSpine.mailHtmlEditor.BodyHtml = "<html><body></body></html>";
+                _AllCustomFolderNodes.DeleteCustomFolder(node._TreeNodeHeader.Text);
+                MainWindow._MainWindow.OperationShowFinished();
+            }
+            else
+            {
+                MessageBox.Show("只能删除用户目录！", "SelteRex Email Clent", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
         }
 
          /// <summary>
@@ -402,10 +417,9 @@ namespace SelteRex.DesktopClient.WPF
             MainWindow._MainWindow.rightSpine._mailMessage = null;
             MainWindow._MainWindow.rightSpine.mailHtmlEditor.BodyHtml = "<html><body></body></html>";
 
-            // Aggregate, read/unread and account nodes and the custom folder root may not be
-            // cleared; these are told apart by substrings of the header text and by the exact root
-            // name.
-            if (selfolder.Contains("All") || selfolder.Contains("Read") || selfolder.Contains("Unread") || selfolder.Contains("@") || node.Name == "__Custom_Folder_")
+            // Aggregate ("所有", which takes in the custom folder root), read/unread and account
+            // nodes may not be cleared; these are told apart by substrings of the header text.
+            if (selfolder.Contains("所有") || selfolder.Contains("已读") || selfolder.Contains("未读") || selfolder.Contains("@") || node.Name == "__Custom_Folder_")
             {
                 MessageBox.Show("不能清理当前目录！", "SelteRex Email Clent", MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -437,12 +451,7 @@ namespace SelteRex.DesktopClient.WPF
                 MessageBoxResult res = MessageBox.Show("您确定要删除: \"" + node._TreeNodeHeader.Text +"\" 用户目录吗?", "SelteRex Desktop Client", MessageBoxButton.OKCancel, MessageBoxImage.Question);
                 if (MessageBoxResult.OK == res)
                 {
-                   var allcustomfoldernodes = _AllCustomFolderNodes;
-                    MainWindow._MainWindow.rightSpine._mailMessage = null;
-                    MainWindow._MainWindow.rightSpine.mailHtmlEditor.BodyHtml = "<html><body></body></html>";
-                    allcustomfoldernodes.DeleteCustomFolder(node._TreeNodeHeader.Text);
-                    MainWindow._MainWindow.OperationShowFinished();
-
+                    DeleteSelectedFolder();
                 }
                 
             }
@@ -454,14 +463,13 @@ namespace SelteRex.DesktopClient.WPF
 
         private void refreshFolderhMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            // The busy flag is set before the early returns below, so it is also left set when
-            // nothing is refreshed.
-            Facade._IsSelteRexMailBusy = true;
             TreeNodeExt node = GetSelectedFolderNode();
             if (node == null) return;
-            // Only a single user folder or the user folder root can be refreshed.
+            // Only a single user folder or the user folder root can be refreshed. The busy flag is
+            // set once a refresh starts.
             if (!node._TreeNodeHeader.Name.Contains("__Custom_Folder_")
                && !node._TreeNodeHeader.Name.Contains("All_Custom_Folders")) return;
+            Facade._IsSelteRexMailBusy = true;
 
             RunningForm frm = new RunningForm();
             RunningForm._DisplayString = "刷新邮件文件夹";

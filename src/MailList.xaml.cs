@@ -993,8 +993,8 @@ namespace SelteRex.DesktopClient.WPF
                         return;
                     }
                 }
-                // Moving is refused from "All" views unless the node is a user folder.
-                if (MainWindow._MainWindow.GetSelectedFolder().Contains("All") &&
+                // Moving is refused from "所有" views unless the node is a user folder.
+                if (MainWindow._MainWindow.GetSelectedFolder().Contains("所有") &&
                     !MainWindow._MainWindow.GetSelectedFolderNode()._TreeNodeHeader.Name.Contains(
                         "__Custom_Folder_"))
                 {
@@ -1040,9 +1040,12 @@ namespace SelteRex.DesktopClient.WPF
                             MainWindow._MainWindow.rightSpine._mailMessage = null;
                             MainWindow._MainWindow.rightSpine.mailHtmlEditor.BodyHtml =
                                 "<html><body></body></html>";
-                            // Messages are added to the target folder and saved before
-                            // DeleteSelectedMessageForMove removes them from the source. The
-                            // source folder name is passed when the move starts in a user folder.
+                            // DeleteSelectedMessageForMove removes the messages from the source
+                            // while their Mailbox still names it; then they are added to the
+                            // target folder and saved. The source folder name is passed when the
+                            // move starts in a user folder.
+                            //从源文件和大的feature的缓存里删除
+                            DeleteSelectedMessageForMove();
                             nextCustomFolder.AddNewMailMessages(selectedMailMessages, tempCurrentNodeName, true);
                             //add this messages to the CustomFolder's messagestore list
                             nextCustomFolder.SaveMailMessages();
@@ -1051,8 +1054,6 @@ namespace SelteRex.DesktopClient.WPF
 
                     }
 
-                    //从源文件和大的feature的缓存里删除
-                    DeleteSelectedMessageForMove();
                     MainWindow._MainWindow.OperationShowFinished();
                 }
             }
@@ -1082,6 +1083,8 @@ namespace SelteRex.DesktopClient.WPF
                         MainWindow._MainWindow.rightSpine._mailMessage = null;
                         MainWindow._MainWindow.rightSpine.mailHtmlEditor.BodyHtml =
                             "<html><body></body></html>";
+                        //从源文件和大的feature的缓存里删除
+                        DeleteSelectedMessageForMove();
                         nextCustomFolder.AddNewMailMessages(selectedMailMessages, tempCurrentNodeName, true);
                         //add this messages to the CustomFolder's messagestore list
                         nextCustomFolder.SaveMailMessages();
@@ -1090,8 +1093,6 @@ namespace SelteRex.DesktopClient.WPF
 
                 }
 
-                //从源文件和大的feature的缓存里删除
-                DeleteSelectedMessageForMove();
                 MainWindow._MainWindow.OperationShowFinished();
             }
         }
@@ -1342,7 +1343,7 @@ namespace SelteRex.DesktopClient.WPF
             string path = MainWindow._MainWindow.GetSelectedFolder();
 
             // Read and unread views combine other folders, so deleting from them is refused.
-            if (path.Contains("Read") || path.Contains("Unread"))
+            if (path.Contains("已读") || path.Contains("未读"))
             {
                 MessageBox.Show("不能删除此邮箱文件！", "SelteRex Desktop Client",
                 MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -1719,8 +1720,8 @@ namespace SelteRex.DesktopClient.WPF
 
                     // Messages deleted from any folder other than Trash are moved into the Trash
                     // store of their account and of the all-mailbox facade. Messages already in
-                    // Trash are only removed.
-                    if (!isTrash)
+                    // Trash, or destroyed, are only removed.
+                    if (!isTrash && !MainWindow._DestroySelectedMessage)
                     {
 
 
@@ -1823,7 +1824,7 @@ namespace SelteRex.DesktopClient.WPF
                     }
                 }
 
-                if (!isTrash)
+                if (!isTrash && !MainWindow._DestroySelectedMessage)
                 {
                     foreach (MailMessage mailMessage in delMessageList)
                     {

@@ -1004,7 +1004,7 @@ namespace SelteRex.DesktopClient.WPF
                 MailSenderForm._CurrentAccount = currOneFacade._AccountInfo;
                 MailSenderForm._OneFacade = currOneFacade;
             }
-            else if (MailSenderForm._CustomFolder == null)
+            else if (MailSenderForm._CustomFolder == null && Facade._CurrentOneFacade != null)
             {
                 MailSenderForm._OneFacade = Facade._CurrentOneFacade;
                 accountDisplayEmail = "\"" + MailSenderForm._OneFacade._AccountInfo.UserName.Trim() + "\"";
@@ -1078,7 +1078,7 @@ namespace SelteRex.DesktopClient.WPF
                 MailSenderForm._CurrentAccount = currOneFacade._AccountInfo;
                 MailSenderForm._OneFacade = currOneFacade;
             }
-            else if (MailSenderForm._CustomFolder == null)
+            else if (MailSenderForm._CustomFolder == null && Facade._CurrentOneFacade != null)
             {
                 MailSenderForm._OneFacade = Facade._CurrentOneFacade;
                 accountDisplayEmail = "\"" + MailSenderForm._OneFacade._AccountInfo.UserName.Trim() + "\"";
@@ -1148,7 +1148,7 @@ namespace SelteRex.DesktopClient.WPF
                 MailSenderForm._CurrentAccount = currOneFacade._AccountInfo;
                 MailSenderForm._OneFacade = currOneFacade;
             }
-            else if (MailSenderForm._CustomFolder == null)
+            else if (MailSenderForm._CustomFolder == null && Facade._CurrentOneFacade != null)
             {
                 MailSenderForm._OneFacade = Facade._CurrentOneFacade;
                 accountDisplayEmail = "\"" + MailSenderForm._OneFacade._AccountInfo.UserName.Trim() + "\"";
@@ -1414,8 +1414,9 @@ namespace SelteRex.DesktopClient.WPF
             this.markDownView.newFolderMenuItem_Click(sender, e);
         }
         /// <summary>
-        /// Clears the busy and interrupt flags and tells the receive dialog to finish. It then runs
-        /// the same post-receive refresh as a normal completion.
+        /// Clears the busy and interrupt flags and tells the receive dialog to finish. It runs on
+        /// the receive worker, so it leaves the window alone: the worker's completion handler
+        /// refreshes it on the window's thread.
         /// </summary>
         public void UserInterrupteReceive()
         {
@@ -1426,7 +1427,6 @@ namespace SelteRex.DesktopClient.WPF
             }
             Facade._IsSelteRexMailBusy = false;
             Facade._UserInterrupte = false;
-            this.OperationShowFinished();
         }
         /// <summary>
         /// This runs after every receive path. It is skipped while the window is closing or while a
@@ -2447,8 +2447,8 @@ namespace SelteRex.DesktopClient.WPF
             }
         }
         /// <summary>
-        /// Resolves the store from English substrings of the folder text. A custom folder matches
-        /// by name. "All" names map to the combined stores. Any other name falls back to the
+        /// Resolves the store from substrings of the folder tree's text. A custom folder matches
+        /// by name. "所有" names map to the combined stores. Any other name falls back to the
         /// current account's inbox.
         /// </summary>
         public MessageStore GetSelectedMessageStor()
@@ -2470,46 +2470,46 @@ namespace SelteRex.DesktopClient.WPF
                     }
                 }
             }
-            else if (selectedMailbox.Contains("All"))
+            else if (selectedMailbox.Contains("所有"))
             {
-                if (selectedMailbox.Contains("Inbox") || (selectedMailbox.Contains("Read") || (selectedMailbox.Contains("Unread"))) || selectedMailbox.Contains("Mailbox"))
+                if (selectedMailbox.Contains("收件箱") || (selectedMailbox.Contains("已读") || (selectedMailbox.Contains("未读"))) || selectedMailbox.Contains("邮箱"))
                 {
                     store = AllFacade.GetMessageStore();
                 }
-                else if (selectedMailbox.Contains("Deleted"))
+                else if (selectedMailbox.Contains("删除"))
                 {
                     store = AllFacade.GetMessageStoreDelete();
                 }
-                else if (selectedMailbox.Contains("Sent"))
+                else if (selectedMailbox.Contains("发送"))
                 {
                     store = AllFacade.GetMessageStoreSent();
                 }
-                else if (selectedMailbox.Contains("Junk"))
+                else if (selectedMailbox.Contains("垃圾"))
                 {
                     store = AllFacade.GetMessageStoreJunkEmail();
                 }
-                else if (selectedMailbox.Contains("Drafts"))
+                else if (selectedMailbox.Contains("草稿"))
                 {
                     store = AllFacade.GetMessageStoreDrafts();
                 }
             }
-            else if (selectedMailbox.Contains("Inbox") || (selectedMailbox.Contains("Read") || (selectedMailbox.Contains("Unread"))) || selectedMailbox.Contains("@"))
+            else if (selectedMailbox.Contains("收件箱") || (selectedMailbox.Contains("已读") || (selectedMailbox.Contains("未读"))) || selectedMailbox.Contains("@"))
             {
                 store = Facade._CurrentOneFacade.GetMessageStore();
             }
-            else if (selectedMailbox.Contains("Sent"))
+            else if (selectedMailbox.Contains("发送"))
             {
                 store = Facade._CurrentOneFacade.GetMessageStoreSent();
             }
-            else if (selectedMailbox.Contains("Deleted"))
+            else if (selectedMailbox.Contains("删除"))
             {
                 store = Facade._CurrentOneFacade.GetMessageStoreDelete();
             }
-            else if (selectedMailbox.Contains("Junk"))
+            else if (selectedMailbox.Contains("垃圾"))
             {
                 store = Facade._CurrentOneFacade.GetMessageStoreJunkEmail();
             }
-            else if (selectedMailbox.Contains("Drafts"))
+            else if (selectedMailbox.Contains("草稿"))
             {
                 store = Facade._CurrentOneFacade.GetMessageStoreDrafts();
             }
@@ -2877,7 +2877,7 @@ namespace SelteRex.DesktopClient.WPF
                 }
                 // Read and Unread in the all-accounts view are filtered views, not stores, so
                 // moving from them is refused.
-                if (this.GetSelectedFolder().Contains("All") && (this.GetSelectedFolder().Contains("Read") || this.GetSelectedFolder().Contains("Unread")) && (!this.GetSelectedFolderNode().Name.Contains("__Custom_Folder_")))
+                if (this.GetSelectedFolder().Contains("所有") && (this.GetSelectedFolder().Contains("已读") || this.GetSelectedFolder().Contains("未读")) && (!this.GetSelectedFolderNode().Name.Contains("__Custom_Folder_")))
                 {
                     System.Windows.MessageBox.Show("不能从这个目录里移动邮件！", "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
@@ -2902,15 +2902,16 @@ namespace SelteRex.DesktopClient.WPF
                         if (cfobj._CustomFolderInfo._FolderName == passiveSelected)
                         {
                             // The reading pane is cleared before the move, because the message it
-                            // shows may be one of those being moved.
+                            // shows may be one of those being moved. The mail leaves its source
+                            // store while its Mailbox still names that store.
                             this.rightSpine._mailMessage = null;
                             this.rightSpine.mailHtmlEditor.BodyHtml = "<html><body></body></html>";
+                            this.mailList.DeleteSelectedMessageForMove();
                             cfobj.AddNewMailMessages(moveMailMessages, origFolder, true);
                             cfobj.SaveMailMessages();
                             break;
                         }
                     }
-                    this.mailList.DeleteSelectedMessageForMove();
                     this.OperationShowFinished();
                 }
             }

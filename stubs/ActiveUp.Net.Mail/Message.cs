@@ -1,6 +1,7 @@
 // Replaces the outside library ActiveUp.Net.Mail for this program; the work is handed to
 // MailKit and MimeKit.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -98,17 +99,20 @@ namespace ActiveUp.Net.Mail
 
         /// <summary>
         /// Writes the whole MIME message in 7-bit form, so that reading it back as text gives the
-        /// same bytes.
+        /// same bytes. An address that does not parse is left out of the file.
         /// </summary>
         public void StoreToFile(string path)
         {
-            MimeMessage mime = ToMimeMessage();
+            MimeMessage mime = ToMimeMessage(false);
             mime.Prepare(EncodingConstraint.SevenBit);
             mime.WriteTo(path);
             Path = path;
         }
 
-        internal MimeMessage ToMimeMessage()
+        /// <summary>
+        /// Strict, an address that does not parse throws MimeKit's ParseException, as a send needs.
+        /// </summary>
+        internal MimeMessage ToMimeMessage(bool strict = true)
         {
             if (string.IsNullOrEmpty(MessageId))
             {
@@ -119,10 +123,10 @@ namespace ActiveUp.Net.Mail
             mime.Date = Date;
             if (!string.IsNullOrEmpty(From.Email))
             {
-                mime.From.Add(From.ToMailbox());
+                AddMailboxes(mime.From, new[] { From }, strict);
             }
-            mime.To.AddRange(To.Select(a => a.ToMailbox()));
-            mime.Cc.AddRange(Cc.Select(a => a.ToMailbox()));
+            AddMailboxes(mime.To, To, strict);
+            AddMailboxes(mime.Cc, Cc, strict);
             mime.Subject = Codec.RFC2047Decode(Subject);
 
             BodyBuilder builder = new BodyBuilder();
@@ -148,6 +152,20 @@ namespace ActiveUp.Net.Mail
                 text.SetText(Charset, text.Text);
             }
             return mime;
+        }
+
+        private static void AddMailboxes(InternetAddressList list, IEnumerable<Address> addresses, bool strict)
+        {
+            foreach (Address address in addresses)
+            {
+                try
+                {
+                    list.Add(address.ToMailbox());
+                }
+                catch (ParseException) when (!strict)
+                {
+                }
+            }
         }
 
         internal static Message FromMime(MimeMessage mime)

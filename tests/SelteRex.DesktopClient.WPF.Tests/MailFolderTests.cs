@@ -74,9 +74,12 @@ namespace SelteRex.DesktopClient.WPF.Tests
             File.WriteAllBytes(picture, Gif);
             string attachment = Path.Combine(files, "说明.txt");
             File.WriteAllText(attachment, "attachment text");
+            string sameName = Path.Combine(TempFolder.Create(), "说明.txt");
+            File.WriteAllText(sameName, "second text");
             Message built = new Message();
             string cid = built.EmbeddedObjects._Add(picture, true).Trim("<> ".ToCharArray());
             built.Attachments._Add(attachment, true);
+            built.Attachments._Add(sameName, true);
             built.BodyHtml.Text = "<html><body><img src=\"cid:" + cid + "\"></body></html>";
             built.StoreToFile(Path.Combine(files, "opened.eml"));
             Message message = Parser.ParseMessage(File.ReadAllText(Path.Combine(files, "opened.eml")));
@@ -86,9 +89,13 @@ namespace SelteRex.DesktopClient.WPF.Tests
 
             string partFolder = Path.Combine(folder, message.MessageId);
             Assert.Equal(new[] { Path.Combine(partFolder, "pic.gif") }, Facade.EmbeddedNames);
-            Assert.Equal(new[] { Path.Combine(partFolder, "说明.txt") }, Facade.AttFileNames);
+            Assert.Equal(new[] { Path.Combine(partFolder, "说明.txt"), Path.Combine(partFolder, "说明(2).txt") }, Facade.AttFileNames);
             Assert.Equal(Gif, File.ReadAllBytes(Path.Combine(partFolder, "pic.gif")));
             Assert.Equal("attachment text", File.ReadAllText(Path.Combine(partFolder, "说明.txt")));
+            Assert.Equal("second text", File.ReadAllText(Path.Combine(partFolder, "说明(2).txt")));
+            // Read again, the message takes the same names.
+            Facade.CreateBodyHtmlFromMessage(message, folder, 800, true);
+            Assert.Equal(Path.Combine(partFolder, "说明(2).txt"), Facade.AttFileNames[1]);
             Assert.Contains("src=\"" + Path.Combine(partFolder, "pic.gif") + "\"", html);
             Assert.DoesNotContain("cid:", html);
         }

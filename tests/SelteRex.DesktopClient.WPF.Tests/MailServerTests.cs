@@ -141,6 +141,26 @@ namespace SelteRex.DesktopClient.WPF.Tests
             facade.DisconnectMailServer();
         }
 
+        /// <summary>
+        /// A reply to "Doe, John" splits at the comma. OneMailboxFacade needs the main window, so
+        /// the test takes its two steps: the send, then the draft's StoreToFile.
+        /// </summary>
+        [Fact]
+        public void SendToAnAddressThatDoesNotParse_FailsAndTheDraftIsStillStored()
+        {
+            SmtpController smtp = new SmtpController();
+            bool success;
+            Message draft = smtp.SendMessage(Account(AccountType.IMAP), "\"Doe, John\" <john@example.test>", "", "草稿",
+                "<html><body>正文</body></html>", new string[0], new string[0], out success);
+
+            Assert.False(success);
+            Assert.NotEqual("", smtp._SentMailMessageError);
+            string file = Path.Combine(TempFolder.Create(), "draft.eml");
+            draft.StoreToFile(file);
+            Message stored = Parser.ParseMessage(File.ReadAllText(file));
+            Assert.Equal("john@example.test", Assert.Single(stored.To).Email);
+        }
+
         [Fact]
         public void WrongPassword_LeavesTheConnectErrorAndTheSendError()
         {
