@@ -55,7 +55,8 @@ namespace SelteRex.DesktopClient.WPF
         {
 
             // Set before validation and reset on each early return so the dialog stays open for
-            // another try.
+            // another try. The busy flag stays set until the dialog ends, or a rename's copy has
+            // finished (RunningForm.RenameMarkDownsFolderFinished).
             _IsRightClose = true;
             Facade._IsSelteRexMailBusy = true;
 
@@ -164,6 +165,7 @@ namespace SelteRex.DesktopClient.WPF
             {
                 _allMarkDownsFolders._Node.IsExpanded = true;
             }
+            Facade._IsSelteRexMailBusy = blReload;
             DialogResult = true;
             Close();
         }
@@ -171,6 +173,7 @@ namespace SelteRex.DesktopClient.WPF
         private void BtnCancel_Click(object sender, RoutedEventArgs e)
         {
             _IsRightClose = true;
+            Facade._IsSelteRexMailBusy = false;
             DialogResult = false;
             Close();
         }

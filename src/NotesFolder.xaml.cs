@@ -52,7 +52,8 @@ namespace SelteRex.DesktopClient.WPF
 		private void BtnOK_Click(object sender, RoutedEventArgs e)
 		{
 			_IsRightClose = true;
-			// The busy flag is set before validation and is never cleared on any path here.
+			// The busy flag stays set while the dialog is open, until it ends, or a rename's copy
+			// has finished (RunningForm.RenameNotesFolderFinished).
 			Facade._IsSelteRexMailBusy = true;
 			string strNewFolderName = TxtNotesFolderName.Text;
 
@@ -164,6 +165,7 @@ namespace SelteRex.DesktopClient.WPF
 					_AllNotesFoldersNode._Node.IsExpanded = true;
 				}
 
+				Facade._IsSelteRexMailBusy = isRename;
 				DialogResult = true;
                 Close();
 
@@ -174,6 +176,7 @@ namespace SelteRex.DesktopClient.WPF
 		private void BtnCancel_Click(object sender, RoutedEventArgs e)
 		{
 			_IsRightClose = true;
+			Facade._IsSelteRexMailBusy = false;
 			DialogResult = false;
 			this.Close();
 		}

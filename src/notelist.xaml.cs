@@ -430,6 +430,10 @@ namespace SelteRex.DesktopClient.WPF
                                         notesFolder.RefreshNotesFolder();
                                         targetNotesFolder.RefreshNotesFolder();
                                         NoteView._AllTagsNode.ReLoad();
+                                        // Going back to zero raises MoveCopyFinished, unless
+                                        // nothing was moved.
+                                        if (newItems.Count == 0)
+                                            MoveCopyFinished();
                                     }), System.Windows.Threading.DispatcherPriority.Background, null);
                                 });
                                 newThread.Start();
@@ -487,6 +491,8 @@ namespace SelteRex.DesktopClient.WPF
                                             // no single source folder to reload.
                                             BusyForm._Count_Flag_NotesFolder_Operations = 0;
                                             targetNotesFolder.RefreshNotesFolder();
+                                            if (newItems.Count == 0)
+                                                MoveCopyFinished();
                                         }), System.Windows.Threading.DispatcherPriority.Background, null);
                                     });
                                     newThread.Start();
@@ -629,6 +635,8 @@ namespace SelteRex.DesktopClient.WPF
                                         {
                                             BusyForm._Count_Flag_NotesFolder_Operations = 0;
                                             targetNotesFolder.RefreshNotesFolder();
+                                            if (newItems.Count == 0)
+                                                MoveCopyFinished();
                                             NoteView._AllTagsNode.ReLoad();
                                         }), System.Windows.Threading.DispatcherPriority.Background, null);
                                     });
