@@ -56,6 +56,10 @@ namespace SelteRex.DesktopClient.WPF
             else
                 _FolderTreeView = folderTreeView;
          
+            // For example, a base of C:\Mail gives C:\Mail\Custom Folders\All Custom Folders.xml.
+            _AllCustomFolderCfgFileName = MainWindow._MailMessageFolder + "\\Custom Folders\\All Custom Folders.xml";
+            _AllCustomFolderCfgPath = MainWindow._MailMessageFolder + "\\Custom Folders\\";
+
             TreeNodeHeader node = new TreeNodeHeader();
 
             node.Name = "All_Custom_Folders";
@@ -66,10 +70,6 @@ namespace SelteRex.DesktopClient.WPF
             node._TreeNodeType = TREE_NODE_TYPE.CustomFolderRoot;
 
             _Node = new TreeNodeExt(node);
-
-            // For example, a base of C:\Mail gives C:\Mail\Custom Folders\All Custom Folders.xml.
-            _AllCustomFolderCfgFileName = MainWindow._MailMessageFolder + "\\Custom Folders\\All Custom Folders.xml";
-            _AllCustomFolderCfgPath = MainWindow._MailMessageFolder + "\\Custom Folders\\";
 
             // The directory is created before Load, so the config file and folder paths have a
             // place to live.
@@ -116,6 +116,9 @@ namespace SelteRex.DesktopClient.WPF
             _FolderView = folderview;
             _FolderTreeView = folderview.folderTreeView;
 
+            _AllCustomFolderCfgFileName = MainWindow._MailMessageFolder + "\\Custom Folders\\All Custom Folders.xml";
+            _AllCustomFolderCfgPath = MainWindow._MailMessageFolder + "\\Custom Folders\\";
+
             TreeNodeHeader node = new TreeNodeHeader();
 
             node.Name = "All_Custom_Folders";
@@ -126,9 +129,6 @@ namespace SelteRex.DesktopClient.WPF
             node._TreeNodeType = TREE_NODE_TYPE.CustomFolderRoot;
 
             _Node = new TreeNodeExt(node);
-
-            _AllCustomFolderCfgFileName = MainWindow._MailMessageFolder + "\\Custom Folders\\All Custom Folders.xml";
-            _AllCustomFolderCfgPath = MainWindow._MailMessageFolder + "\\Custom Folders\\";
 
             if (Directory.Exists(_AllCustomFolderCfgPath) == false)
             {

@@ -72,9 +72,11 @@ namespace SelteRex.DesktopClient.WPF
             {
                 c = (AllCustomFoldersInfo)xsSerialize.Deserialize(sw);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                // The file that does not read is kept as <file>.bak before a save writes over it.
+                File.Copy(file, file + ".bak", true);
+                System.Windows.Forms.MessageBox.Show(ex.Message + "\n" + file + ".bak");
             }
             sw.Close();
             return c;
@@ -120,7 +122,8 @@ namespace SelteRex.DesktopClient.WPF
                 }
                 if (isFind == false)
                 {
-                    this.AddNewCustomFolderInfo(item);
+                    // The folder keeps its own ID.
+                    this.CustomFolderInfoList.Add(item);
                 }
 
             }

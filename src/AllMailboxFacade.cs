@@ -246,9 +246,11 @@ namespace SelteRex.DesktopClient.WPF
                                 }
 
                             }
-                            catch (Exception error)
+                            catch (Exception)
                             {
-
+                                // The message stays where it is, and the caller learns that the
+                                // server kept it.
+                                throw;
                             }
 
                             // Deleting from Trash only removes the message on the server; it is

@@ -198,6 +198,8 @@ namespace SelteRex.DesktopClient.WPF
 			{
 				DirectoryInfo _info = new DirectoryInfo(_CustomFolderPath);
 				FileInfo[] _fileinfo_array = _info.GetFiles();
+				// A message found again keeps its read mark and its flag.
+				List<MailMessage> _oldmessages = new List<MailMessage>(_store.Messages);
 				_store.Messages.Clear();
 				foreach (FileInfo _fileinfo in _fileinfo_array)
 				{
@@ -237,10 +239,12 @@ namespace SelteRex.DesktopClient.WPF
 						_mailmsg.Path = "";
 
 						// 设置邮件属性
-						_mailmsg.Read = false;
+						MailMessage _oldmsg = _oldmessages.Find(_m => _m.Id == _mailmsg.Id);
+						_mailmsg.Read = _oldmsg != null && _oldmsg.Read;
+						_mailmsg.RedFlag = _oldmsg != null && _oldmsg.RedFlag;
 						_mailmsg.Mailbox = "Custom Folders";
 						_mailmsg.ParentFolder = _CustomFolderInfo._FolderName;
-						_mailmsg.AccountInfo = _msg.To[0].Email;
+						_mailmsg.AccountInfo = _msg.To.Count > 0 ? _msg.To[0].Email : "";
 						_mailmsg.Reply = "None";
 						if (_msg.Attachments.Count  > 0)
 							_mailmsg.HasAttachment = true;
@@ -316,7 +320,7 @@ namespace SelteRex.DesktopClient.WPF
 						_mailmsg.Read = false;
 						_mailmsg.Mailbox = "Custom Folders";
 						_mailmsg.ParentFolder = _CustomFolderInfo._FolderName;
-						_mailmsg.AccountInfo = _msg.To[0].Email;
+						_mailmsg.AccountInfo = _msg.To.Count > 0 ? _msg.To[0].Email : "";
 						_mailmsg.Reply = "None";
 						if (_msg.Attachments.Count > 0)
 							_mailmsg.HasAttachment = true;
@@ -352,10 +356,10 @@ namespace SelteRex.DesktopClient.WPF
 					{
 						try
 						{
-							_path = Path.Combine(_folder, _mailmsg.Id + ".eml");
+							_path = Path.Combine(_folder, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id) + ".eml");
 							if (File.Exists(_path))
 								File.Delete(_path);
-							_path = Path.Combine(_folder, _mailmsg.Id + ".mlb");
+							_path = Path.Combine(_folder, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id) + ".mlb");
 							if (File.Exists(_path))
 								File.Delete(_path);
 						}
@@ -364,7 +368,7 @@ namespace SelteRex.DesktopClient.WPF
 							;
 						}
 
-						string _attpath = System.IO.Path.Combine(_CustomFolderPath, _mailmsg.Id);
+						string _attpath = System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id));
 						if (System.IO.Directory.Exists(_attpath))
 						{
 							System.IO.DirectoryInfo _info = new System.IO.DirectoryInfo(_attpath);
@@ -410,26 +414,26 @@ namespace SelteRex.DesktopClient.WPF
 						_selectedfile = MainWindow._MailMessageFolder + "\\" + _mailmsg.AccountInfo + "\\";
 					else
 						_selectedfile = MainWindow._MailMessageFolder + "\\Custom Folders\\" + FolderName + "\\";
-					string _selectedoldfile = _selectedfile + _mailmsg.Id + ".eml";
+					string _selectedoldfile = _selectedfile + OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id) + ".eml";
 					if (move)
-						System.IO.File.Move(_selectedoldfile, System.IO.Path.Combine(_CustomFolderPath, _mailmsg.Id + ".eml"));
+						System.IO.File.Move(_selectedoldfile, System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id) + ".eml"));
 					else
-						System.IO.File.Copy(_selectedoldfile, System.IO.Path.Combine(_CustomFolderPath, _mailmsg.Id + ".eml"));
+						System.IO.File.Copy(_selectedoldfile, System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id) + ".eml"));
 
-					if (Directory.Exists(_selectedfile + _mailmsg.Id))
+					if (Directory.Exists(_selectedfile + OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id)))
 					{
-						System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_CustomFolderPath, _mailmsg.Id));
-						DirectoryInfo _info1 = new DirectoryInfo(_selectedfile + _mailmsg.Id);
+						System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id)));
+						DirectoryInfo _info1 = new DirectoryInfo(_selectedfile + OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id));
 						FileInfo[] _fileinfo1_array = _info1.GetFiles();
 						foreach (FileInfo _fileinfo1 in _fileinfo1_array)
 						{
 							if (move)
-								_fileinfo1.MoveTo(System.IO.Path.Combine(System.IO.Path.Combine(_CustomFolderPath, _mailmsg.Id), _fileinfo1.Name));
+								_fileinfo1.MoveTo(System.IO.Path.Combine(System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id)), _fileinfo1.Name));
 							else
-								_fileinfo1.CopyTo(System.IO.Path.Combine(System.IO.Path.Combine(_CustomFolderPath, _mailmsg.Id), _fileinfo1.Name));
+								_fileinfo1.CopyTo(System.IO.Path.Combine(System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id)), _fileinfo1.Name));
 						}
 						if (move)
-							System.IO.Directory.Delete(_selectedfile + _mailmsg.Id);
+							System.IO.Directory.Delete(_selectedfile + OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id));
 					}
 
 					if (!_store.Messages.Contains(_mailmsg))
@@ -451,7 +455,7 @@ namespace SelteRex.DesktopClient.WPF
 
 			string _exepath = _CustomFolderPath;
 
-			string _bodyfilenameonly = mailMessage.Id + ".mlb";
+			string _bodyfilenameonly = OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id) + ".mlb";
 			string _bodyfilename = Path.Combine(_exepath, _bodyfilenameonly);
 			if (!File.Exists(_bodyfilename))
 			{
@@ -463,7 +467,7 @@ namespace SelteRex.DesktopClient.WPF
 					{
 						foreach (MimePart _mp in _msg.EmbeddedObjects)
 						{
-							string _emfolder = _exepath + "\\" + _msg.MessageId;
+							string _emfolder = _exepath + "\\" + OneMailboxFacade.ToEmbeddedFileName(_msg.MessageId);
 							if (!Directory.Exists(_emfolder))
 								Directory.CreateDirectory(_emfolder);
 
@@ -491,6 +495,7 @@ namespace SelteRex.DesktopClient.WPF
 								_imagetojpgname = _path + "\\" + _imagetojpgname + ".jpg";
 								if (!File.Exists(_imagetojpgname))
 									_pic.Save(_imagetojpgname, System.Drawing.Imaging.ImageFormat.Jpeg);
+								_pic.Dispose();
 							}
 
 							// The width of image in HTML body.
@@ -534,7 +539,7 @@ namespace SelteRex.DesktopClient.WPF
 						List<string> _fullfilenames = new List<string>();
 						foreach (MimePart _mp in _attcollection)
 						{
-							string _attfolder = _exepath + "\\" + _msg.MessageId;
+							string _attfolder = _exepath + "\\" + OneMailboxFacade.ToEmbeddedFileName(_msg.MessageId);
 							if (!Directory.Exists(_attfolder))
 								Directory.CreateDirectory(_attfolder);
 							string _attfullfilename = _attfolder + "\\";
@@ -582,6 +587,7 @@ namespace SelteRex.DesktopClient.WPF
 								_imagetojpgname = Path.GetFileNameWithoutExtension(_attfullfilename);
 								_imagetojpgname = _path + "\\" + _imagetojpgname + ".jpg";
 								_pic.Save(_imagetojpgname, System.Drawing.Imaging.ImageFormat.Jpeg);
+								_pic.Dispose();
 							}
 
 							// The width of image in HTML body.
@@ -665,7 +671,7 @@ namespace SelteRex.DesktopClient.WPF
 		{
 			ActiveUp.Net.Mail.Message _msg = null;
 			string _folder = _CustomFolderPath + "\\";
-			string _messagepath = _folder + mailMessage.Id + ".eml";
+			string _messagepath = _folder + OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id) + ".eml";
 			if (File.Exists(_messagepath))
 			{
 				_msg = ActiveUp.Net.Mail.Parser.ParseMessage(File.ReadAllText(_messagepath));
@@ -692,6 +698,7 @@ namespace SelteRex.DesktopClient.WPF
 				return -1;
 			}
 			int _width = img.Width;
+			img.Dispose();
 			return _width;
 		}
 

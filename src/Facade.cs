@@ -207,22 +207,17 @@ namespace SelteRex.DesktopClient.WPF
         /// <summary>
         /// Deletes the messages on the server: POP3 messages by their unique id. IMAP messages
         /// stay on the server, as everywhere else in the program. A null account means each
-        /// message's own account. The caller updates the local stores.
+        /// message's own account. The caller updates the local stores; a failure ends the run
+        /// with its exception.
         /// </summary>
         public void DeleteMessage(List<MailMessage> mailMessages, string folderText, AccountSettings.AccountInfo accountInfo)
         {
             foreach (MailMessage mailMessage in mailMessages)
             {
                 OneMailboxFacade oneFacade = accountInfo != null ? GetOneMailbxoFacade(accountInfo) : GetOneMailbxoFacade(mailMessage.AccountInfo);
-                try
+                if (oneFacade != null && oneFacade._AccountInfo.MailAccountType == AccountType.POP3)
                 {
-                    if (oneFacade != null && oneFacade._AccountInfo.MailAccountType == AccountType.POP3)
-                    {
-                        oneFacade._pop3Controller.DeleteMessage(mailMessage.Id);
-                    }
-                }
-                catch (Exception)
-                {
+                    oneFacade._pop3Controller.DeleteMessage(mailMessage.Id);
                 }
             }
         }
@@ -239,7 +234,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             AttFileNames.Clear();
             EmbeddedNames.Clear();
-            string partFolder = Path.Combine(folderPath ?? Path.GetTempPath(), message.MessageId);
+            string partFolder = Path.Combine(folderPath ?? Path.GetTempPath(), OneMailboxFacade.ToEmbeddedFileName(message.MessageId));
             int maxWidth = fitWidth ? width - 50 : int.MaxValue;
 
             string bodyHtml = message.BodyHtml.Text;

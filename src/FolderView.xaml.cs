@@ -536,7 +536,7 @@ namespace SelteRex.DesktopClient.WPF
                 }
 
                 // If the configuration directory is missing, the folders stay cleared and the
-                // progress window's finished flag is never set.
+                // progress window is told at once that the refresh has finished.
                 if (Directory.Exists(allcustomfolderpath))
                 {
 
@@ -600,6 +600,10 @@ namespace SelteRex.DesktopClient.WPF
                     thread.Start();
 
                 }
+                else
+                {
+                    frm._FinishedFlag = true;
+                }
 
         }
 
@@ -635,14 +639,14 @@ namespace SelteRex.DesktopClient.WPF
                         if (System.IO.File.Exists(fileName))
                         {
 
-                            // A parse error here is outside the try, so it ends the import of all
-                            // the remaining files.
-                            ActiveUp.Net.Mail.Message amsg = ActiveUp.Net.Mail.Parser.ParseMessage(File.ReadAllText(fileName));
-                            // The stored file name is the Message-ID plus ".eml", so importing the
-                            // same message twice replaces the earlier file.
-                            string id = amsg.MessageId + ".eml";
                             try
                             {
+                                // A file that does not parse is reported below, and the import goes
+                                // on with the next file.
+                                ActiveUp.Net.Mail.Message amsg = ActiveUp.Net.Mail.Parser.ParseMessage(File.ReadAllText(fileName));
+                                // The stored file name is the Message-ID plus ".eml", so importing the
+                                // same message twice replaces the earlier file.
+                                string id = OneMailboxFacade.ToEmbeddedFileName(amsg.MessageId) + ".eml";
                                 // Message-IDs come from the file, so the target is confirmed to
                                 // lie inside the folder before anything is written.
                                 string target = GetPathInFolder(cfp, id);
@@ -702,9 +706,8 @@ namespace SelteRex.DesktopClient.WPF
                                 mm.Mailbox = "Custom Folders";
 
                                 mm.ParentFolder = cf0._CustomFolderInfo._FolderName;
-                                // Throws when the message has no To address, and the catch below
-                                // then reports that file as a failed import.
-                                mm.AccountInfo = amsg.To[0].Email;
+                                // A message with no To address names no account.
+                                mm.AccountInfo = amsg.To.Count > 0 ? amsg.To[0].Email : "";
                                 mm.Reply = "None";
                                 if (amsg.Attachments.Count > 0) mm.HasAttachment = true;
                                 cf0._store.Messages.Add(mm);
@@ -939,7 +942,7 @@ namespace SelteRex.DesktopClient.WPF
 
         /// <summary>
         /// Maps the selected header text to a mailbox name by substring, in the order shown; "已读"
-        /// is tested before "未读", so the first match wins. With no selection the last check throws.
+        /// is tested before "未读", so the first match wins. With no selection it is "收件箱".
         /// </summary>
         public string GetSelectedMailbox()
         {
@@ -959,8 +962,8 @@ namespace SelteRex.DesktopClient.WPF
             else
                                 if (folderTreeView.SelectedItem != null && ((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader.Text.Contains("草稿")) strMailbox = "草稿";
 
-            if (((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader._TreeNodeType == TREE_NODE_TYPE.MailBox
-                  || ((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader._TreeNodeType == TREE_NODE_TYPE.MailAccount)
+            if (folderTreeView.SelectedItem != null && (((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader._TreeNodeType == TREE_NODE_TYPE.MailBox
+                  || ((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader._TreeNodeType == TREE_NODE_TYPE.MailAccount))
             {
                 Facade._CurrentAccountInfo = (AccountSettings.AccountInfo)((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader.Tag;
             }
@@ -969,21 +972,20 @@ namespace SelteRex.DesktopClient.WPF
         }
 
         /// <summary>
-        /// Same mapping but to server folder names; the default is INBOX. Because &amp;&amp; binds
-        /// tighter than ||, a null selection still reaches the Contains call and throws.
+        /// Same mapping but to server folder names; the default, also with no selection, is INBOX.
         /// </summary>
         public string GetSelectedMailboxConstants()
         {
             string strMailbox = "INBOX";
-            if (folderTreeView.SelectedItem != null && ((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader.Text.Contains("@") || ((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader.Text.Contains("收件箱"))
+            if (folderTreeView.SelectedItem != null && (((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader.Text.Contains("@") || ((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader.Text.Contains("收件箱")))
             {
                 strMailbox = "INBOX";
             }
-            else if (((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader.Text.Contains("已读"))
+            else if (folderTreeView.SelectedItem != null && ((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader.Text.Contains("已读"))
             {
                 strMailbox = "Read";
             }
-            else if (((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader.Text.Contains("未读"))
+            else if (folderTreeView.SelectedItem != null && ((TreeNodeExt)folderTreeView.SelectedItem)._TreeNodeHeader.Text.Contains("未读"))
             {
                 strMailbox = "Unread";
             }

@@ -92,7 +92,7 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         continue;
                     }
-                    string file = Path.Combine(_OneFacade._AccountPath, id + ".eml");
+                    string file = Path.Combine(_OneFacade._AccountPath, OneMailboxFacade.ToEmbeddedFileName(id) + ".eml");
                     if (!File.Exists(file))
                     {
                         File.WriteAllBytes(file, _imap4Client.GetMessageData(i));
@@ -125,7 +125,7 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         public Message GetMessage(string mailboxName, MailMessage mailMessage)
         {
-            string file = Path.Combine(_OneFacade._AccountPath, mailMessage.Id + ".eml");
+            string file = Path.Combine(_OneFacade._AccountPath, OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id) + ".eml");
             if (!File.Exists(file))
             {
                 _imap4Client.SelectMailbox(MailboxName(mailboxName));

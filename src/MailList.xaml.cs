@@ -49,6 +49,7 @@ namespace SelteRex.DesktopClient.WPF
         public MailMessage delMailMessage;
         List<MailMessage> delMessageList = new List<MailMessage>();
         List<MailMessage> delrows;
+        IList<MailMessage> delItemsSource;
         int delMessageIndex;
 
         public MailList()
@@ -1206,13 +1207,13 @@ namespace SelteRex.DesktopClient.WPF
                     if (Directory.Exists(folderPath))
                     {
                         path =
-                             Path.Combine(folderPath, mail.Id + ".eml");
+                             Path.Combine(folderPath, OneMailboxFacade.ToEmbeddedFileName(mail.Id) + ".eml");
                     }
                 }
                 else
                 {
                     path = MainWindow._MailMessageFolder + "\\" + mail.AccountInfo +
-                       "\\" + mail.Id + ".eml";
+                       "\\" + OneMailboxFacade.ToEmbeddedFileName(mail.Id) + ".eml";
                 }
 
 
@@ -1441,6 +1442,7 @@ namespace SelteRex.DesktopClient.WPF
             // Walks backwards so each message is read before it leaves ItemsSource.
             // delMessageList skips duplicates, so a message is queued once even if it appears
             // twice.
+            delItemsSource = mailListView.ItemsSource as IList<MailMessage>;
             for (var i = delrows.Count - 1; i >= 0; i--)
             {
                 delMailMessage = delrows[i];
@@ -1525,14 +1527,14 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         // A message is stored as Id.eml, Id.mlb and a sub-folder named after the
                         // Id. Each delete failure is ignored so the rest still get removed.
-                        path = Path.Combine(folderPath, mailMessage.Id + ".eml");
+                        path = Path.Combine(folderPath, OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id) + ".eml");
 
                         if (File.Exists(path))
                         {
                             File.Delete(path);
                         }
 
-                        path = Path.Combine(folderPath, mailMessage.Id + ".mlb");
+                        path = Path.Combine(folderPath, OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id) + ".mlb");
 
                         if (File.Exists(path))
                         {
@@ -1545,7 +1547,7 @@ namespace SelteRex.DesktopClient.WPF
 
                     }
 
-                    string subFolder = Path.Combine(onefacade._AccountPath, mailMessage.Id);
+                    string subFolder = Path.Combine(onefacade._AccountPath, OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id));
 
                     if (Directory.Exists(subFolder))
                     {
@@ -1587,13 +1589,13 @@ namespace SelteRex.DesktopClient.WPF
 
             try
             {
-                path = Path.Combine(folderPath, mailMessage.Id + ".eml");
+                path = Path.Combine(folderPath, OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id) + ".eml");
                 if (File.Exists(path))
                 {
                     File.Delete(path);
                 }
 
-                path = Path.Combine(folderPath, mailMessage.Id + ".mlb");
+                path = Path.Combine(folderPath, OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id) + ".mlb");
 
                 if (File.Exists(path))
                 {
@@ -1608,7 +1610,7 @@ namespace SelteRex.DesktopClient.WPF
 
 
 
-            string subFolder = Path.Combine(onefacade._AccountPath, mailMessage.Id);
+            string subFolder = Path.Combine(onefacade._AccountPath, OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id));
 
             if (Directory.Exists(subFolder))
             {
@@ -1641,6 +1643,25 @@ namespace SelteRex.DesktopClient.WPF
 
         private void Bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                // The server kept the messages: they go back into the list they left, and no
+                // store is changed or saved.
+                foreach (MailMessage mailMessage in delMessageList)
+                {
+                    delItemsSource.Add(mailMessage);
+                }
+                delOneFacade = null;
+                delAccount = null;
+                MainWindow._MainWindow.OperationShowFinished();
+                IsDeleteingMessages = false;
+                MainWindow._DestroySelectedMessage = false;
+                Facade._isSelteRexMailDeleteMessage = false;
+                MessageBox.Show("删除邮件失败：" + e.Error.Message, "SelteRex Desktop Client", MessageBoxButton.OK,
+                    MessageBoxImage.Error);
+                return;
+            }
+
             bool isTrash = false;
 
             MessageStore store = null;
@@ -2013,7 +2034,19 @@ namespace SelteRex.DesktopClient.WPF
             mailListView.Items.Clear();
 
             // Order: delete on the server, then delete local files, then empty the store and save.
-            facade.DeleteMessage(messageList, path, Facade._CurrentAccountInfo);
+            // When the server keeps the mail, it stays here too.
+            try
+            {
+                facade.DeleteMessage(messageList, path, Facade._CurrentAccountInfo);
+            }
+            catch (Exception error)
+            {
+                mailListView.ItemsSource = messageList;
+                MessageBox.Show("清除邮箱失败：" + error.Message, "SelteRex Desktop Client",
+                   MessageBoxButton.OK, MessageBoxImage.Error);
+                MainWindow._MainWindow.OperationShowFinished();
+                return;
+            }
 
             DestroySelectedMessages(messageList);
 

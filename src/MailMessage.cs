@@ -221,7 +221,8 @@ namespace SelteRex.DesktopClient.WPF
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal messages, those of one Id, give one hash code.
+            return this.Id == null ? 0 : this.Id.GetHashCode();
         }
         public void FillMessage(ActiveUp.Net.Mail.Header header)
         {
@@ -283,7 +284,7 @@ namespace SelteRex.DesktopClient.WPF
             {
                 Directory.CreateDirectory(folder);
             }
-            string fileName = this.Id + ".mlb";
+            string fileName = OneMailboxFacade.ToEmbeddedFileName(this.Id) + ".mlb";
             string filePath = System.IO.Path.Combine(folder, fileName);
             if (!File.Exists(filePath))
             {

@@ -2810,12 +2810,12 @@ namespace SelteRex.DesktopClient.WPF
                             }
                             if (System.IO.Directory.Exists(origfolderpath))
                             {
-                                origMessageFileName = System.IO.Path.Combine(origfolderpath, selectedMessage.Id + ".eml");
+                                origMessageFileName = System.IO.Path.Combine(origfolderpath, OneMailboxFacade.ToEmbeddedFileName(selectedMessage.Id) + ".eml");
                             }
                         }
                         else
                         {
-                            origMessageFileName = _MailMessageFolder + @"\" + selectedMessage.AccountInfo + @"\" + selectedMessage.Id + ".eml";
+                            origMessageFileName = _MailMessageFolder + @"\" + selectedMessage.AccountInfo + @"\" + OneMailboxFacade.ToEmbeddedFileName(selectedMessage.Id) + ".eml";
                         }
                         if (System.IO.File.Exists(origMessageFileName))
                         {

@@ -369,51 +369,60 @@ namespace SelteRex.DesktopClient.WPF
             if (!_isSaveingMailMessage) // This is Important, can not del this. 
             {
                 _isSaveingMailMessage = true;
-
-                string myMailBoxPath = MainWindow._MailMessageFolder + "\\" + _AccountInfo.EmailAddress;
-
-                if (!Directory.Exists(myMailBoxPath))
+                // A failed save lets go of the file and of the flag, so that later saves run.
+                StreamWriter sw = null;
+                try
                 {
-                    Directory.CreateDirectory(myMailBoxPath);
-                }
+                    string myMailBoxPath = MainWindow._MailMessageFolder + "\\" + _AccountInfo.EmailAddress;
 
-                string sSaveXmlFile = "";
+                    if (!Directory.Exists(myMailBoxPath))
+                    {
+                        Directory.CreateDirectory(myMailBoxPath);
+                    }
 
-                if (mailbox == "Junk")
-                {
-                    sSaveXmlFile = Path.Combine(myMailBoxPath, "Junk E-mail.xml");
-                }
-                else if (mailbox == "Trash")
-                {
-                    sSaveXmlFile = Path.Combine(myMailBoxPath, "Deleted Items.xml");
-                }
-                else if (mailbox == "Sent")
-                {
-                    sSaveXmlFile = Path.Combine(myMailBoxPath, "Sent Items.xml");
-                }
-                else if (mailbox == "INBOX")
-                {
-                    sSaveXmlFile = Path.Combine(myMailBoxPath, "Inbox.xml");
-                }
-                else if (mailbox == "Drafts")
-                {
-                    sSaveXmlFile = Path.Combine(myMailBoxPath, "Drafts.xml");
-                }
-                else if (mailbox == "Custom Folders")
-                {
-                    sSaveXmlFile = Path.Combine(myMailBoxPath, "Custom Folders.xml");
-                }
+                    string sSaveXmlFile = "";
 
-                StreamWriter sw = new StreamWriter(sSaveXmlFile);
-                XmlSerializer xs = new XmlSerializer(typeof(BindingList<MailMessage>));
+                    if (mailbox == "Junk")
+                    {
+                        sSaveXmlFile = Path.Combine(myMailBoxPath, "Junk E-mail.xml");
+                    }
+                    else if (mailbox == "Trash")
+                    {
+                        sSaveXmlFile = Path.Combine(myMailBoxPath, "Deleted Items.xml");
+                    }
+                    else if (mailbox == "Sent")
+                    {
+                        sSaveXmlFile = Path.Combine(myMailBoxPath, "Sent Items.xml");
+                    }
+                    else if (mailbox == "INBOX")
+                    {
+                        sSaveXmlFile = Path.Combine(myMailBoxPath, "Inbox.xml");
+                    }
+                    else if (mailbox == "Drafts")
+                    {
+                        sSaveXmlFile = Path.Combine(myMailBoxPath, "Drafts.xml");
+                    }
+                    else if (mailbox == "Custom Folders")
+                    {
+                        sSaveXmlFile = Path.Combine(myMailBoxPath, "Custom Folders.xml");
+                    }
 
-                XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
-                ns.Add(string.Empty, string.Empty);
+                    sw = new StreamWriter(sSaveXmlFile);
+                    XmlSerializer xs = new XmlSerializer(typeof(BindingList<MailMessage>));
 
-                xs.Serialize(sw, mailMessages, ns);
-                sw.Close();
+                    XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
+                    ns.Add(string.Empty, string.Empty);
 
-                _isSaveingMailMessage = false;
+                    xs.Serialize(sw, mailMessages, ns);
+                }
+                finally
+                {
+                    if (sw != null)
+                    {
+                        sw.Close();
+                    }
+                    _isSaveingMailMessage = false;
+                }
             }
         }
 
@@ -814,7 +823,7 @@ namespace SelteRex.DesktopClient.WPF
 
                     foreach (MimePart embed in message.EmbeddedObjects)
                     {
-                        string strFilePath = MainWindow._MailMessageFolder + "\\" + accountInfo.EmailAddress + "\\" + message.MessageId;
+                        string strFilePath = MainWindow._MailMessageFolder + "\\" + accountInfo.EmailAddress + "\\" + ToEmbeddedFileName(message.MessageId);
 
                         if (!Directory.Exists(strFilePath))
                         {
@@ -858,7 +867,7 @@ namespace SelteRex.DesktopClient.WPF
                     List<string> attFileNames = new List<string>();
                     foreach (MimePart att in attList)
                     {
-                        string strFilePath = MainWindow._MailMessageFolder + "\\" + accountInfo.EmailAddress + "\\" + message.MessageId;
+                        string strFilePath = MainWindow._MailMessageFolder + "\\" + accountInfo.EmailAddress + "\\" + ToEmbeddedFileName(message.MessageId);
 
                         if (!Directory.Exists(strFilePath))
                         {
@@ -927,7 +936,7 @@ namespace SelteRex.DesktopClient.WPF
 
                 int numberOfMessages = GetMessageCount(mailbox);
 
-                for (int i = 1; i < numberOfMessages; i += numberForRetrieve)
+                for (int i = 1; i <= numberOfMessages; i += numberForRetrieve)
                 {
                     if (_currentaccount.MailAccountType == AccountType.POP3)
                     {
@@ -977,7 +986,7 @@ namespace SelteRex.DesktopClient.WPF
                 Directory.CreateDirectory(mailBoxFolder);
             }
 
-            string fileName = mailMessage.Id + ".mlb";
+            string fileName = ToEmbeddedFileName(mailMessage.Id) + ".mlb";
             string filePath = Path.Combine(mailBoxFolder, fileName);
 
             if (!File.Exists(filePath))
@@ -1019,7 +1028,7 @@ namespace SelteRex.DesktopClient.WPF
                 Directory.CreateDirectory(mailBoxFolder);
             }
 
-            string fileName = mailMessage.Id + ".mlb";
+            string fileName = ToEmbeddedFileName(mailMessage.Id) + ".mlb";
             string filePath = Path.Combine(mailBoxFolder, fileName);
 
             if (message == null)
@@ -1040,7 +1049,7 @@ namespace SelteRex.DesktopClient.WPF
                 {
                     foreach (MimePart embed in message.EmbeddedObjects)
                     {
-                        string strFilePath = MainWindow._MailMessageFolder + "\\" + accountInfo.EmailAddress + "\\" + message.MessageId;
+                        string strFilePath = MainWindow._MailMessageFolder + "\\" + accountInfo.EmailAddress + "\\" + ToEmbeddedFileName(message.MessageId);
                         if (!Directory.Exists(strFilePath))
                         {
                             Directory.CreateDirectory(strFilePath);
@@ -1083,6 +1092,7 @@ namespace SelteRex.DesktopClient.WPF
                             newFile = tempFilePath + "\\" + newFile + ".jpg";
                             if (!File.Exists(newFile))
                                 bmp.Save(newFile, ImageFormat.Jpeg);
+                            bmp.Dispose();
                         }
 
                         int tempRightSpineWidth = RightSpine.my_Width - 50;
@@ -1130,7 +1140,7 @@ namespace SelteRex.DesktopClient.WPF
 
                     foreach (MimePart att in attachmentList)
                     {
-                        string strFilePath = MainWindow._MailMessageFolder + "\\" + accountInfo.EmailAddress + "\\" + message.MessageId;
+                        string strFilePath = MainWindow._MailMessageFolder + "\\" + accountInfo.EmailAddress + "\\" + ToEmbeddedFileName(message.MessageId);
 
                         if (!Directory.Exists(strFilePath))
                         {
@@ -1188,6 +1198,7 @@ namespace SelteRex.DesktopClient.WPF
                             newFile = Path.GetFileNameWithoutExtension(_fileName);
                             newFile = tempFilePath + "\\" + newFile + ".jpg";
                             bmp.Save(newFile, ImageFormat.Jpeg);
+                            bmp.Dispose();
                         }
 
                         int tempRightSpineWidth = RightSpine.my_Width - 50;
@@ -1283,11 +1294,11 @@ namespace SelteRex.DesktopClient.WPF
                     string strFilePath = "";
                     if (FolderPath != null)
                     {
-                        strFilePath = Path.Combine(FolderPath, message.MessageId);
+                        strFilePath = Path.Combine(FolderPath, ToEmbeddedFileName(message.MessageId));
                     }
                     else
                     {
-                        strFilePath = MainWindow._MailMessageFolder + "\\" + _accountInfo + "\\" + message.MessageId;
+                        strFilePath = MainWindow._MailMessageFolder + "\\" + _accountInfo + "\\" + ToEmbeddedFileName(message.MessageId);
                     }
 
                     if (!Directory.Exists(strFilePath))
@@ -1459,9 +1470,9 @@ namespace SelteRex.DesktopClient.WPF
                     SaveMailMessages("Sent", _storeSent.Messages);                    
 
                     string msgDir = MainWindow._MailMessageFolder + "\\" + _currentaccount.EmailAddress + "\\";
-                    if (!File.Exists(msgDir + newmessage.Id + ".eml"))
+                    if (!File.Exists(msgDir + ToEmbeddedFileName(newmessage.Id) + ".eml"))
                     {
-                        _sentsuccessmessage.StoreToFile(msgDir + newmessage.Id + ".eml");
+                        _sentsuccessmessage.StoreToFile(msgDir + ToEmbeddedFileName(newmessage.Id) + ".eml");
                     }
 
                     #region save the replyed or forwarded message
@@ -1573,7 +1584,7 @@ namespace SelteRex.DesktopClient.WPF
                         int value = r.Next(int.MinValue, int.MaxValue);
                         string number = string.Format("{0:D10}", value);
                         newmessage.Id = "SelteRexDesktopClientWPF_Error_Email_" + number;
-                        path = MainWindow._MailMessageFolder + "\\" + _currentaccount.EmailAddress + "\\" + newmessage.Id + ".eml";
+                        path = MainWindow._MailMessageFolder + "\\" + _currentaccount.EmailAddress + "\\" + ToEmbeddedFileName(newmessage.Id) + ".eml";
                     } while (File.Exists(path));
 
                     newmessage.AccountInfo = _currentaccount.EmailAddress;
@@ -1604,9 +1615,9 @@ namespace SelteRex.DesktopClient.WPF
                 result = true;
                 #region Store the draft to folder
                 string msgDir = MainWindow._MailMessageFolder + "\\" + _currentaccount.EmailAddress + "\\";
-                if (!File.Exists(msgDir + mailMessage.Id + ".eml"))
+                if (!File.Exists(msgDir + ToEmbeddedFileName(mailMessage.Id) + ".eml"))
                 {
-                    message.StoreToFile(msgDir + mailMessage.Id + ".eml");
+                    message.StoreToFile(msgDir + ToEmbeddedFileName(mailMessage.Id) + ".eml");
                 }
                 #endregion
                 MessageStore _draftsmessageStore = new MessageStore();
@@ -1773,7 +1784,7 @@ namespace SelteRex.DesktopClient.WPF
             Message message = null;
 
             string strServerName = MainWindow._MailMessageFolder;
-            string file = strServerName + "\\" + mailMessage.AccountInfo + "\\" + mailMessage.Id + ".eml";
+            string file = strServerName + "\\" + mailMessage.AccountInfo + "\\" + ToEmbeddedFileName(mailMessage.Id) + ".eml";
 
             if (Facade._CurrentAccountInfo != null
                 && Facade._CurrentAccountInfo.MailAccountType == AccountType.IMAP
@@ -1903,7 +1914,13 @@ namespace SelteRex.DesktopClient.WPF
             }
         }
 
-        private static string ToEmbeddedFileName(string name)
+        /// <summary>
+        /// The name as a file name: each character that a file name cannot hold becomes "_", and
+        /// a name of dots alone becomes "_". A message's Id goes through it wherever it names the
+        /// message's .eml or .mlb file or the folder of its parts, so that these stay in their
+        /// folder.
+        /// </summary>
+        public static string ToEmbeddedFileName(string name)
         {
             foreach (char c in Path.GetInvalidFileNameChars())
             {

@@ -85,7 +85,7 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         continue;
                     }
-                    string file = Path.Combine(_OneFacade._AccountPath, uid + ".eml");
+                    string file = Path.Combine(_OneFacade._AccountPath, OneMailboxFacade.ToEmbeddedFileName(uid) + ".eml");
                     if (!File.Exists(file))
                     {
                         File.WriteAllBytes(file, _pop3Client.GetMessageData(i));
@@ -114,7 +114,7 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         public Message GetMessage(MailMessage mailMessage)
         {
-            string file = Path.Combine(_OneFacade._AccountPath, mailMessage.Id + ".eml");
+            string file = Path.Combine(_OneFacade._AccountPath, OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id) + ".eml");
             if (!File.Exists(file))
             {
                 int index = _pop3Client.IndexOfUid(mailMessage.Id);

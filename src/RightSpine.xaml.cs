@@ -411,7 +411,7 @@ namespace SelteRex.DesktopClient.WPF
             if (FolderName == null)
             {
                 tmpFileFullName = MainWindow._MailMessageFolder + @"\"
-                    + mailMessage.AccountInfo + @"\" + mailMessage.Id + ".eml";
+                    + mailMessage.AccountInfo + @"\" + OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id) + ".eml";
 
                 OneMailboxFacade curOneMailboxFacade;
                 if (_AccountInfo != null)
@@ -504,7 +504,7 @@ namespace SelteRex.DesktopClient.WPF
                         return null;
 
                     tmpFileFullName = System.IO.Path.Combine(Facade._CurrentCustomFolder._CustomFolderPath,
-                        mailMessage.Id + ".eml");
+                        OneMailboxFacade.ToEmbeddedFileName(mailMessage.Id) + ".eml");
                     if (System.IO.File.Exists(tmpFileFullName))
                     {
                         FileStream msgFileStream = new FileStream(tmpFileFullName,
@@ -1593,7 +1593,7 @@ namespace SelteRex.DesktopClient.WPF
                     foreach (ActiveUp.Net.Mail.MimePart mp in MSG.EmbeddedObjects)
                     {
                         String tmpFolderPath = MainWindow._MailMessageFolder + @"\"
-                            + tmpMailMessage.AccountInfo + @"\" + MSG.MessageId;
+                            + tmpMailMessage.AccountInfo + @"\" + OneMailboxFacade.ToEmbeddedFileName(MSG.MessageId);
                         if (!System.IO.Directory.Exists(tmpFolderPath))
                         {
                             System.IO.Directory.CreateDirectory(tmpFolderPath);
@@ -1622,7 +1622,7 @@ namespace SelteRex.DesktopClient.WPF
                     foreach (ActiveUp.Net.Mail.MimePart mp in attList)
                     {
                         String tmpFolderPath = MainWindow._MailMessageFolder + @"\"
-                            + _currentMailAccount.EmailAddress + @"\" + MSG.MessageId;
+                            + _currentMailAccount.EmailAddress + @"\" + OneMailboxFacade.ToEmbeddedFileName(MSG.MessageId);
                         if (!System.IO.Directory.Exists(tmpFolderPath))
                         {
                             System.IO.Directory.CreateDirectory(tmpFolderPath);
@@ -1862,7 +1862,8 @@ namespace SelteRex.DesktopClient.WPF
                 return -1;
             }
             System.Drawing.Size size = new System.Drawing.Size(img.Width, img.Height);
-            return img.Width;
+            img.Dispose();
+            return size.Width;
         }
 
         public static bool IsPicture(String filePath)

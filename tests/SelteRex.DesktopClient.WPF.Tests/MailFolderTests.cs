@@ -53,17 +53,28 @@ namespace SelteRex.DesktopClient.WPF.Tests
             message.Attachments._Add(attachment, false);
             message.BodyText.Text = "body";
             message.StoreToFile(Path.Combine(path, "imported.eml"));
+            Message noTo = new Message() { Subject = "no To" };
+            noTo.StoreToFile(Path.Combine(path, "bcc.eml"));
 
             CustomFolder folder = Folder(path);
             folder.RefreshFolder();
 
-            MailMessage mail = Assert.Single(folder._store.Messages);
-            Assert.Equal(message.MessageId, mail.Id);
+            Assert.Equal(2, folder._store.Messages.Count);
+            MailMessage mail = folder._store.Messages.Single(m => m.Id == message.MessageId);
             Assert.Equal("导入的邮件", mail.Subject);
             Assert.Equal("tester@example.test", mail.AccountInfo);
             Assert.Equal("Saved", mail.ParentFolder);
             Assert.True(mail.HasAttachment);
+            Assert.False(mail.Read);
+            Assert.Equal("", folder._store.Messages.Single(m => m.Id == noTo.MessageId).AccountInfo);
             Assert.True(File.Exists(Path.Combine(path, "Custom Folder.xml")));
+
+            // Refreshed again, a message keeps its read mark and its flag.
+            mail.Read = true;
+            mail.RedFlag = true;
+            folder.RefreshFolder();
+            mail = folder._store.Messages.Single(m => m.Id == message.MessageId);
+            Assert.True(mail.Read && mail.RedFlag);
         }
 
         [Fact]
@@ -76,7 +87,8 @@ namespace SelteRex.DesktopClient.WPF.Tests
             File.WriteAllText(attachment, "attachment text");
             string sameName = Path.Combine(TempFolder.Create(), "说明.txt");
             File.WriteAllText(sameName, "second text");
-            Message built = new Message();
+            // A Message-ID may hold a '/', which a file name cannot.
+            Message built = new Message() { MessageId = "part/1@example.test" };
             string cid = built.EmbeddedObjects._Add(picture, true).Trim("<> ".ToCharArray());
             built.Attachments._Add(attachment, true);
             built.Attachments._Add(sameName, true);
@@ -87,7 +99,7 @@ namespace SelteRex.DesktopClient.WPF.Tests
 
             string html = Facade.CreateBodyHtmlFromMessage(message, folder, 800, true);
 
-            string partFolder = Path.Combine(folder, message.MessageId);
+            string partFolder = Path.Combine(folder, "part_1@example.test");
             Assert.Equal(new[] { Path.Combine(partFolder, "pic.gif") }, Facade.EmbeddedNames);
             Assert.Equal(new[] { Path.Combine(partFolder, "说明.txt"), Path.Combine(partFolder, "说明(2).txt") }, Facade.AttFileNames);
             Assert.Equal(Gif, File.ReadAllBytes(Path.Combine(partFolder, "pic.gif")));

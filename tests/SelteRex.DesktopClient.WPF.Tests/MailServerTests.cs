@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -178,6 +179,21 @@ namespace SelteRex.DesktopClient.WPF.Tests
             smtp.SendMessage(account, "other@example.test", "", "subject", "body", new string[0], new string[0], out success);
             Assert.False(success);
             Assert.Contains("535", smtp._SentMailMessageError);
+
+            // A POP3 delete that the server refuses ends with its error, so the list keeps the mail.
+            AccountSettings.AccountInfo pop3 = Account(AccountType.POP3, "wrong");
+            OneMailboxFacade pop3Facade = AccountFacade(pop3);
+            pop3Facade._pop3Controller = new Pop3Controller(pop3) { _OneFacade = pop3Facade };
+            Facade._DicOneMailboxFacade[pop3.EmailAddress] = pop3Facade;
+            try
+            {
+                Facade deleter = (Facade)RuntimeHelpers.GetUninitializedObject(typeof(Facade));
+                Assert.ThrowsAny<Exception>(() => deleter.DeleteMessage(new List<MailMessage>() { new MailMessage() { Id = "uid" } }, "收件箱", pop3));
+            }
+            finally
+            {
+                Facade._DicOneMailboxFacade.Remove(pop3.EmailAddress);
+            }
         }
     }
 }
