@@ -99,7 +99,8 @@ namespace SelteRex.DesktopClient.WPF
             chkOutgoingNeedsSSL.IsChecked = _accInfo.OutgoingIsSSL;
             chkOutgoingNeedsAuth.IsChecked = _accInfo.OutgoingServerNeedsAuthentication;
             // ddlAuthenticationType is filled only in the Load handler, so when the account is set
-            // before the window loads this index is applied while the list is still empty.
+            // before the window loads this index is applied while the list is still empty; Load
+            // applies it again once the list is filled.
             ddlAuthenticationType.SelectedIndex = ((int)_accInfo.EncType);
 
             chkInPort.IsChecked = _accInfo.InPortEnabled;
@@ -160,6 +161,7 @@ namespace SelteRex.DesktopClient.WPF
             // index equals the enum's value only while its members have default numbering.
             foreach (string eType in Enum.GetNames(typeof(EncryptionType)))
                 ddlAuthenticationType.Items.Add(eType);
+            ddlAuthenticationType.SelectedIndex = ((int)_accInfo.EncType);
             //修改邮箱设置时邮箱地址不可修改
             if (_propertiesChange == true)
             {
@@ -177,10 +179,13 @@ namespace SelteRex.DesktopClient.WPF
                 // shown next, and ValidateFields above always checks the screen being left.
                 m_CurrStep++;
 
-                // Close does not return early; it raises Closing, which can cancel the close,
-                // after which the clamp below keeps the step at Screen3.
+                // Close raises Closing, which on the last screen lets the window close; the
+                // closed window runs no screen again.
                 if (m_CurrStep == Step.Finish)
+                {
                     Close();
+                    return;
+                }
 
                 if (m_CurrStep < Step.Screen3)
                     btnNext.Content = "下一步 >";
@@ -411,8 +416,13 @@ namespace SelteRex.DesktopClient.WPF
 
             }
             // Only a new account is added to Facade._DicOneMailboxFacade, keyed by email address;
-            // Dictionary.Add throws if that address is already present, which is why the address
-            // box is read-only when editing.
+            // an address that already has an account is refused here, and the address box is
+            // read-only when editing.
+            if (isSuccess == true && _propertiesChange == false && Facade._DicOneMailboxFacade.ContainsKey(_accInfo.EmailAddress))
+            {
+                isSuccess = false;
+                retMsg = "邮箱账户已经存在！";
+            }
             if (isSuccess == true && _propertiesChange == false)
             {
 
@@ -481,6 +491,7 @@ namespace SelteRex.DesktopClient.WPF
             labelStatus.Content = retMsg;
 
             progressBar.Visibility = Visibility.Hidden;
+            timer.Stop();
             // Assigning the parameter has no effect for the caller, because it is passed by value
             // and the method returns an empty string; the result is shown only through
             // labelStatus.
@@ -624,6 +635,11 @@ namespace SelteRex.DesktopClient.WPF
 
         }
 
+        private void AddAccountWizardDialog_Closed(object sender, EventArgs e)
+        {
+            timer.Stop();
+        }
+
         private void chkInPort_CheckedChanged(object sender, RoutedEventArgs e)
         {
             if (txtIncomingPort != null && chkInPort != null)
@@ -644,8 +660,7 @@ namespace SelteRex.DesktopClient.WPF
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            // The timer keeps running after the test ends; hiding the bar makes the remaining
-            // ticks do nothing.
+            // The timer stops when the test ends; while the bar is hidden, a tick does nothing.
             if (this.progressBar.Visibility == Visibility.Hidden)
                 return;
 

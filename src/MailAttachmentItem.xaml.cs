@@ -34,15 +34,16 @@ namespace SelteRex.DesktopClient.WPF
             if (browseDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string filePath = this.Tag.ToString();
-                // When the source file is missing, no copy is made, yet the success message below
-                // still appears.
+                // When the source file is missing, no copy is made and the download fails.
                 if (File.Exists(filePath))
                 {
                     FileInfo fileInfo = new FileInfo(filePath);
                     string destFilePath = Path.Combine(browseDialog.SelectedPath, fileInfo.Name);
+                    // In the folder that already holds it, the attachment itself is the download.
+                    bool sameFile = string.Equals(Path.GetFullPath(destFilePath), fileInfo.FullName, StringComparison.OrdinalIgnoreCase);
                     // File.Copy without overwrite throws on an existing file, so an old copy of
                     // the same name is deleted first.
-                    if (File.Exists(destFilePath))
+                    if (File.Exists(destFilePath) && !sameFile)
                     {
                         try
                         {
@@ -58,13 +59,19 @@ namespace SelteRex.DesktopClient.WPF
                     try
                     {
                         // The copy keeps the source file's name in the chosen folder.
-                        File.Copy(filePath, destFilePath);
+                        if (!sameFile)
+                            File.Copy(filePath, destFilePath);
                     }
                     catch (Exception)
                     {
                         System.Windows.MessageBox.Show("下载附件文件失败！", "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Error);
                         return;
                     }
+                }
+                else
+                {
+                    System.Windows.MessageBox.Show("下载附件文件失败！", "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
                 }
 
                 System.Windows.MessageBox.Show("已经下载附件到：" + browseDialog.SelectedPath + " 目录！", "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Information);

@@ -538,7 +538,7 @@ namespace SelteRex.DesktopClient.WPF
                     // Existing reply and forward prefixes are removed before one new prefix is
                     // added. Replying to "回复: 回复: Hi" gives "回复: Hi". Each Replace removes the
                     // text wherever it appears, not only at the start.
-                    subject = subject.Replace("回复: ", "").Replace("全部回复: ", "").Replace("转发: ", "");
+                    subject = subject.Replace("全部回复: ", "").Replace("回复: ", "").Replace("转发: ", "");
                     if (type == MailSenderType.Reply)
                     {
                         _SubjectText = "回复: " + subject;
@@ -589,7 +589,7 @@ namespace SelteRex.DesktopClient.WPF
                     }
 
                     string subject = ActiveUp.Net.Mail.Codec.RFC2047Decode(_fileMessage.Subject);
-                    subject = subject.Replace("回复: ", "").Replace("全部回复: ", "").Replace("转发: ", "");
+                    subject = subject.Replace("全部回复: ", "").Replace("回复: ", "").Replace("转发: ", "");
                     if (type == MailSenderType.Reply)
                     {
                         _SubjectText = "回复: " + subject;
@@ -757,6 +757,14 @@ namespace SelteRex.DesktopClient.WPF
                 if (addressStr.Trim() != "")
                 {
                     msg1.To.Add(addressStr.Trim());
+                }
+            }
+            string emailMessageCc = ActiveUp.Net.Mail.Codec.EncodingEmailAddress(this.tbCc.Text);
+            foreach (string addressStr in emailMessageCc.Split(new string[] { ",", ";" }, StringSplitOptions.None))
+            {
+                if (addressStr.Trim() != "")
+                {
+                    msg1.Cc.Add(addressStr.Trim());
                 }
             }
             msg1.Subject = ActiveUp.Net.Mail.Codec.RFC2047Encode(this.tbSubject.Text, "UTF-8");
@@ -1534,6 +1542,17 @@ namespace SelteRex.DesktopClient.WPF
                 MainWindow.mailSenderFormList.Remove(this);
                 e.Cancel = false;
             }
+        }
+
+        /// <summary>
+        /// The closed window's timers stop, so that they no longer tick against its editor.
+        /// </summary>
+        private void MailSenderDialog_Closed(object sender, EventArgs e)
+        {
+            this.timerSending.Stop();
+            this.timerFinished.Stop();
+            this.timerDoWork.Stop();
+            this.timerDisplayMailMessage.Stop();
         }
 
         private void tbTo_GotFocus(object sender, RoutedEventArgs e)

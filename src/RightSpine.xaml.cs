@@ -380,7 +380,7 @@ namespace SelteRex.DesktopClient.WPF
                 MailAttachmentItem itemAttachment = new MailAttachmentItem();
                 FileInfo tmpFileInfo = new FileInfo(str);
                 String fileName = tmpFileInfo.Name;
-                String fileEx = fileName.Replace(tmpFileInfo.Extension, "");
+                String fileEx = System.IO.Path.GetFileNameWithoutExtension(fileName);
                 if (fileEx.Length > 10)
                 {
                     fileEx = fileEx.Substring(0, 10);
@@ -545,12 +545,13 @@ namespace SelteRex.DesktopClient.WPF
                 }
                 else
                 {
-                    String tmpStr = "";
-                    if (tmpStr.Contains("Inbox"))
+                    // The selected message's own mailbox.
+                    String tmpStr = this._store.SelectedMessage.Mailbox ?? "";
+                    if (tmpStr.Contains("INBOX"))
                     {
                         _Mailbox_bgWorker = "INBOX";
                     }
-                    else if (tmpStr.Contains("Delete"))
+                    else if (tmpStr.Contains("Trash"))
                     {
                         _Mailbox_bgWorker = "Trash";
                     }
@@ -1629,8 +1630,9 @@ namespace SelteRex.DesktopClient.WPF
                         }
 
                         String tmpFileFullName = tmpFolderPath + @"\";
-                        String fileNameConvert = Codec.RFC2047Decode(mp.Filename.Substring(0, mp.Filename.LastIndexOf(".")));
-                        String fileExt = mp.Filename.Substring(mp.Filename.LastIndexOf("."), mp.Filename.Length - mp.Filename.LastIndexOf("."));
+                        // A name with no dot has no extension.
+                        String fileNameConvert = Codec.RFC2047Decode(mp.Filename.Contains(".") ? mp.Filename.Substring(0, mp.Filename.LastIndexOf(".")) : mp.Filename);
+                        String fileExt = mp.Filename.Contains(".") ? mp.Filename.Substring(mp.Filename.LastIndexOf("."), mp.Filename.Length - mp.Filename.LastIndexOf(".")) : "";
 
                         //检查文件名是否有效
                         char[] invalidPathChars = System.IO.Path.GetInvalidFileNameChars();
@@ -1705,7 +1707,7 @@ namespace SelteRex.DesktopClient.WPF
                 Image tmpImage = new Image();
                 tmpImage.Source = FileIcon.BitmapToBitmapImage(
                     new System.Drawing.Bitmap(FileIcon.GetFileIcon(file)));
-                istAttachments.Add(System.IO.Path.GetFileName(file), tmpImage);
+                istAttachments[System.IO.Path.GetFileName(file)] = tmpImage;
             }
         }
 

@@ -145,7 +145,7 @@ namespace SelteRex.DesktopClient.WPF
         }
 
         /// <summary>
-        /// Sends an already built message. This overload leaves _SentMailMessageError untouched.
+        /// Sends an already built message; a failure's text is kept in _SentMailMessageError.
         /// </summary>
         public Message SendMessage(AccountSettings.AccountInfo accountInfo, Message message, out bool success)
         {
@@ -198,7 +198,7 @@ namespace SelteRex.DesktopClient.WPF
             }
             catch (Exception ex)
             {
-                ex.Message.ToString();
+                _SentMailMessageError = ex.Message.ToString();
             }
 
             return message;
