@@ -27,9 +27,9 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         public void BtnOK_Click(object sender, RoutedEventArgs e)
         {
-            // The duplicate and length checks use the untrimmed text, while the stored tag is
-            // trimmed, so surrounding spaces can slip past both.
-            if (_markDownInfo != null && _markDownInfo.HaveTag(TxtTagText.Text))
+            // The duplicate check uses the trimmed text that is stored; the length check uses the
+            // untrimmed text.
+            if (_markDownInfo != null && _markDownInfo.HaveTag(TxtTagText.Text.Trim()))
             {
                 labelMessage.Content = "已有此标签，请修改！";
                 return;

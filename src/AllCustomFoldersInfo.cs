@@ -29,16 +29,16 @@ namespace SelteRex.DesktopClient.WPF
         {
             try
             {
+                // The list is serialized before the old file is deleted, so that a failure keeps it.
+                XmlSerializer xsSerialize = new XmlSerializer(c.GetType());
+                MemoryStream memory = new MemoryStream();
+                xsSerialize.Serialize(memory, c);
+
                 if (File.Exists(file))
                 {
                     File.Delete(file);
                 }
-
-                XmlSerializer xsSerialize = new XmlSerializer(c.GetType());
-                StreamWriter sw = File.CreateText(file);
-                xsSerialize.Serialize(sw, c);
-                sw.Flush();
-                sw.Close();
+                File.WriteAllBytes(file, memory.ToArray());
 
 
             }

@@ -39,19 +39,17 @@ namespace SelteRex.DesktopClient.WPF
 
             try
             {
-                // The old file is deleted before writing; if serialization then fails, the
-                // previous list is lost.
+                // The list is serialized before the old file is deleted, so that a failure keeps
+                // the previous list.
+                XmlSerializer xmlserializer = new XmlSerializer(n.GetType());
+                MemoryStream memory = new MemoryStream();
+                xmlserializer.Serialize(memory, n);
+
                 if (File.Exists(file))
                 {
                     File.Delete(file);
                 }
-
-                XmlSerializer xmlserializer = new XmlSerializer(n.GetType());
-
-                StreamWriter StreamWriter = File.CreateText(file);
-                xmlserializer.Serialize(StreamWriter, n);
-                StreamWriter.Flush();
-                StreamWriter.Close();
+                File.WriteAllBytes(file, memory.ToArray());
             }
             catch (Exception ex)
             {
@@ -87,11 +85,14 @@ namespace SelteRex.DesktopClient.WPF
             newnotesfolder.NotesFolderInfoList.Clear();
             try
             {
-                // A malformed file is swallowed and an instance with an empty list is returned.
+                // A malformed file gives an instance with an empty list, and is kept as .bak.
                 newnotesfolder = (AllNotesFoldersInfo)xmlserializer.Deserialize(steramreader);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The file that does not read is kept as <file>.bak before a save writes over it.
+                File.Copy(file, file + ".bak", true);
+                System.Windows.Forms.MessageBox.Show(ex.Message + "\n" + file + ".bak");
             }
             steramreader.Close();
 
@@ -129,8 +130,7 @@ namespace SelteRex.DesktopClient.WPF
         }
 
         /// <summary>
-        /// Skips items whose ID is already stored, but each added item still receives a new ID from
-        /// AddNewNotesFolderInfo.
+        /// Skips items whose ID is already stored; each added item keeps its ID.
         /// </summary>
         public void AddNewNotesFoldersInfo(List<NotesFolderInfo> Notesfolderlist)
         {
@@ -152,7 +152,7 @@ namespace SelteRex.DesktopClient.WPF
                 }
                 if (blrepeat == false)
                 {
-                    AddNewNotesFolderInfo(ni);
+                    NotesFolderInfoList.Add(ni);
                 }
             }
         }  

@@ -172,6 +172,7 @@ namespace SelteRex.DesktopClient.WPF
             // past the main-window check.
             _AllNotesFoldersInfo.NotesFolderInfoList.Clear();
             _NotesFolderList.Clear();
+            NotesFolderNodeList.Clear();
             // GetDirectories returns only subdirectories, so the config file itself is never taken
             // for a folder.
             DirectoryInfo di = new DirectoryInfo(_AllNotesFolderCfgPath);
@@ -187,8 +188,8 @@ namespace SelteRex.DesktopClient.WPF
                 NotesFolder notesfolder = new NotesFolder(nfinfo, nfn, _AllNotesFoldersInfo, this);
                 nfn._NotesFolder = notesfolder;
                 nfn.Add_PropertyChanged();
-                // NotesFolderNodeList is not cleared or refilled here, so after a reload it still
-                // holds the nodes from the constructor.
+                // NotesFolderNodeList is refilled with the new nodes, in step with the folders.
+                NotesFolderNodeList.Add(nfn);
                 _NotesFolderList.Add(notesfolder);
                 notesfolder.LoadNotesFolder();
 

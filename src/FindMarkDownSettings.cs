@@ -116,9 +116,12 @@ namespace SelteRex.DesktopClient.WPF
 				{
 					dMax = DateTime.MaxValue;
 				}
+				else if (dMax.TimeOfDay == TimeSpan.Zero)
+				{
+					dMax = dMax.AddDays(1).AddTicks(-1);
+				}
 
-				// Both bounds are inclusive. A date-only upper bound parses as midnight, so later
-				// notes that day are hidden.
+				// Both bounds are inclusive. A date-only upper bound means the whole of that day.
 				if (markDownInfo.Date < dMin || markDownInfo.Date > dMax)
 				{
 					bIsFiltered = true;

@@ -127,6 +127,11 @@ namespace SelteRex.DesktopClient.WPF
 				{
 					dMax = DateTime.MaxValue;
 				}
+				else if (dMax.TimeOfDay == TimeSpan.Zero)
+				{
+					// A date-only upper bound means the whole of that day.
+					dMax = dMax.AddDays(1).AddTicks(-1);
+				}
 
 				if (mail.SentDate < dMin || mail.SentDate > dMax)
 				{

@@ -287,8 +287,10 @@ namespace SelteRex.DesktopClient.WPF
                 mailListView.ItemsSource = messages;
             }
             MainWindow._MainWindow._ActionInterFace = MainWindow.ActionInterFace.MailInterFace;
-            // A drag starts on every selection change, carrying the selected items.
-            DragDrop.DoDragDrop(mailListView, mailListView.SelectedItems, DragDropEffects.Move);
+            // A drag starts when the selection changes under the pressed left button, carrying the
+            // selected items.
+            if (Mouse.LeftButton == MouseButtonState.Pressed)
+                DragDrop.DoDragDrop(mailListView, mailListView.SelectedItems, DragDropEffects.Move);
         }
 
         public void LoadMessages(MessageListType messageListType, AccountSettings.AccountInfo accountInfo)

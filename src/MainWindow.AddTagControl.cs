@@ -28,9 +28,8 @@ namespace SelteRex.DesktopClient.WPF
        
 		public void BtnOK_Click(object sender, RoutedEventArgs e)
 		{
-			// Checked before trimming, so a tag that differs from an existing one only by
-			// surrounding spaces passes this test and is then added in its trimmed form.
-			if (_noteInfo != null && _noteInfo.HaveTag(this.TxtTagText.Text))
+			// Checked in the trimmed form in which the tag is added.
+			if (_noteInfo != null && _noteInfo.HaveTag(this.TxtTagText.Text.Trim()))
 			{
 				this.labelMessage.Content = "已有此标签，请修改！";
 				return;

@@ -30,17 +30,16 @@ namespace SelteRex.DesktopClient.WPF
         {
             try
             {
-                // The old file is removed first, so if serialization then fails, the settings file
-                // is gone and only a message box reports the error.
+                // The list is serialized before the old file is removed, so that a failure keeps the
+                // settings file and only a message box reports the error.
+                XmlSerializer writer = new XmlSerializer(n.GetType());
+                MemoryStream memory = new MemoryStream();
+                writer.Serialize(memory, n);
                 if (File.Exists(file))
                 {
                     File.Delete(file);
                 }
-                XmlSerializer writer = new XmlSerializer(n.GetType());
-                StreamWriter sw = File.CreateText(file);
-                writer.Serialize(sw, n);
-                sw.Flush();
-                sw.Close();
+                File.WriteAllBytes(file, memory.ToArray());
             }
             catch (Exception e)
             {
@@ -74,12 +73,15 @@ namespace SelteRex.DesktopClient.WPF
                 n.MarkDownsFolderInfoList.Clear();
                 try
                 {
-                    // A corrupt or unreadable file is ignored and the empty instance is returned
-                    // instead, so loading never throws on bad XML.
+                    // A corrupt or unreadable file gives the empty instance, so loading never throws
+                    // on bad XML; the file is kept as .bak.
                     n = (AllMarkDownsFoldersInfo)writer.Deserialize(sr);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    // The file that does not read is kept as <file>.bak before a save writes over it.
+                    File.Copy(file, file + ".bak", true);
+                    System.Windows.Forms.MessageBox.Show(ex.Message + "\n" + file + ".bak");
                 }
                 sr.Close();
                 return n;
@@ -120,8 +122,7 @@ namespace SelteRex.DesktopClient.WPF
             {
                 MarkDownsFolderInfoList = new List<MarkDownsFolderInfo>();
             }
-            // Folders whose ID is already listed are skipped; the rest are added through
-            // AddNewMarkDownsFolderInfo, which gives each of them a new ID.
+            // Folders whose ID is already listed are skipped; the rest are added with their IDs.
             foreach (MarkDownsFolderInfo folder in MarkDownsfolderlist)
             {
                 bool found = false;
@@ -135,7 +136,7 @@ namespace SelteRex.DesktopClient.WPF
                 }
                 if (!found)
                 {
-                    AddNewMarkDownsFolderInfo(folder);
+                    MarkDownsFolderInfoList.Add(folder);
                 }
             }
         }

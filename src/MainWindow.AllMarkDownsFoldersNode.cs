@@ -150,6 +150,7 @@ namespace SelteRex.DesktopClient.WPF
             // sub-directory; entries saved before are lost, including their IDs.
             _AllMarkDownsFoldersInfo.MarkDownsFolderInfoList.Clear();
             _MarkDownsFolderList.Clear();
+            MarkDownsFolderNodeList.Clear();
             DirectoryInfo folder = new DirectoryInfo(_AllMarkDownsFolderCfgPath);
             DirectoryInfo[] folders = folder.GetDirectories();
             foreach (DirectoryInfo dir in folders)
@@ -163,8 +164,7 @@ namespace SelteRex.DesktopClient.WPF
                 MarkDownsFolder folder1 = new MarkDownsFolder(info, node, _AllMarkDownsFoldersInfo, this);
                 node._MarkDownsFolder = folder1;
                 node.Add_PropertyChanged();
-                // In this method the nodes are not added to _MarkDownsFolderNodeList, so after
-                // ReLoad that list keeps the nodes from construction.
+                // Each new node adds itself to MarkDownsFolderNodeList, which was emptied above.
                 _MarkDownsFolderList.Add(folder1);
                 folder1.LoadMarkDownsFolder();
             }

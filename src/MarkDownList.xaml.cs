@@ -67,6 +67,11 @@ namespace SelteRex.DesktopClient.WPF
         public void ProcessCellClick(MarkDownInfo markDownInfo, int refreshIndex)
         {
             _CurrMarkDownInfoIndex = GotoMarkDownInfoIndex(markDownInfo);
+            // A note that the view does not show is not loaded.
+            if (_CurrMarkDownInfoIndex < 0)
+            {
+                return;
+            }
 
             MainWindow._MainWindow._ActionInterFace = MainWindow.ActionInterFace.MarkDownInterFace;
             RightSpine._markDownInfo = markDownListView.Items[_CurrMarkDownInfoIndex] as MarkDownInfo;
@@ -87,7 +92,7 @@ namespace SelteRex.DesktopClient.WPF
 
         public int GotoMarkDownInfoIndex(MarkDownInfo markDownInfo)
         {
-            int index = _markDownsFolder.GetMarkDownInfoIndex(markDownInfo);
+            int index = markDownListView.Items.IndexOf(markDownInfo);
             if (markDownListView.Items.Count > 0)
                 markDownListView.Items.MoveCurrentToPosition(index);
 
@@ -112,7 +117,8 @@ namespace SelteRex.DesktopClient.WPF
                 MainWindow._MainWindow.rightSpine.ShowMarkDownContent();
             }
 
-            DragDrop.DoDragDrop(markDownListView, markDownListView.SelectedItems, DragDropEffects.Move);
+            if (Mouse.LeftButton == MouseButtonState.Pressed)
+                DragDrop.DoDragDrop(markDownListView, markDownListView.SelectedItems, DragDropEffects.Move);
         }
 
         private void ListViewItem_MouseMove(object sender, MouseEventArgs e)
@@ -183,17 +189,27 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         private void SetRedFlag(bool redFlag)
         {
-            if (RightSpine._markDownInfo == null || RightSpine._markDownInfo.RedFlag == redFlag)
+            if (RightSpine._markDownInfo == null)
             {
                 return;
             }
-            RightSpine._markDownInfo.RedFlag = redFlag;
-            RightSpine._markDownsFolder.RebuildMarkDownsStore(RightSpine._markDownInfo);
-            RightSpine._markDownsFolder.SaveMarkDownsFolder();
-            MainWindow._MainWindow.rightSpine.SaveMarkDown();
+            if (RightSpine._markDownInfo.RedFlag != redFlag)
+            {
+                RightSpine._markDownInfo.RedFlag = redFlag;
+                RightSpine._markDownsFolder.RebuildMarkDownsStore(RightSpine._markDownInfo);
+                RightSpine._markDownsFolder.SaveMarkDownsFolder();
+                MainWindow._MainWindow.rightSpine.SaveMarkDown();
+            }
 
+            // Each selected note keeps its flag in its own folder's list file.
             foreach (object item in markDownListView.SelectedItems)
-                (item as MarkDownInfo).RedFlag = redFlag;
+            {
+                MarkDownInfo markDownInfo = item as MarkDownInfo;
+                markDownInfo.RedFlag = redFlag;
+                MarkDownsFolder markDownsFolder = MarkDownView._AllMarkDownsFoldersNode.GetMarkDownsFolderByName(markDownInfo.FolderName);
+                markDownsFolder.RebuildMarkDownsStore(markDownInfo);
+                markDownsFolder.SaveMarkDownsFolder();
+            }
         }
 
         private void moveMarkDownMenuItem_Click(object sender, RoutedEventArgs e)
@@ -269,7 +285,9 @@ namespace SelteRex.DesktopClient.WPF
                 return;
             }
 
-            MainWindow._MainWindow.rightSpine.markDownEditor.Text = "";
+            // A copy leaves the current note where it is, so the editor keeps showing it.
+            if (move)
+                MainWindow._MainWindow.rightSpine.markDownEditor.Text = "";
 
             List<MarkDownInfo> selectItems = new List<MarkDownInfo>();
             foreach (object obj in markDownListView.SelectedItems)
@@ -425,8 +443,10 @@ namespace SelteRex.DesktopClient.WPF
                 }
             }
 
+            _IsClearItemSource = true;
             markDownListView.ItemsSource = null;
             markDownListView.Items.Clear();
+            _IsClearItemSource = false;
             markDownListView.ItemsSource = newItems;
             markDownListView.InvalidateVisual();
 

@@ -56,8 +56,8 @@ public partial class MarkDownTagListItem : UserControl
                 { 
                     foreach (string s in tagList)
                     {
-                        // Entries are compared untrimmed, so " a" does not match "a" and is kept.
-                        if (s != this._tagText)
+                        // Entries are compared trimmed, so " a" matches "a" and goes.
+                        if (s.Trim() != this._tagText)
                         {
                             tags = tags + "|" + s.Trim();
                         }

@@ -185,9 +185,9 @@ public partial class MarkDownView : UserControl
     {
         if (GetSelectedMarkDownsViewNodeName() == "MarkDownsSubFolder")
         {
-            // Selecting a folder clears the tag-mode flag. Only the tag branch sets
-            // _isTagNodeMarkDownsStore to true, and this branch does not reset it.
+            // Selecting a folder clears the tag-mode flags.
             MainWindow._isMarkDownTagNodeSeleted = false;
+            MainWindow._MainWindow.markDownList._isTagNodeMarkDownsStore = false;
 
             MainWindow._MainWindow._ActionInterFace = MainWindow.ActionInterFace.MarkDownInterFace;
 
@@ -240,6 +240,7 @@ public partial class MarkDownView : UserControl
         if (GetSelectedMarkDownsViewNodeName() == "MarkDownsSubFolder")
         {
             MainWindow._isMarkDownTagNodeSeleted = false;
+            MainWindow._MainWindow.markDownList._isTagNodeMarkDownsStore = false;
 
             MainWindow._MainWindow._ActionInterFace = MainWindow.ActionInterFace.MarkDownInterFace;
 

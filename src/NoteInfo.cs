@@ -133,7 +133,7 @@ namespace SelteRex.DesktopClient.WPF
             set
             {
                 _hasAttachments = value;
-                OnPropertyChanged("HasAttachment");
+                OnPropertyChanged("HasAttachments");
             }
         }
 
@@ -176,9 +176,9 @@ namespace SelteRex.DesktopClient.WPF
 
             bool IsEmpty = true;
 
-            // Compares only the method of the last handler in the invocation list; needs at least
-            // one subscriber.
-            if (_changed.Method.Name == methodName)
+            // Compares only the method of the last handler in the invocation list; with no
+            // subscriber it is empty.
+            if (_changed != null && _changed.Method.Name == methodName)
             {
                 IsEmpty = false;
             }

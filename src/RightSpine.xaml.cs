@@ -1391,7 +1391,7 @@ namespace SelteRex.DesktopClient.WPF
                 }
                 SaveNote();
             }
-            if (e.PropertyName == "HasAttachment")
+            if (e.PropertyName == "HasAttachments")
             {
                 MainWindow._MainWindow.noteList._focuseCurrNoteInfoPos = true;
                 MainWindow._MainWindow.noteList._CurrTagNodeNoteInfoIndex = MainWindow._MainWindow.noteList._CurrNoteInfoIndex;
@@ -2096,6 +2096,11 @@ namespace SelteRex.DesktopClient.WPF
 
         private void BtnAddAttachments_Click(object sender, RoutedEventArgs e)
         {
+            // An attachment belongs to a note: with none selected there is nothing to add to.
+            if (_noteInfo == null)
+            {
+                return;
+            }
             System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
             
             openFileDialog.Multiselect = false;

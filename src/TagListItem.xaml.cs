@@ -52,7 +52,7 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         foreach (string s in t_noteinfotext)
                         {
-                            if (s != _tagText)
+                            if (s.Trim() != _tagText)
                             {
                                 noeinfotext += "|" + s.Trim();
                             }

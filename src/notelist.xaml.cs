@@ -107,10 +107,13 @@ namespace SelteRex.DesktopClient.WPF
         //Process single cell clicked event
         public void ProcessCellClick(NoteInfo noteInfo, int refreshIndex)
         {
-            // The index comes from the folder's order, not the sorted view, and is then used as a
-            // position in the view. The two agree only while the view's order matches the
-            // folder's.
+            // The index is the note's position in the view; a note that the view does not show is
+            // not loaded.
             _CurrNoteInfoIndex = GotoNoteInfoIndex(noteInfo);
+            if (_CurrNoteInfoIndex < 0)
+            {
+                return;
+            }
 
             MainWindow._MainWindow._ActionInterFace = MainWindow.ActionInterFace.NoteInterFace;
             RightSpine._noteInfo = noteListView.Items[_CurrNoteInfoIndex] as NoteInfo;
@@ -133,9 +136,8 @@ namespace SelteRex.DesktopClient.WPF
         //Go to notes index position by the given notes informaion object.
         public int GotoNoteInfoIndex(NoteInfo noteInfo)
         {
-            int index = _notesFolder.GetNoteInfoIndex(noteInfo);
-            // MoveCurrentToPosition is skipped on an empty list, but the index is still returned
-            // and used as-is by the caller.
+            int index = noteListView.Items.IndexOf(noteInfo);
+            // MoveCurrentToPosition is skipped on an empty list; the index is -1 there.
             if (noteListView.Items.Count > 0)
                 noteListView.Items.MoveCurrentToPosition(index);
 
@@ -183,9 +185,10 @@ namespace SelteRex.DesktopClient.WPF
  
             }
 
-            // The selected notes are offered as drag data with the Move effect. The drag starts on
-            // every selection change, and the call does not return until the drag ends.
-            System.Windows.DragDrop.DoDragDrop(noteListView, noteListView.SelectedItems, System.Windows.DragDropEffects.Move);
+            // The selected notes are offered as drag data with the Move effect, when the selection
+            // changes under the pressed left button; the call does not return until the drag ends.
+            if (Mouse.LeftButton == MouseButtonState.Pressed)
+                System.Windows.DragDrop.DoDragDrop(noteListView, noteListView.SelectedItems, System.Windows.DragDropEffects.Move);
         }
 
         private void ListViewItem_MouseMove(object sender, MouseEventArgs e)
@@ -225,23 +228,20 @@ namespace SelteRex.DesktopClient.WPF
 
                 return;
 
-            // Nothing happens unless the current note's flag differs from the new value. The
-            // current note is saved to the folder, and then every selected row gets the flag too.
+            // The current note is saved to the folder when its flag changes, and then every
+            // selected row gets the flag too, saved in its own folder.
             if (!RightSpine._noteInfo.RedFlag)
             {
                 RightSpine._noteInfo.RedFlag = true;
                 RightSpine._notesFolder.RebuildNotesStore(RightSpine._noteInfo);
                 RightSpine._notesFolder.SaveNotesFolder();
                 MainWindow._MainWindow.rightSpine.SaveNote();
+            }
 
-                if ((noteListView.SelectedItems.Count > 0))
-                {
-                    // Only the in-memory flag of the other selected notes changes here;
-                    // RebuildNotesStore and SaveNotesFolder ran for the current note only.
-                    foreach (object item in noteListView.SelectedItems)
-                    (item as NoteInfo).RedFlag = true;
-                }
-
+            if ((noteListView.SelectedItems.Count > 0))
+            {
+                foreach (object item in noteListView.SelectedItems)
+                    SetSelectedNoteRedFlag(item as NoteInfo, true);
             }
         }
 
@@ -252,21 +252,31 @@ namespace SelteRex.DesktopClient.WPF
 
                 return;
 
-            // This mirrors the flag handler: the current note decides whether anything runs, and
-            // the selection follows.
+            // This mirrors the flag handler.
             if (RightSpine._noteInfo.RedFlag)
             {
                 RightSpine._noteInfo.RedFlag = false;
                 RightSpine._notesFolder.RebuildNotesStore(RightSpine._noteInfo);
                 RightSpine._notesFolder.SaveNotesFolder();
                 MainWindow._MainWindow.rightSpine.SaveNote();
-
-                if ((noteListView.SelectedItems.Count > 0))
-                {
-                    foreach (object item in noteListView.SelectedItems)
-                        (item as NoteInfo).RedFlag = false;
-                }
             }
+
+            if ((noteListView.SelectedItems.Count > 0))
+            {
+                foreach (object item in noteListView.SelectedItems)
+                    SetSelectedNoteRedFlag(item as NoteInfo, false);
+            }
+        }
+
+        /// <summary>
+        /// A selected note's flag, kept in its own folder's list file.
+        /// </summary>
+        private void SetSelectedNoteRedFlag(NoteInfo noteInfo, bool redFlag)
+        {
+            noteInfo.RedFlag = redFlag;
+            NotesFolder notesFolder = NoteView._AllNotesFoldersNode.GetNotesFolderByName(noteInfo.FolderName);
+            notesFolder.RebuildNotesStore(noteInfo);
+            notesFolder.SaveNotesFolder();
         }
 
         private void moveNoteMenuItem_Click(object sender, RoutedEventArgs e)
@@ -303,9 +313,6 @@ namespace SelteRex.DesktopClient.WPF
                 MoveNoteToNotesFolderDialog dlg = new MoveNoteToNotesFolderDialog();
                 if (dlg.ShowDialog() == true)
                 {
-                    // The editor is emptied before the notes leave this folder.
-                    MainWindow._MainWindow.rightSpine.noteHtmlEditor.BodyHtml = "<html><body></body></html>";
-
                     string folderName = dlg.SelectedFolder;
                     // Moving into the folder already shown is refused.
                     if (MainWindow._MainWindow.noteView.GetSelectedNotesViewNodeName() == "NotesSubFolder" && MainWindow._MainWindow.noteView.GetSelectedNotesViewNodeText() == folderName)
@@ -313,6 +320,9 @@ namespace SelteRex.DesktopClient.WPF
                         MessageBox.Show("不能在本笔记文件夹进行此操作！", "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Information);
                         return;
                     }
+
+                    // The editor is emptied before the notes leave this folder.
+                    MainWindow._MainWindow.rightSpine.noteHtmlEditor.BodyHtml = "<html><body></body></html>";
 
 
                     TreeNodeExt treeNodeExt = MainWindow._MainWindow.noteView.GetSelectedNotesViewNode();
@@ -524,9 +534,7 @@ namespace SelteRex.DesktopClient.WPF
 
             if (dlg.ShowDialog() == true)
             {
-
-                MainWindow._MainWindow.rightSpine.noteHtmlEditor.BodyHtml = "<html><body></body></html>";
-
+                // A copy leaves the current note where it is, so the editor keeps showing it.
                 string folderName = dlg.SelectedFolder;
                 // Copying into the folder already shown is refused, as for a move.
                 if (MainWindow._MainWindow.noteView.GetSelectedNotesViewNodeName() == "NotesSubFolder"
@@ -597,8 +605,6 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         if (noteListView.SelectedItems.Count > 0)
                         {
-
-                            MainWindow._MainWindow.rightSpine.noteHtmlEditor.BodyHtml = "<html><body></body></html>";
 
                             NotesFolder targetNotesFolder =
                                 NoteView._AllNotesFoldersNode.GetNotesFolderByName(folderName);
@@ -850,10 +856,12 @@ namespace SelteRex.DesktopClient.WPF
             }
 
 
-            // _IsClearItemSource is not set for this reload, so noteListView_SelectionChanged runs
-            // as usual while the source is swapped.
+            // _IsClearItemSource keeps noteListView_SelectionChanged out while the source is
+            // swapped.
+            _IsClearItemSource = true;
             noteListView.ItemsSource = null;
             noteListView.Items.Clear();
+            _IsClearItemSource = false;
 
             // The view is now bound to a detached list, so changes to the folder's store do not
             // show until LoadNotesFolderNoteInfo runs again.

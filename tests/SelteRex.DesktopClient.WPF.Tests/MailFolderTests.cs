@@ -125,7 +125,7 @@ namespace SelteRex.DesktopClient.WPF.Tests
         [Fact]
         public void FindSettings_HidesTheMailsThatFailACriterion()
         {
-            MailMessage mail = new MailMessage() { From = "\"张三\" <zhang@example.test>", Subject = "季度报告", SentDate = new DateTime(2026, 6, 15), RedFlag = true };
+            MailMessage mail = new MailMessage() { From = "\"张三\" <zhang@example.test>", Subject = "季度报告", SentDate = new DateTime(2026, 6, 15, 9, 30, 0), RedFlag = true };
 
             Assert.False(new FindSettings().IsMessageFiltered(mail, null));
             Assert.False(new FindSettings("zhang", "报告", "", "2026-06-01", "2026-06-30", false, true, false).IsMessageFiltered(mail, null));
@@ -133,6 +133,7 @@ namespace SelteRex.DesktopClient.WPF.Tests
             Assert.True(new FindSettings("", "周报", "", "", "", false, false, true).IsMessageFiltered(mail, null));
             Assert.True(new FindSettings("", "", "", "2026-07-01", "", false, false, true).IsMessageFiltered(mail, null));
             Assert.True(new FindSettings("", "", "", "", "2026-06-01", false, false, true).IsMessageFiltered(mail, null));
+            Assert.False(new FindSettings("", "", "", "", "2026-06-15", false, false, true).IsMessageFiltered(mail, null));
             Assert.True(new FindSettings("", "", "", "", "", false, false, false).IsMessageFiltered(mail, null));
             Assert.False(new FindSettings("", "", "", "", "", false, true, false).IsMessageFiltered(mail, null));
             Assert.True(new FindSettings("", "", "", "", "", true, true, false).IsMessageFiltered(mail, null));

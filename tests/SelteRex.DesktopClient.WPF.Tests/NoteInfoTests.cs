@@ -22,5 +22,17 @@ namespace SelteRex.DesktopClient.WPF.Tests
             Assert.False(note.HaveTag("Home"));
             Assert.False(note.HaveTag("a"));
         }
+
+        [Fact]
+        public void PropertyChanged_NamesHasAttachments_AndNoHandlerIsEmpty()
+        {
+            Assert.True(new NoteInfo().PropertyChangedISEmpty("NoteInfo_PropertyChanged"));
+
+            NoteInfo note = new NoteInfo();
+            string changed = null;
+            note.PropertyChanged += (sender, e) => changed = e.PropertyName;
+            note.HasAttachments = true;
+            Assert.Equal("HasAttachments", changed);
+        }
     }
 }

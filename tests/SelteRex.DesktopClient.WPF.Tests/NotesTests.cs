@@ -120,12 +120,14 @@ namespace SelteRex.DesktopClient.WPF.Tests
         [Fact]
         public void FindNoteSettings_HidesTheNotesThatFailACriterion()
         {
-            NoteInfo note = new NoteInfo() { Title = "项目计划", Date = new DateTime(2026, 3, 10), RedFlag = true, HasAttachments = true };
+            NoteInfo note = new NoteInfo() { Title = "项目计划", Date = new DateTime(2026, 3, 10, 18, 0, 0), RedFlag = true, HasAttachments = true };
 
             Assert.False(new FindNoteSettings().IsNoteFiltered(note));
             Assert.False(new FindNoteSettings("计划", "", "2026-03-01", "2026-03-31", true, true, false).IsNoteFiltered(note));
             Assert.True(new FindNoteSettings("总结", "", "", "", false, false, true).IsNoteFiltered(note));
             Assert.True(new FindNoteSettings("", "", "2026-04-01", "", false, false, true).IsNoteFiltered(note));
+            // A date-only upper bound takes in the whole of its day.
+            Assert.False(new FindNoteSettings("", "", "", "2026-03-10", false, false, true).IsNoteFiltered(note));
             Assert.True(new FindNoteSettings("", "", "", "", false, true, false).IsNoteFiltered(note));
             Assert.True(new FindNoteSettings("", "", "", "", true, false, false).IsNoteFiltered(note));
         }
