@@ -62,10 +62,17 @@ namespace SelteRex.DesktopClient.WPF
             foreach (Process process in Process.GetProcessesByName(currentProcess.ProcessName))
             {
                 // Another process counts only if both its name and its main module file name
-                // match. The current process is skipped by Id.
-                if ((process.Id != currentProcess.Id) && (currentProcess.MainModule.ModuleName == process.MainModule.ModuleName))
+                // match. The current process is skipped by Id, and so is one whose module cannot be
+                // read, such as another user's or an elevated one.
+                try
                 {
-                    return true;
+                    if ((process.Id != currentProcess.Id) && (currentProcess.MainModule.ModuleName == process.MainModule.ModuleName))
+                    {
+                        return true;
+                    }
+                }
+                catch (Exception)
+                {
                 }
             }
 

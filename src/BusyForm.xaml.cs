@@ -130,8 +130,11 @@ namespace SelteRex.DesktopClient.WPF
 
             if (_FinishedFlag)
             {
-                // Cleared before Close so a later tick does not close the window a second time.
+                // Cleared before Close so a later tick does not close the window a second time;
+                // the timer stops, as the closed window can no longer be shown.
                 _FinishedFlag = false;
+                timerRunning.IsEnabled = false;
+                _IsShow = false;
 
                 this.Topmost = true;
                 MainWindow._MainWindow.Cursor = Cursors.Arrow;

@@ -101,11 +101,13 @@ namespace SelteRex.DesktopClient.WPF
             this.Close();
         }
 
-        private void contactDialog_KeyUp(object sender, KeyEventArgs e)
+        private void contactDialog_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
             {
-                // Return anywhere in the window, including inside a text box, submits the form.
+                // Return anywhere in the window, including inside a text box, submits the form. It
+                // is taken on key down, so the key up of a Return that closed a message box does
+                // not submit again.
                 BtnOK_Click(sender, e);
             }
         }

@@ -166,19 +166,17 @@ namespace SelteRex.DesktopClient.WPF
             try
             {
 
-                // Any existing file is deleted before writing. Errors are shown in a message box
-                // and not rethrown.
+                // The list is serialized before any existing file is deleted, so that a failure
+                // keeps it. Errors are shown in a message box and not rethrown.
+                XmlSerializer xs = new XmlSerializer(c.GetType());
+                MemoryStream memory = new MemoryStream();
+                xs.Serialize(memory, c);
+
                 if (File.Exists(file))
                 {
                     File.Delete(file);
                 }
-                
-                XmlSerializer xs = new XmlSerializer(c.GetType());
-
-                StreamWriter sw = File.CreateText(file);
-                xs.Serialize(sw, c);
-                sw.Flush();
-                sw.Close();
+                File.WriteAllBytes(file, memory.ToArray());
             }
             catch (Exception exp)
             {
@@ -208,13 +206,16 @@ namespace SelteRex.DesktopClient.WPF
             StreamReader sr = File.OpenText(file);
             Contacts ret = new Contacts();
 
-            // If the XML cannot be read, an empty Contacts is returned instead.
+            // If the XML cannot be read, an empty Contacts is returned instead, and the file is
+            // kept as <file>.bak before a save writes over it.
             try
             {
                 ret = (Contacts)xs.Deserialize(sr);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                File.Copy(file, file + ".bak", true);
+                System.Windows.Forms.MessageBox.Show(ex.Message + "\n" + file + ".bak");
             }
             sr.Close();
             return ret;

@@ -118,14 +118,16 @@ namespace SelteRex.DesktopClient.WPF {
                 Thread th = new Thread(() => {
                     FileSystem.MoveFolderTo(Path.Combine(MainWindow._LocalDataFolder, "Configurations"), Path.Combine(_FolderName, "Configurations"));
                     FileSystem.MoveFolderTo(Path.Combine(MainWindow._LocalDataFolder, "Messages"), Path.Combine(_FolderName, "Messages"));
-                    // A custom data folder is moved and then deleted as a whole, and any error in
-                    // that part is ignored.
+                    // A custom data folder is moved and then deleted as a whole. An error in that part
+                    // stops it there, and the user is told that the old folder keeps what was not
+                    // moved.
                     if(MainWindow._LocalDataFolder != GlobalParams._ApplicationPath) {
                         try {
                             FileSystem.MoveFolderTo(Path.Combine(MainWindow._LocalDataFolder, "Notes"), Path.Combine(_FolderName, "Notes"));
                             FileSystem.MoveFolderTo(Path.Combine(MainWindow._LocalDataFolder, "MarkDowns"), Path.Combine(_FolderName, "MarkDowns"));
                             FileSystem.DeleteFolder(MainWindow._LocalDataFolder);
-                        } catch(Exception) {
+                        } catch(Exception ex) {
+                            MessageBox.Show("移动用户数据出错：" + ex.Message + "\n未移动的文件仍在 " + MainWindow._LocalDataFolder, "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
                     }
                     // The application folder itself is never deleted. Only the Notes and MarkDowns

@@ -77,6 +77,12 @@ namespace SelteRex.DesktopClient.WPF
             FILE_ATTRIBUTE_ENCRYPTED = 0x00004000,
         };
 
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
+        /// <summary>
+        /// The icon is a copy, and the shell's handle is destroyed.
+        /// </summary>
         public static Icon GetLargeIcon(string pFilePath)
         {
             FileInfoStruct sfi = new FileInfoStruct();
@@ -85,7 +91,9 @@ namespace SelteRex.DesktopClient.WPF
             GetFileInfo(pFilePath, 0, ref sfi, Marshal.SizeOf(sfi), 0x000000100 | 0x000000000);
             try
             {
-                return Icon.FromHandle(sfi.hIcon);
+                Icon icon = (Icon)Icon.FromHandle(sfi.hIcon).Clone();
+                DestroyIcon(sfi.hIcon);
+                return icon;
             }
             catch
             {
@@ -101,7 +109,9 @@ namespace SelteRex.DesktopClient.WPF
             GetFileInfo(pFilePath, 0, ref sfi, Marshal.SizeOf(sfi), 0x000000100 | 0x000000001);
             try
             {
-                return Icon.FromHandle(sfi.hIcon);
+                Icon icon = (Icon)Icon.FromHandle(sfi.hIcon).Clone();
+                DestroyIcon(sfi.hIcon);
+                return icon;
             }
             catch
             {
@@ -165,8 +175,8 @@ namespace SelteRex.DesktopClient.WPF
                     else
                     {
                          // If no thumbnail file comes back, the shell's large icon is used
-                         // instead.
-                         image = GetLargeIcon(filepath).ToBitmap();
+                         // instead, or the application icon when the shell has none.
+                         image = (GetLargeIcon(filepath) ?? SystemIcons.Application).ToBitmap();
                     }
 
 
@@ -174,7 +184,7 @@ namespace SelteRex.DesktopClient.WPF
             }
             else
             {
- image = GetLargeIcon(filepath).ToBitmap();
+ image = (GetLargeIcon(filepath) ?? SystemIcons.Application).ToBitmap();
             }
 
 
@@ -191,6 +201,8 @@ namespace SelteRex.DesktopClient.WPF
             MemoryStream ms = new MemoryStream();
             // PNG keeps the icon's transparency.
             bitmap.Save(ms, ImageFormat.Png);
+            // The decoder reads from the stream's start.
+            ms.Position = 0;
             BitmapImage image = new BitmapImage();
             image.BeginInit();
             // The stream is left open because, with the default cache option, BitmapImage may

@@ -858,7 +858,7 @@ namespace SelteRex.DesktopClient.WPF
             }
             catch (Exception ex)
             {
-                ex.Message.ToString();
+                System.Windows.MessageBox.Show("保存数据失败：" + ex.Message, "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         /// <summary>
@@ -2623,10 +2623,20 @@ namespace SelteRex.DesktopClient.WPF
                                 default:
                                     break;
                             }
-                            FileSystem.CopyFolderTo(Path.Combine(GlobalParams._ApplicationPath, "Messages"), System.IO.Path.Combine(wait_zip_disk, "Messages"));
-                            FileSystem.CopyFolderTo(Path.Combine(GlobalParams._ApplicationPath, "Notes"), System.IO.Path.Combine(wait_zip_disk, "Notes"));
-                            FileSystem.CopyFolderTo(Path.Combine(GlobalParams._ApplicationPath, "MarkDowns"), System.IO.Path.Combine(wait_zip_disk, "MarkDowns"));
-                            FileSystem.CopyFolderTo(Path.Combine(GlobalParams._ApplicationPath, "Configurations"), System.IO.Path.Combine(wait_zip_disk, "Configurations"));
+                            // A copy that fails ends the archive with its error, as the zip does.
+                            try
+                            {
+                                FileSystem.CopyFolderTo(Path.Combine(GlobalParams._ApplicationPath, "Messages"), System.IO.Path.Combine(wait_zip_disk, "Messages"));
+                                FileSystem.CopyFolderTo(Path.Combine(GlobalParams._ApplicationPath, "Notes"), System.IO.Path.Combine(wait_zip_disk, "Notes"));
+                                FileSystem.CopyFolderTo(Path.Combine(GlobalParams._ApplicationPath, "MarkDowns"), System.IO.Path.Combine(wait_zip_disk, "MarkDowns"));
+                                FileSystem.CopyFolderTo(Path.Combine(GlobalParams._ApplicationPath, "Configurations"), System.IO.Path.Combine(wait_zip_disk, "Configurations"));
+                            }
+                            catch (Exception)
+                            {
+                                _archiveDataFileError = "压缩数据目录失败！";
+                                frm._FinishedFlag = true;
+                                return;
+                            }
                             wait_zip_path = wait_zip_disk;
                             copy_to_disk_flag = true;
                         }

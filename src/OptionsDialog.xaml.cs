@@ -211,6 +211,7 @@ namespace SelteRex.DesktopClient.WPF
                 Facade._clientSettings.NeedParam = t_CopyRight;
 
                 MessageBox.Show("设置文件导出成功！", "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                _IsRightClose = true;
                 this.Close();
             }
         }

@@ -146,6 +146,7 @@ namespace SelteRex.DesktopClient.WPF
                 }
                 MainWindow._MainWindow.Cursor = Cursors.Arrow;
                 mainWindowPointer.OperationShowFinished();
+                timerRunning.IsEnabled = false;
                 this.Close();
             }
         }

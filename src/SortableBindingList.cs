@@ -21,6 +21,8 @@ namespace SelteRex.DesktopClient.WPF
                 PropertyComparer<T> pc = new PropertyComparer<T>(property, direction);
                 items.Sort(pc);
                 _isSorted = true;
+                // A bound view shows the list in its new order.
+                OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
             }
             else
             {

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using ActiveUp.Net.Mail;
@@ -120,6 +121,22 @@ namespace SelteRex.DesktopClient.WPF.Tests
 
             Assert.Equal("<html><body>line one<br>line two</body></html>", Facade.CreateBodyHtmlFromMessage(message, TempFolder.Create(), 800, true));
             Assert.Empty(Facade.AttFileNames);
+        }
+
+        /// <summary>
+        /// The mail list sorts through IBindingList.ApplySort; the Reset tells the bound view.
+        /// </summary>
+        [Fact]
+        public void SortableBindingList_SortsAndTellsTheView()
+        {
+            SortableBindingList<MailMessage> list = new SortableBindingList<MailMessage>() { new MailMessage() { Id = "old", SentDate = new DateTime(2026, 1, 1) }, new MailMessage() { Id = "new", SentDate = new DateTime(2026, 2, 1) } };
+            ListChangedType changed = ListChangedType.ItemChanged;
+            list.ListChanged += (sender, e) => changed = e.ListChangedType;
+
+            ((IBindingList)list).ApplySort(TypeDescriptor.GetProperties(typeof(MailMessage))["SentDate"], ListSortDirection.Descending);
+
+            Assert.Equal("new", list[0].Id);
+            Assert.Equal(ListChangedType.Reset, changed);
         }
 
         [Fact]
