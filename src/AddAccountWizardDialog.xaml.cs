@@ -371,7 +371,7 @@ namespace SelteRex.DesktopClient.WPF
                 // When editing, the existing facade for this account is reused instead of a new
                 // one, so its _AccountInfo and the current-account fields in Facade are updated
                 // below rather than adding a second entry.
-                _mailbxoFacade = Facade.GetInstance().GetOneMailbxoFacade(_accInfo);
+                _mailbxoFacade = Facade.GetInstance().GetOneMailboxFacade(_accInfo);
             }
             try
             {

@@ -66,7 +66,7 @@ namespace SelteRex.DesktopClient.WPF
             _AllMailboxFacade = AllMailboxFacade.GetInstance();
             AllMailboxFacade._AccountSettings = _accSettings;
             _CurrentAccountInfo = GetDefaultAccountInfo();
-            _CurrentOneFacade = GetOneMailbxoFacade(_CurrentAccountInfo);
+            _CurrentOneFacade = GetOneMailboxFacade(_CurrentAccountInfo);
         }
 
         private static string AccountSettingsFile
@@ -115,16 +115,16 @@ namespace SelteRex.DesktopClient.WPF
             if (_CurrentAccountInfo == accountInfo)
             {
                 _CurrentAccountInfo = GetDefaultAccountInfo();
-                _CurrentOneFacade = GetOneMailbxoFacade(_CurrentAccountInfo);
+                _CurrentOneFacade = GetOneMailboxFacade(_CurrentAccountInfo);
             }
         }
 
-        public OneMailboxFacade GetOneMailbxoFacade(AccountSettings.AccountInfo accountInfo)
+        public OneMailboxFacade GetOneMailboxFacade(AccountSettings.AccountInfo accountInfo)
         {
-            return accountInfo == null ? null : GetOneMailbxoFacade(accountInfo.EmailAddress);
+            return accountInfo == null ? null : GetOneMailboxFacade(accountInfo.EmailAddress);
         }
 
-        public OneMailboxFacade GetOneMailbxoFacade(string emailAddress)
+        public OneMailboxFacade GetOneMailboxFacade(string emailAddress)
         {
             OneMailboxFacade oneFacade;
             _DicOneMailboxFacade.TryGetValue(emailAddress ?? "", out oneFacade);
@@ -133,7 +133,7 @@ namespace SelteRex.DesktopClient.WPF
 
         public OneMailboxFacade GetDefaultOneMailboxFacade()
         {
-            return GetOneMailbxoFacade(GetDefaultAccountInfo());
+            return GetOneMailboxFacade(GetDefaultAccountInfo());
         }
 
         public void SaveAllAccountSettings()
@@ -150,42 +150,42 @@ namespace SelteRex.DesktopClient.WPF
         #region Message stores of one account
         public MessageStore GetMessageStore(AccountSettings.AccountInfo accountInfo)
         {
-            return GetOneMailbxoFacade(accountInfo).GetMessageStore();
+            return GetOneMailboxFacade(accountInfo).GetMessageStore();
         }
 
         public MessageStore GetMessageStoreSent(AccountSettings.AccountInfo accountInfo)
         {
-            return GetOneMailbxoFacade(accountInfo).GetMessageStoreSent();
+            return GetOneMailboxFacade(accountInfo).GetMessageStoreSent();
         }
 
         public MessageStore GetMessageStoreDelete(AccountSettings.AccountInfo accountInfo)
         {
-            return GetOneMailbxoFacade(accountInfo).GetMessageStoreDelete();
+            return GetOneMailboxFacade(accountInfo).GetMessageStoreDelete();
         }
 
         public MessageStore GetMessageStoreCustom(AccountSettings.AccountInfo accountInfo)
         {
-            return GetOneMailbxoFacade(accountInfo).GetMessageStoreCustom();
+            return GetOneMailboxFacade(accountInfo).GetMessageStoreCustom();
         }
 
         public MessageStore GetMessageStoreJunkEmail(AccountSettings.AccountInfo accountInfo)
         {
-            return GetOneMailbxoFacade(accountInfo).GetMessageStoreJunkEmail();
+            return GetOneMailboxFacade(accountInfo).GetMessageStoreJunkEmail();
         }
 
         public MessageStore GetMessageStoreDrafts(AccountSettings.AccountInfo accountInfo)
         {
-            return GetOneMailbxoFacade(accountInfo).GetMessageStoreDrafts();
+            return GetOneMailboxFacade(accountInfo).GetMessageStoreDrafts();
         }
 
         public void LoadMessageStore(string mailbox, MessageStore messageStore, AccountSettings.AccountInfo accountInfo)
         {
-            GetOneMailbxoFacade(accountInfo).LoadMessageStore(mailbox, messageStore);
+            GetOneMailboxFacade(accountInfo).LoadMessageStore(mailbox, messageStore);
         }
 
         public void SaveMailMessages(string mailbox, BindingList<MailMessage> mailMessages, AccountSettings.AccountInfo accountInfo)
         {
-            GetOneMailbxoFacade(accountInfo).SaveMailMessages(mailbox, mailMessages);
+            GetOneMailboxFacade(accountInfo).SaveMailMessages(mailbox, mailMessages);
         }
 
         public void SaveAllMailMessages()
@@ -201,7 +201,7 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         public void RetrieveMessages(string mailbox, AccountSettings.AccountInfo accountInfo)
         {
-            GetOneMailbxoFacade(accountInfo).RetrieveMessages(mailbox);
+            GetOneMailboxFacade(accountInfo).RetrieveMessages(mailbox);
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             foreach (MailMessage mailMessage in mailMessages)
             {
-                OneMailboxFacade oneFacade = accountInfo != null ? GetOneMailbxoFacade(accountInfo) : GetOneMailbxoFacade(mailMessage.AccountInfo);
+                OneMailboxFacade oneFacade = accountInfo != null ? GetOneMailboxFacade(accountInfo) : GetOneMailboxFacade(mailMessage.AccountInfo);
                 if (oneFacade != null && oneFacade._AccountInfo.MailAccountType == AccountType.POP3)
                 {
                     oneFacade._pop3Controller.DeleteMessage(mailMessage.Id);

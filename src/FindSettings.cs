@@ -154,7 +154,7 @@ namespace SelteRex.DesktopClient.WPF
 			{
 				return Facade._CurrentCustomFolder.CreateMessageBodyFile_Ext(mail);
 			}
-			OneMailboxFacade oneFacade = Facade.GetInstance().GetOneMailbxoFacade(accountInfo != null ? accountInfo.EmailAddress : mail.AccountInfo);
+			OneMailboxFacade oneFacade = Facade.GetInstance().GetOneMailboxFacade(accountInfo != null ? accountInfo.EmailAddress : mail.AccountInfo);
 			return oneFacade == null ? "" : oneFacade.GetMessageBodyString(mail, mail.Mailbox);
 		}
 	}

@@ -295,7 +295,7 @@ namespace SelteRex.DesktopClient.WPF
 
         public void LoadMessages(MessageListType messageListType, AccountSettings.AccountInfo accountInfo)
         {
-            var onefacade = Facade.GetInstance().GetOneMailbxoFacade(accountInfo);
+            var onefacade = Facade.GetInstance().GetOneMailboxFacade(accountInfo);
 
 
             string path = MainWindow._MainWindow.GetSelectedFolder();

@@ -999,7 +999,7 @@ namespace SelteRex.DesktopClient.WPF
             string accountDisplayEmail = "";
             if (!this.rightSpine._isNotMailboxMailMessage && (mailItem != null))
             {
-                OneMailboxFacade currOneFacade = Facade.GetInstance().GetOneMailbxoFacade(mailItem.AccountInfo);
+                OneMailboxFacade currOneFacade = Facade.GetInstance().GetOneMailboxFacade(mailItem.AccountInfo);
                 accountDisplayEmail = "\"" + currOneFacade._AccountInfo.UserName.Trim() + "\"";
                 MailSenderForm._CurrentAccount = currOneFacade._AccountInfo;
                 MailSenderForm._OneFacade = currOneFacade;
@@ -1073,7 +1073,7 @@ namespace SelteRex.DesktopClient.WPF
             string accountDisplayEmail = "";
             if (!this.rightSpine._isNotMailboxMailMessage && (mailItem != null))
             {
-                OneMailboxFacade currOneFacade = Facade.GetInstance().GetOneMailbxoFacade(mailItem.AccountInfo);
+                OneMailboxFacade currOneFacade = Facade.GetInstance().GetOneMailboxFacade(mailItem.AccountInfo);
                 accountDisplayEmail = "\"" + currOneFacade._AccountInfo.UserName.Trim() + "\"";
                 MailSenderForm._CurrentAccount = currOneFacade._AccountInfo;
                 MailSenderForm._OneFacade = currOneFacade;
@@ -1143,7 +1143,7 @@ namespace SelteRex.DesktopClient.WPF
             string accountDisplayEmail = "";
             if (!this.rightSpine._isNotMailboxMailMessage && (mailItem != null))
             {
-                OneMailboxFacade currOneFacade = Facade.GetInstance().GetOneMailbxoFacade(mailItem.AccountInfo);
+                OneMailboxFacade currOneFacade = Facade.GetInstance().GetOneMailboxFacade(mailItem.AccountInfo);
                 accountDisplayEmail = "\"" + currOneFacade._AccountInfo.UserName.Trim() + "\"";
                 MailSenderForm._CurrentAccount = currOneFacade._AccountInfo;
                 MailSenderForm._OneFacade = currOneFacade;
