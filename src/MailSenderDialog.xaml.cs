@@ -778,7 +778,7 @@ namespace SelteRex.DesktopClient.WPF
                 {
                     if (File.Exists(item))
                     {
-                        string cid = msg1.EmbeddedObjects._Add(item, true);
+                        string cid = msg1.EmbeddedObjects.Add(item, true);
                         // The Content-ID returned here is wrapped in angle brackets, but a cid:
                         // URL in src uses the bare id. "<abc@host>" becomes "cid:abc@host".
                         cid = cid.Trim("<> ".ToCharArray());
@@ -799,7 +799,7 @@ namespace SelteRex.DesktopClient.WPF
                 {
                     if (File.Exists(itemUnEscaped))
                     {
-                        string cid = msg1.EmbeddedObjects._Add(itemUnEscaped, true);
+                        string cid = msg1.EmbeddedObjects.Add(itemUnEscaped, true);
                         cid = cid.Trim("<> ".ToCharArray());
                         resultHtml = resultHtml.Replace("src=\"" + itemUnEscaped + "\"", "src=\"cid:" + cid + "\"");
                         resultHtml = resultHtml.Replace("src=\"file:///" + itemUnEscaped + "\"", "src=\"cid:" + cid + "\"");
@@ -813,7 +813,7 @@ namespace SelteRex.DesktopClient.WPF
             {
                 if (mailAttachmentCheckItem.IsChecked && (File.Exists(mailAttachmentCheckItem.Tag.ToString())))
                 {
-                    string cid = msg1.Attachments._Add(mailAttachmentCheckItem.Tag.ToString(), true);
+                    string cid = msg1.Attachments.Add(mailAttachmentCheckItem.Tag.ToString(), true);
                     cid = cid.Trim("<> ".ToCharArray());
                     resultHtml = resultHtml.Replace("src=\"" + mailAttachmentCheckItem.Tag.ToString() + "\"", "src=\"cid:" + cid + "\"");
                     resultHtml = resultHtml.Replace("src=\"file:///" + mailAttachmentCheckItem.Tag.ToString() + "\"", "src=\"cid:" + cid + "\"");

@@ -1797,7 +1797,7 @@ namespace SelteRex.DesktopClient.WPF
                 if ((!Directory.Exists(tmpStr)) && (File.Exists(tmpfileFullName)))
                 {
 
-                    msg.Attachments._Add(tmpfileFullName, false);
+                    msg.Attachments.Add(tmpfileFullName, false);
 
                 }
             }
@@ -1811,13 +1811,13 @@ namespace SelteRex.DesktopClient.WPF
                     FileInfo tmpFI = new FileInfo(tmpfileFullName);
                     if (tmpFI.Extension.ToLower() == ".gif")
                     {
-                        String tmpFileID = msg.EmbeddedObjects._Add(tmpfileFullName, true);
+                        String tmpFileID = msg.EmbeddedObjects.Add(tmpfileFullName, true);
                         tmpFileID = tmpFileID.Trim("<> ".ToCharArray());
                         bodyHtml = bodyHtml.Replace("src=\"" + tmpfileFullName + "\"", "src=\"cid:" + tmpFileID + "\"");
                     }
                     else
                     {
-                        msg.EmbeddedObjects._Add(tmpfileFullName, false);
+                        msg.EmbeddedObjects.Add(tmpfileFullName, false);
                     }
                 }
             }
@@ -1831,13 +1831,13 @@ namespace SelteRex.DesktopClient.WPF
                     FileInfo tmpFI = new FileInfo(tmpfileFullName);
                     if (tmpFI.Extension.ToLower() == ".gif")
                     {
-                        String tmpFileID = msg.EmbeddedObjects._Add(tmpfileFullName, true);
+                        String tmpFileID = msg.EmbeddedObjects.Add(tmpfileFullName, true);
                         tmpFileID = tmpFileID.Trim("<> ".ToCharArray());
                         bodyHtml = bodyHtml.Replace("src=\"" + tmpfileFullName + "\"", "src=\"cid:" + tmpFileID + "\"");
                     }
                     else
                     {
-                        msg.EmbeddedObjects._Add(tmpfileFullName, false);
+                        msg.EmbeddedObjects.Add(tmpfileFullName, false);
                     }
                 }
             }

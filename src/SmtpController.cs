@@ -51,7 +51,7 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         // Attachments are also swapped into the body wherever an img src points at
                         // their path. Paths that no longer exist are skipped silently.
-                        string idstr = mess.Attachments._Add(att, true);
+                        string idstr = mess.Attachments.Add(att, true);
                         // Content IDs come back wrapped in angle brackets, but a cid: reference in
                         // the body needs the bare ID.
                         idstr = idstr.Trim("<> ".ToCharArray());
@@ -64,7 +64,7 @@ namespace SelteRex.DesktopClient.WPF
                 {
                     if (File.Exists(att))
                     {
-                        string idstr = mess.EmbeddedObjects._Add(att, true);
+                        string idstr = mess.EmbeddedObjects.Add(att, true);
                         idstr = idstr.Trim("<> ".ToCharArray());
                         // The HTML editor may write a local image as a file URI with forward
                         // slashes and spaces encoded as %20. For example, C:\a b\x.png becomes

@@ -123,7 +123,7 @@ namespace ActiveUp.Net.Mail
         /// brackets. Every part gets one, so the flag (whether the caller uses the id) changes
         /// nothing here.
         /// </summary>
-        public string _Add(string path, bool flag)
+        public string Add(string path, bool flag)
         {
             MimePart part = new MimePart(path);
             List.Add(part);

@@ -51,7 +51,7 @@ namespace SelteRex.DesktopClient.WPF.Tests
             Message message = new Message() { Subject = Codec.RFC2047Encode("导入的邮件", "UTF-8") };
             message.From.Email = "zhang@example.test";
             message.To.Add("tester@example.test");
-            message.Attachments._Add(attachment, false);
+            message.Attachments.Add(attachment, false);
             message.BodyText.Text = "body";
             message.StoreToFile(Path.Combine(path, "imported.eml"));
             Message noTo = new Message() { Subject = "no To" };
@@ -90,9 +90,9 @@ namespace SelteRex.DesktopClient.WPF.Tests
             File.WriteAllText(sameName, "second text");
             // A Message-ID may hold a '/', which a file name cannot.
             Message built = new Message() { MessageId = "part/1@example.test" };
-            string cid = built.EmbeddedObjects._Add(picture, true).Trim("<> ".ToCharArray());
-            built.Attachments._Add(attachment, true);
-            built.Attachments._Add(sameName, true);
+            string cid = built.EmbeddedObjects.Add(picture, true).Trim("<> ".ToCharArray());
+            built.Attachments.Add(attachment, true);
+            built.Attachments.Add(sameName, true);
             built.BodyHtml.Text = "<html><body><img src=\"cid:" + cid + "\"></body></html>";
             built.StoreToFile(Path.Combine(files, "opened.eml"));
             Message message = Parser.ParseMessage(File.ReadAllText(Path.Combine(files, "opened.eml")));
