@@ -109,14 +109,14 @@ namespace SelteRex.DesktopClient.WPF
             // Overwrites any existing file. The writer is not disposed if serialization throws.
             StreamWriter sw = new StreamWriter(filePath);
 
-            XmlSerializer xsPhone = new XmlSerializer(typeof(BindingList<MailMessage>));
+            XmlSerializer xs = new XmlSerializer(typeof(BindingList<MailMessage>));
 
             XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
             // An empty prefix and namespace drop the default xsi and xsd declarations from the
             // root element.
             namespaces.Add(string.Empty, string.Empty);
 
-            xsPhone.Serialize(sw, mailMessages, namespaces);
+            xs.Serialize(sw, mailMessages, namespaces);
             sw.Close();
         }
 

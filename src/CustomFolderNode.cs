@@ -35,11 +35,11 @@ namespace SelteRex.DesktopClient.WPF
         {
             if (_CustomFolder != null)
             {
-                _CustomFolder.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(MarkDownsFolder_PropertyChanged);
+                _CustomFolder.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(CustomFolder_PropertyChanged);
             }
         }
 
-        private void MarkDownsFolder_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void CustomFolder_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "MessagesCount")
             {

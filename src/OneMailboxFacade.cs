@@ -166,7 +166,7 @@ namespace SelteRex.DesktopClient.WPF
             }
             catch (Exception ex)
             {
-                _ErrorInfoString = ex.Message.ToString();
+                _ErrorInfoString = ex.Message;
             }
         }
 
@@ -192,7 +192,7 @@ namespace SelteRex.DesktopClient.WPF
             }
             catch (Exception ex)
             {
-                _ErrorInfoString = ex.Message.ToString();
+                _ErrorInfoString = ex.Message;
             }
         }
         #endregion Connect and Disconnect mail server
@@ -509,7 +509,7 @@ namespace SelteRex.DesktopClient.WPF
                             mailMessage.RedFlag = bool.Parse(row["RedFlag"] as string);
                             mailMessage.HasAttachment = bool.Parse(row["HasAttachment"] as string);
                         }
-                        catch (Exception ex) { Exception aa = ex; }
+                        catch (Exception) { }
 
                         messageStore.Messages.Add(mailMessage);
 
@@ -602,7 +602,7 @@ namespace SelteRex.DesktopClient.WPF
 
             if (_currentaccount != null)
             {
-                int nunumberOfMessages = 0;//if nunumberOfMessages is zero, pop3 will retrieve nothing.
+                int numberOfMessages = 0;//if numberOfMessages is zero, pop3 will retrieve nothing.
 
                 string _mailbox_name = "";
 
@@ -618,7 +618,7 @@ namespace SelteRex.DesktopClient.WPF
                         }
                     }
 
-                    nunumberOfMessages = GetMessageCount(_mailbox_name);
+                    numberOfMessages = GetMessageCount(_mailbox_name);
                 }
                 catch (Exception)
                 {
@@ -633,13 +633,13 @@ namespace SelteRex.DesktopClient.WPF
                 }
                 #endregion Get message count
 
-                _OldInboxMessageCount = nunumberOfMessages;
+                _OldInboxMessageCount = numberOfMessages;
 
                 if (_currentaccount.MailAccountType == AccountType.POP3)
                 {
                     _pop3Controller._FailureCount = 0;
                     _pop3Controller._pop3Client._GetStreamFailure = false;
-                    mailMessages = _pop3Controller.RetrieveMessages(1, nunumberOfMessages);
+                    mailMessages = _pop3Controller.RetrieveMessages(1, numberOfMessages);
                 }
                 else if (_currentaccount.MailAccountType == AccountType.IMAP)
                 {
@@ -648,7 +648,7 @@ namespace SelteRex.DesktopClient.WPF
                         _imap4Controller._FailureCount = 0;
                         _imap4Controller._imap4Client._GetStreamFailure = false;
 
-                        mailMessages = _imap4Controller.RetrieveMessages(_messageStore, _mailbox_name, 1, nunumberOfMessages);
+                        mailMessages = _imap4Controller.RetrieveMessages(_messageStore, _mailbox_name, 1, numberOfMessages);
                     }
                 }
 
@@ -840,16 +840,16 @@ namespace SelteRex.DesktopClient.WPF
                             sFileName = embed.Filename;
                         }
 
-                        string[] sss = sFileName.Split('"');
+                        string[] nameParts = sFileName.Split('"');
 
                         string file = "";
-                        if (sss.Length > 1)
+                        if (nameParts.Length > 1)
                         {
-                            file = strFilePath + "\\" + ToEmbeddedFileName(sss[1]);
+                            file = strFilePath + "\\" + ToEmbeddedFileName(nameParts[1]);
                         }
                         else
                         {
-                            file = strFilePath + "\\" + ToEmbeddedFileName(sss[0]);
+                            file = strFilePath + "\\" + ToEmbeddedFileName(nameParts[0]);
                         }
 
                         if (!File.Exists(file) && sFileName != "")
@@ -978,8 +978,7 @@ namespace SelteRex.DesktopClient.WPF
         public void CreateMessageBodyFile(MailMessage mailMessage, Message message, string mailbox)
         {
             #region Create body file
-            string strServerName = MainWindow._MailMessageFolder;
-            string mailBoxFolder = strServerName + "\\" + this._AccountInfo.EmailAddress;
+            string mailBoxFolder = MainWindow._MailMessageFolder + "\\" + this._AccountInfo.EmailAddress;
 
             if (!Directory.Exists(mailBoxFolder))
             {
@@ -1020,8 +1019,7 @@ namespace SelteRex.DesktopClient.WPF
             AccountSettings.AccountInfo accountInfo = _AccountInfo;
 
             #region Create body file
-            string strServerName = MainWindow._MailMessageFolder;
-            string mailBoxFolder = strServerName + "\\" + this._AccountInfo.EmailAddress;
+            string mailBoxFolder = MainWindow._MailMessageFolder + "\\" + this._AccountInfo.EmailAddress;
 
             if (!Directory.Exists(mailBoxFolder))
             {
@@ -1065,16 +1063,16 @@ namespace SelteRex.DesktopClient.WPF
                             sFileName = embed.Filename;
                         }
 
-                        string[] sss = sFileName.Split('"');
+                        string[] nameParts = sFileName.Split('"');
 
                         string file = "";
-                        if (sss.Length > 1)
+                        if (nameParts.Length > 1)
                         {
-                            file = strFilePath + "\\" + ToEmbeddedFileName(sss[1]);
+                            file = strFilePath + "\\" + ToEmbeddedFileName(nameParts[1]);
                         }
                         else
                         {
-                            file = strFilePath + "\\" + ToEmbeddedFileName(sss[0]);
+                            file = strFilePath + "\\" + ToEmbeddedFileName(nameParts[0]);
                         }
 
                         if (sFileName != "" && !File.Exists(file))
@@ -1249,7 +1247,7 @@ namespace SelteRex.DesktopClient.WPF
                         }
 
                     }
-                    catch (Exception ex) { Exception aa = ex; }
+                    catch (Exception) { }
                     bodyHtml += "</body></html>";
                 }
 
@@ -1265,7 +1263,7 @@ namespace SelteRex.DesktopClient.WPF
         public List<string> GetMessageEmbeddeds(MailMessage mailMessage, string mailbox, string _accountInfo, string FolderPath = null,ActiveUp.Net.Mail.Message _fileMessage = null)
         {
             Message message = null;
-            List<string> The_emb_files = new List<string>();
+            List<string> embeddedFiles = new List<string>();
 
             if (mailMessage != null)
             {
@@ -1321,14 +1319,14 @@ namespace SelteRex.DesktopClient.WPF
                         continue;
                     }
 
-                    string[] sss = sFileName.Split('"');
-                    if (sss.Length > 1)
+                    string[] nameParts = sFileName.Split('"');
+                    if (nameParts.Length > 1)
                     {
-                        file = strFilePath + "\\" + ToEmbeddedFileName(sss[1]);
+                        file = strFilePath + "\\" + ToEmbeddedFileName(nameParts[1]);
                     }
                     else
                     {
-                        file = strFilePath + "\\" + ToEmbeddedFileName(sss[0]);
+                        file = strFilePath + "\\" + ToEmbeddedFileName(nameParts[0]);
                     }
 
                     if (sFileName != "" && !File.Exists(file))
@@ -1338,12 +1336,12 @@ namespace SelteRex.DesktopClient.WPF
 
                     if (File.Exists(file))
                     {
-                        The_emb_files.Add(file);
+                        embeddedFiles.Add(file);
                     }
                 }
             }
 
-            return The_emb_files;
+            return embeddedFiles;
         }
 
         /// <summary>
@@ -1783,8 +1781,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             Message message = null;
 
-            string strServerName = MainWindow._MailMessageFolder;
-            string file = strServerName + "\\" + mailMessage.AccountInfo + "\\" + ToEmbeddedFileName(mailMessage.Id) + ".eml";
+            string file = MainWindow._MailMessageFolder + "\\" + mailMessage.AccountInfo + "\\" + ToEmbeddedFileName(mailMessage.Id) + ".eml";
 
             if (Facade._CurrentAccountInfo != null
                 && Facade._CurrentAccountInfo.MailAccountType == AccountType.IMAP

@@ -138,7 +138,7 @@ namespace SelteRex.DesktopClient.WPF
             {
                 // Any failure, including a null recipient or Cc string, ends here with success
                 // left false and the message still returned.
-                _SentMailMessageError = ex.Message.ToString();
+                _SentMailMessageError = ex.Message;
             }
 
             return mess;
@@ -198,7 +198,7 @@ namespace SelteRex.DesktopClient.WPF
             }
             catch (Exception ex)
             {
-                _SentMailMessageError = ex.Message.ToString();
+                _SentMailMessageError = ex.Message;
             }
 
             return message;
