@@ -56,7 +56,7 @@ namespace SelteRex.DesktopClient.WPF
         public const string TreeViewIconsPath = "Resources\\TreeViewIcons";
 
 
-        // ntoes
+        // notes
         public const string NotesFolderDir = "Notes";
         public const string NoteRootFolderText = "笔记根文件夹";
         public const string NoteRootFolderName = "NotesRootFolder";

@@ -190,7 +190,7 @@ namespace SelteRex.DesktopClient.WPF
 		}
 
 		/// <summary>
-		/// 获取当前用户电脑上此用户邮件购录下的所有邮件
+		/// 获取当前用户电脑上此用户邮件目录下的所有邮件
 		/// </summary>
 		public void RefreshFolder()
 		{
@@ -217,22 +217,22 @@ namespace SelteRex.DesktopClient.WPF
 							_mailmsg.SentDate = _msg.Date;
 						}
 						int _addrindex = 1;
-						foreach (ActiveUp.Net.Mail.Address _adr in (List<ActiveUp.Net.Mail.Address>)_msg.To)
+						foreach (ActiveUp.Net.Mail.Address _adr in _msg.To)
 						{
 							_mailmsg.To += _adr.Merged;
-							if (_addrindex < ((List<ActiveUp.Net.Mail.Address>)_msg.To).Count)
+							if (_addrindex < _msg.To.Count)
 								_mailmsg.To = _mailmsg.To + ",";
 							++_addrindex;
 						}
 						_mailmsg.To = Codec.DecodingEmailAddress(_mailmsg.To);
 
-						int _addrindex1 = 1;
-						foreach (ActiveUp.Net.Mail.Address _adr in (List<ActiveUp.Net.Mail.Address>)_msg.Cc)
+						int _ccindex = 1;
+						foreach (ActiveUp.Net.Mail.Address _adr in _msg.Cc)
 						{
 							_mailmsg.Cc += _adr.Merged;
-							if (_addrindex1 < ((List<ActiveUp.Net.Mail.Address>)_msg.Cc).Count)
+							if (_ccindex < _msg.Cc.Count)
 								_mailmsg.Cc = _mailmsg.Cc + ",";
-							++_addrindex1;
+							++_ccindex;
 						}
 						_mailmsg.Cc = Codec.DecodingEmailAddress(_mailmsg.Cc);
 
@@ -295,22 +295,22 @@ namespace SelteRex.DesktopClient.WPF
 							_mailmsg.SentDate = _msg.Date;
 						}
 						int _addrindex = 1;
-						foreach (ActiveUp.Net.Mail.Address _adr in (List<ActiveUp.Net.Mail.Address>)_msg.To)
+						foreach (ActiveUp.Net.Mail.Address _adr in _msg.To)
 						{
 							_mailmsg.To += _adr.Merged;
-							if (_addrindex < ((List<ActiveUp.Net.Mail.Address>)_msg.To).Count)
+							if (_addrindex < _msg.To.Count)
 								_mailmsg.To = _mailmsg.To + ",";
 							++_addrindex;
 						}
 						_mailmsg.To = Codec.DecodingEmailAddress(_mailmsg.To);
 
-						int _addrindex1 = 1;
-						foreach (ActiveUp.Net.Mail.Address _adr in (List<ActiveUp.Net.Mail.Address>)_msg.Cc)
+						int _ccindex = 1;
+						foreach (ActiveUp.Net.Mail.Address _adr in _msg.Cc)
 						{
 							_mailmsg.Cc += _adr.Merged;
-							if (_addrindex1 < ((List<ActiveUp.Net.Mail.Address>)_msg.Cc).Count)
+							if (_ccindex < _msg.Cc.Count)
 								_mailmsg.Cc = _mailmsg.Cc + ",";
-							++_addrindex1;
+							++_ccindex;
 						}
 						_mailmsg.Cc = Codec.DecodingEmailAddress(_mailmsg.Cc);
 
@@ -423,14 +423,14 @@ namespace SelteRex.DesktopClient.WPF
 					if (Directory.Exists(_selectedfile + OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id)))
 					{
 						System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id)));
-						DirectoryInfo _info1 = new DirectoryInfo(_selectedfile + OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id));
-						FileInfo[] _fileinfo1_array = _info1.GetFiles();
-						foreach (FileInfo _fileinfo1 in _fileinfo1_array)
+						DirectoryInfo _info = new DirectoryInfo(_selectedfile + OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id));
+						FileInfo[] _fileinfo_array = _info.GetFiles();
+						foreach (FileInfo _fileinfo in _fileinfo_array)
 						{
 							if (move)
-								_fileinfo1.MoveTo(System.IO.Path.Combine(System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id)), _fileinfo1.Name));
+								_fileinfo.MoveTo(System.IO.Path.Combine(System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id)), _fileinfo.Name));
 							else
-								_fileinfo1.CopyTo(System.IO.Path.Combine(System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id)), _fileinfo1.Name));
+								_fileinfo.CopyTo(System.IO.Path.Combine(System.IO.Path.Combine(_CustomFolderPath, OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id)), _fileinfo.Name));
 						}
 						if (move)
 							System.IO.Directory.Delete(_selectedfile + OneMailboxFacade.ToEmbeddedFileName(_mailmsg.Id));

@@ -53,7 +53,6 @@ namespace SelteRex.DesktopClient.WPF
             // to read, so the tree is left empty and only the XAML parts exist.
             if (MainWindow._MainWindow == null) return;
 
-            int i = 0;
 
             // The aggregate "all mailboxes" node is built first and handed back to the facade so
             // the facade can reach the node that shows its counts.
@@ -76,7 +75,6 @@ namespace SelteRex.DesktopClient.WPF
                 {
                     onemailboxnode.MailboxHome.IsExpanded = true;
                 }
-                i++;
 
             }
 
@@ -94,7 +92,6 @@ namespace SelteRex.DesktopClient.WPF
             folderTreeView.Items.Clear();
             _MailboxNodes.Clear();
             
-            int i = 0;
 
             _AllMailboxNode = new AllMailboxNode(this, AllMailboxFacade._AccountSettings, AllMailboxFacade.GetInstance());
             AllMailboxFacade._AllMailboxNode = _AllMailboxNode;
@@ -115,7 +112,6 @@ namespace SelteRex.DesktopClient.WPF
                 {
                     onemailboxnode.MailboxHome.IsExpanded = true;
                 }
-                i++;
 
             }
 
@@ -514,7 +510,7 @@ namespace SelteRex.DesktopClient.WPF
             else  if (node._TreeNodeHeader.Name.Contains("All_Custom_Folders"))
             {
 
-                RefreshAllCustormFolders(frm);
+                RefreshAllCustomFolders(frm);
 
             }
         }
@@ -523,7 +519,7 @@ namespace SelteRex.DesktopClient.WPF
         /// Empties every user folder, registers any folder directory on disk that is missing from
         /// the configuration, and then rebuilds and saves all folders on a worker thread.
         /// </summary>
-        public void RefreshAllCustormFolders(RunningForm frm)
+        public void RefreshAllCustomFolders(RunningForm frm)
         {
             AllCustomFolderNodes allcfn = _AllCustomFolderNodes;
 
@@ -610,25 +606,25 @@ namespace SelteRex.DesktopClient.WPF
         private void importMenuItem_Click(object sender, RoutedEventArgs e)
         {
             TreeNodeExt node = GetSelectedFolderNode();
-            // Import is only allowed into a user folder. If no folder matches the node text, cf0
-            // stays null and the import fails.
+            // Import is only allowed into a user folder. If no folder matches the node text,
+            // importFolder stays null and the import fails.
             if (node != null && node.Name.Contains("__Custom_Folder_"))
             {
-                string cfp = "";
-                CustomFolder cf0 = null;
+                string importFolderPath = "";
+                CustomFolder importFolder = null;
                 foreach (CustomFolder cf in _AllCustomFolderNodes._CustomFolderList)
                 {
                     if (cf._CustomFolderInfo._FolderName == node._TreeNodeHeader.Text)
                     {
-                        cfp = cf._CustomFolderPath;
-                        cf0 = cf;
+                        importFolderPath = cf._CustomFolderPath;
+                        importFolder = cf;
                         break;
                     }
                 }
                 var fd = new System.Windows.Forms.OpenFileDialog();
                 fd.Filter = "SelteRex Email Files |*.eml";
 
-                fd.Multiselect = true; ;
+                fd.Multiselect = true;
 
                 System.Windows.Forms.DialogResult result = fd.ShowDialog();
 
@@ -649,7 +645,7 @@ namespace SelteRex.DesktopClient.WPF
                                 string id = OneMailboxFacade.ToEmbeddedFileName(amsg.MessageId) + ".eml";
                                 // Message-IDs come from the file, so the target is confirmed to
                                 // lie inside the folder before anything is written.
-                                string target = GetPathInFolder(cfp, id);
+                                string target = GetPathInFolder(importFolderPath, id);
                                 if (target == null)
                                 {
                                     throw new IOException();
@@ -705,12 +701,12 @@ namespace SelteRex.DesktopClient.WPF
                                 mm.Read = false;
                                 mm.Mailbox = "Custom Folders";
 
-                                mm.ParentFolder = cf0._CustomFolderInfo._FolderName;
+                                mm.ParentFolder = importFolder._CustomFolderInfo._FolderName;
                                 // A message with no To address names no account.
                                 mm.AccountInfo = amsg.To.Count > 0 ? amsg.To[0].Email : "";
                                 mm.Reply = "None";
                                 if (amsg.Attachments.Count > 0) mm.HasAttachment = true;
-                                cf0._store.Messages.Add(mm);
+                                importFolder._store.Messages.Add(mm);
                             }
                             catch (Exception)
                             {
@@ -721,7 +717,7 @@ namespace SelteRex.DesktopClient.WPF
                     }
                     // The folder is saved once after all files, including when some of them
                     // failed.
-                    cf0.SaveMailMessages();
+                    importFolder.SaveMailMessages();
                     MainWindow._MainWindow.OperationShowFinished();
 
                 }
