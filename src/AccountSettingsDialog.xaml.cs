@@ -39,8 +39,8 @@ namespace SelteRex.DesktopClient.WPF
                 else
                 {
                     //添加一般账户信息
-                    string strDefaultAcc = "\"" + accInfo.UserName + "\" " + accInfo.EmailAddress + " 邮箱类型: " + accInfo.MailAccountType.ToString();
-                    this.lstAccounts.Items.Add(strDefaultAcc);
+                    string strAcc = "\"" + accInfo.UserName + "\" " + accInfo.EmailAddress + " 邮箱类型: " + accInfo.MailAccountType.ToString();
+                    this.lstAccounts.Items.Add(strAcc);
                 }
             }
         }
@@ -50,7 +50,7 @@ namespace SelteRex.DesktopClient.WPF
         private List<AccountSettings.AccountInfo> _AccountInfoList = new List<SelteRex.DesktopClient.WPF.AccountSettings.AccountInfo>();
 
         //载入账户设置
-        private void LoadAccoutnSetings()
+        private void LoadAccountSettings()
         {
             //读取Facade中账户设置列表
             foreach (AccountSettings.AccountInfo accInfo in Facade._accSettings)
@@ -69,14 +69,14 @@ namespace SelteRex.DesktopClient.WPF
 
         void btnAddAccount_Click(object sender, RoutedEventArgs e)
         {
-            AddAccountWizardDialog aawd = new AddAccountWizardDialog();
-            if (aawd.ShowDialog() == true)
+            AddAccountWizardDialog wizard = new AddAccountWizardDialog();
+            if (wizard.ShowDialog() == true)
             {
                 // The busy flag is raised only after the wizard returns true. A cancelled wizard
                 // never sets it.
                 Facade._IsSelteRexMailBusy = true;
 
-                AccountSettings.AccountInfo newAccInfo = aawd.NewAccountInfo;
+                AccountSettings.AccountInfo newAccInfo = wizard.NewAccountInfo;
                 // The new account is added only to this dialog's list. The main window's account
                 // list and folders are then refreshed.
                 this._AccountInfoList.Add(newAccInfo);
@@ -95,7 +95,7 @@ namespace SelteRex.DesktopClient.WPF
 
         private void AccountSettingsDialog_Load(object sender, RoutedEventArgs e)
         {
-            LoadAccoutnSetings();
+            LoadAccountSettings();
         }
 
         private void lstAccounts_SelectedIndexChanged(object sender, RoutedEventArgs e)
@@ -168,12 +168,12 @@ namespace SelteRex.DesktopClient.WPF
             {
                 Facade._IsSelteRexMailBusy = true;
                 AccountSettings.AccountInfo selAccInfo = this._AccountInfoList[this.lstAccounts.SelectedIndex];
-                AddAccountWizardDialog aawd = new AddAccountWizardDialog();
-                aawd.NewAccountInfo = selAccInfo;
-                aawd._propertiesChange = true;//标识属性修改，为属性修改而开启对话框
-                if (aawd.ShowDialog() == true)
+                AddAccountWizardDialog wizard = new AddAccountWizardDialog();
+                wizard.NewAccountInfo = selAccInfo;
+                wizard._propertiesChange = true;//标识属性修改，为属性修改而开启对话框
+                if (wizard.ShowDialog() == true)
                 {
-                    AccountSettings.AccountInfo newAccInfo = aawd.NewAccountInfo;
+                    AccountSettings.AccountInfo newAccInfo = wizard.NewAccountInfo;
 
                     //重新保存账户设置于AccountSettings的帐户.
                     this._AccountInfoList[this.lstAccounts.SelectedIndex] = newAccInfo;
@@ -218,8 +218,8 @@ namespace SelteRex.DesktopClient.WPF
                     else
                     {
                         //添加一般账户信息
-                        string strDefaultAcc = "\"" + accInfo.UserName + "\" " + accInfo.EmailAddress + " 邮箱类型: " + accInfo.MailAccountType.ToString();
-                        this.lstAccounts.Items.Add(strDefaultAcc);
+                        string strAcc = "\"" + accInfo.UserName + "\" " + accInfo.EmailAddress + " 邮箱类型: " + accInfo.MailAccountType.ToString();
+                        this.lstAccounts.Items.Add(strAcc);
                     }
                 }
                 Facade._IsSelteRexMailBusy = false;

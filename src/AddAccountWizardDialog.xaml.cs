@@ -213,7 +213,7 @@ namespace SelteRex.DesktopClient.WPF
                             break;
                         case Step.Screen2:
 
-                            string[] s1 = txtEmailAddress.Text.Split(new char[] { '@' });
+                            string[] addressParts = txtEmailAddress.Text.Split(new char[] { '@' });
 
 
                             if (!string.IsNullOrEmpty(ddlServerType.SelectedItem as string))
@@ -222,9 +222,9 @@ namespace SelteRex.DesktopClient.WPF
                                 {
 
                                     ddlServerType.SelectedIndex = (int)AccountType.IMAP;
-                                    if (s1.Length > 1)
+                                    if (addressParts.Length > 1)
                                     {
-                                        txtIncomingServer.Text = "imap." + s1[1];
+                                        txtIncomingServer.Text = "imap." + addressParts[1];
                                     }
                                 }
 
@@ -232,18 +232,18 @@ namespace SelteRex.DesktopClient.WPF
                                 {
                                     ddlServerType.SelectedIndex = (int)AccountType.POP3;
                                     _accInfo.MailAccountType = AccountType.POP3;
-                                    if (s1.Length > 1)
+                                    if (addressParts.Length > 1)
                                     {
-                                        txtIncomingServer.Text = "pop3." + s1[1];
+                                        txtIncomingServer.Text = "pop3." + addressParts[1];
                                     }
                                 }
 
                             }
                             // A domain is present only when the address has an '@'; with several
                             // '@' characters only the part after the first one is used.
-                            if (s1.Length > 1)
+                            if (addressParts.Length > 1)
                             {
-                                txtOutgoingServer.Text = "smtp." + s1[1];
+                                txtOutgoingServer.Text = "smtp." + addressParts[1];
                             }
 
                             // Whenever the encryption list has a selection, the type is reset to
@@ -358,12 +358,12 @@ namespace SelteRex.DesktopClient.WPF
 
             string retMsg = "测试邮箱连接......";
             labelStatus.Content = retMsg;
-            OneMailboxFacade _mailbxoFacade;
+            OneMailboxFacade _mailboxFacade;
             if (_propertiesChange == false)
             {
                
 
-                _mailbxoFacade = new OneMailboxFacade(_accInfo);
+                _mailboxFacade = new OneMailboxFacade(_accInfo);
                
             }
             else
@@ -371,14 +371,14 @@ namespace SelteRex.DesktopClient.WPF
                 // When editing, the existing facade for this account is reused instead of a new
                 // one, so its _AccountInfo and the current-account fields in Facade are updated
                 // below rather than adding a second entry.
-                _mailbxoFacade = Facade.GetInstance().GetOneMailboxFacade(_accInfo);
+                _mailboxFacade = Facade.GetInstance().GetOneMailboxFacade(_accInfo);
             }
             try
             {
-                _mailbxoFacade.ConnectMailServer();
-                if (_mailbxoFacade._ErrorInfoString != "")
+                _mailboxFacade.ConnectMailServer();
+                if (_mailboxFacade._ErrorInfoString != "")
                 {
-                    throw new Exception(_mailbxoFacade._ErrorInfoString);
+                    throw new Exception(_mailboxFacade._ErrorInfoString);
                 }
 
                 retMsg = "邮箱连接测试成功！";
@@ -399,11 +399,11 @@ namespace SelteRex.DesktopClient.WPF
 
                 try
                 {
-                    _mailbxoFacade._smtpController.SendMessage(_accInfo,_accInfo.EmailAddress, "", Codec.CNStringEncodeing("SelteRex DesktopClient 发送邮件测试"), "SelteRex DesktopClient WPF 添加邮箱测试, 邮箱账户设置正确！", new string[0], new string[0], out bSaveToSentBox);
+                    _mailboxFacade._smtpController.SendMessage(_accInfo,_accInfo.EmailAddress, "", Codec.CNStringEncodeing("SelteRex DesktopClient 发送邮件测试"), "SelteRex DesktopClient WPF 添加邮箱测试, 邮箱账户设置正确！", new string[0], new string[0], out bSaveToSentBox);
                     WpfApplication.DoEvents();
                     if (!bSaveToSentBox)
                     {
-                        throw new Exception(_mailbxoFacade._smtpController._SentMailMessageError);
+                        throw new Exception(_mailboxFacade._smtpController._SentMailMessageError);
                     }
                 }
                 catch (Exception)
@@ -429,13 +429,13 @@ namespace SelteRex.DesktopClient.WPF
                 _accInfo.IsExpand = true;
                 // The mailbox node and the facade point at each other, and both must be set before
                 // the node is added to folderView and the tree is reloaded.
-                OneMailboxNode _MailboxNode = new OneMailboxNode(MainWindow._MainWindow.folderView, _accInfo, _mailbxoFacade);
-                _mailbxoFacade._MailboxNode = _MailboxNode;
+                OneMailboxNode _MailboxNode = new OneMailboxNode(MainWindow._MainWindow.folderView, _accInfo, _mailboxFacade);
+                _mailboxFacade._MailboxNode = _MailboxNode;
 
-                _mailbxoFacade._AccountInfo = _accInfo;
-                Facade._DicOneMailboxFacade.Add(_accInfo.EmailAddress, _mailbxoFacade);
+                _mailboxFacade._AccountInfo = _accInfo;
+                Facade._DicOneMailboxFacade.Add(_accInfo.EmailAddress, _mailboxFacade);
                 Facade._CurrentAccountInfo = _accInfo;
-                Facade._CurrentOneFacade = _mailbxoFacade;
+                Facade._CurrentOneFacade = _mailboxFacade;
                 // The account must be added and set as default before SaveClientSettings and
                 // SaveAllAccountSettings, so the saved settings include it.
                 Facade.GetInstance().AddAccountInfo(_accInfo);
@@ -453,9 +453,9 @@ namespace SelteRex.DesktopClient.WPF
             else if (isSuccess == true && _propertiesChange == true)
             {
                 _accInfo.IsExpand = true;
-                _mailbxoFacade._AccountInfo = _accInfo;
+                _mailboxFacade._AccountInfo = _accInfo;
                 Facade._CurrentAccountInfo = _accInfo;
-                Facade._CurrentOneFacade = _mailbxoFacade;
+                Facade._CurrentOneFacade = _mailboxFacade;
                 //保存邮箱账户设置
                 Facade.GetInstance().SaveClientSettings();
                 MainWindow._MainWindow.folderView.ReloadTree();
@@ -481,7 +481,7 @@ namespace SelteRex.DesktopClient.WPF
             {
                 _hasAddAccount = true;
                 btnNext.IsEnabled = true;
-                _mailbxoFacade.DisconnectMailServer();
+                _mailboxFacade.DisconnectMailServer();
 
                 m_bFinish = true;
 
@@ -508,12 +508,12 @@ namespace SelteRex.DesktopClient.WPF
         /// On the second screen later checks overwrite earlier ones, so an empty incoming server is
         /// reported before an empty outgoing server or a bad port.
         /// </summary>
-        private bool ValidateFields(Step m_CurrStep)
+        private bool ValidateFields(Step step)
         {
             bool isValid = true;
             string errString = string.Empty;
 
-            switch (m_CurrStep)
+            switch (step)
             {
                 case Step.Screen1:
                     if (txtEmailAddress.Text.Trim().Equals(string.Empty) || !txtEmailAddress.Text.Contains("@"))
@@ -525,10 +525,10 @@ namespace SelteRex.DesktopClient.WPF
                     break;
                 case Step.Screen2:
                     
-                    int nn__Port = 0;
+                    int outPort = 0;
                     // A non-numeric port counts as an error only when its checkbox is checked,
                     // because an unchecked port is never parsed.
-                    if (!(int.TryParse(txtOutgoingPort.Text, out nn__Port)))
+                    if (!(int.TryParse(txtOutgoingPort.Text, out outPort)))
                     {
                        
                         if (chkOutPort.IsChecked == true)
@@ -541,8 +541,8 @@ namespace SelteRex.DesktopClient.WPF
                     if (txtOutgoingServer.Text.Trim().Equals(string.Empty))
                         errString = "Enter a valid outgoing server.";
 
-                    int nnPort = 0;
-                    if (!(int.TryParse(txtIncomingPort.Text, out nnPort)))
+                    int inPort = 0;
+                    if (!(int.TryParse(txtIncomingPort.Text, out inPort)))
                     {
 
                         if (chkInPort.IsChecked == true)
@@ -675,7 +675,7 @@ namespace SelteRex.DesktopClient.WPF
 
         private void ddlServerType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            String[] s1 = txtEmailAddress.Text.Split(new char[] { '@' });
+            String[] addressParts = txtEmailAddress.Text.Split(new char[] { '@' });
             
             
             // Index 1 is IMAP and any other index, including -1 when nothing is selected, is
@@ -683,17 +683,17 @@ namespace SelteRex.DesktopClient.WPF
             if (ddlServerType.SelectedIndex == 1)
             {
                 _accInfo.MailAccountType = AccountType.IMAP;
-                if (s1.Length > 1)
+                if (addressParts.Length > 1)
                 {
-                    txtIncomingServer.Text = "imap." + s1[1];
+                    txtIncomingServer.Text = "imap." + addressParts[1];
                 }
             }
             else
             {
                 _accInfo.MailAccountType = AccountType.POP3;
-                if (s1.Length > 1)
+                if (addressParts.Length > 1)
                 {
-                    txtIncomingServer.Text = "pop3." + s1[1];
+                    txtIncomingServer.Text = "pop3." + addressParts[1];
                 }
             }
            
