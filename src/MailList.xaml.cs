@@ -158,7 +158,7 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         customFolder._store.SelectedMessage = mailListView.SelectedItem as MailMessage;
                         MainWindow._MainWindow.rightSpine._isNotMailboxMailMessage = true;
-                        rightSpine.ShwoMailContent(null,
+                        rightSpine.ShowMailContent(null,
                             customFolder._CustomFolderInfo._FolderName);
 
                         break;
@@ -179,7 +179,7 @@ namespace SelteRex.DesktopClient.WPF
                             if (folderPath.Contains("收件箱") ||
                                 folderPath.Contains("邮箱"))
                             {
-                                rightSpine.ShwoMailContent("INBOX");
+                                rightSpine.ShowMailContent("INBOX");
                                 rightSpine.IsSentFolder = false;
                             }
                             else if (folderPath.Contains("已读"))
@@ -187,33 +187,33 @@ namespace SelteRex.DesktopClient.WPF
                                 // The read and unread all-account views skip the folder tree
                                 // reload below.
                                 needRefresh = false;
-                                rightSpine.ShwoMailContent("INBOX");
+                                rightSpine.ShowMailContent("INBOX");
                                 rightSpine.IsSentFolder = false;
                             }
                             else if (folderPath.Contains("未读"))
                             {
                                 needRefresh = false;
-                                rightSpine.ShwoMailContent("INBOX");
+                                rightSpine.ShowMailContent("INBOX");
                                 rightSpine.IsSentFolder = false;
                             }
                             else if (folderPath.Contains("删除"))
                             {
-                                rightSpine.ShwoMailContent("Trash");
+                                rightSpine.ShowMailContent("Trash");
                                 rightSpine.IsSentFolder = false;
                             }
                             else if (folderPath.Contains("草稿"))
                             {
-                                rightSpine.ShwoMailContent("Drafts");
+                                rightSpine.ShowMailContent("Drafts");
                                 rightSpine.IsSentFolder = false;
                             }
                             else if (folderPath.Contains("已发"))
                             {
-                                rightSpine.ShwoMailContent(
+                                rightSpine.ShowMailContent(
                                     "Sent"); rightSpine.IsSentFolder = true;
                             }
                             else if (folderPath.Contains("垃圾"))
                             {
-                                rightSpine.ShwoMailContent("Junk");
+                                rightSpine.ShowMailContent("Junk");
                                 rightSpine.IsSentFolder = false;
                             }
                             break;
@@ -224,32 +224,32 @@ namespace SelteRex.DesktopClient.WPF
                                 folderPath.Contains("已读") ||
                                 folderPath.Contains("@"))
                             {
-                                rightSpine.ShwoMailContent("INBOX");
+                                rightSpine.ShowMailContent("INBOX");
                                 rightSpine.IsSentFolder = false;
                             }
                             else if (folderPath.Contains("未读"))
                             {
-                                rightSpine.ShwoMailContent(
+                                rightSpine.ShowMailContent(
                                     "INBOX"); rightSpine.IsSentFolder = false;
                             }
                             else if (folderPath.Contains("删除"))
                             {
-                                rightSpine.ShwoMailContent("Trash");
+                                rightSpine.ShowMailContent("Trash");
                                 rightSpine.IsSentFolder = false;
                             }
                             else if (folderPath.Contains("已发"))
                             {
-                                rightSpine.ShwoMailContent(
+                                rightSpine.ShowMailContent(
                                     "Sent"); rightSpine.IsSentFolder = true;
                             }
                             else if (folderPath.Contains("垃圾"))
                             {
-                                rightSpine.ShwoMailContent("Junk");
+                                rightSpine.ShowMailContent("Junk");
                                 rightSpine.IsSentFolder = false;
                             }
                             else if (folderPath.Contains("草稿"))
                             {
-                                rightSpine.ShwoMailContent("Drafts");
+                                rightSpine.ShowMailContent("Drafts");
                                 rightSpine.IsSentFolder = false;
                             }
                             break;
@@ -267,7 +267,7 @@ namespace SelteRex.DesktopClient.WPF
             // rebound to this copy, so the message just opened stays listed.
             foreach (MailMessage mailMessage in mailListView.Items)
             {
-                messages.Add(mailMessage as MailMessage);
+                messages.Add(mailMessage);
             }
 
             if (rightSpine._mailMessage != null && !rightSpine._mailMessage.Read)
@@ -343,11 +343,6 @@ namespace SelteRex.DesktopClient.WPF
 
             mailListView.ItemsSource = null;
 
-            if (_store.Messages != null && _store.Messages.Count > 0)
-            {
-                var mailMessage = _store.Messages[0];
-            }
-
             mailListView.ItemsSource = _store.Messages;
             // Every load starts sorted newest first by SentDate.
             mailListView.Items.SortDescriptions.Clear();
@@ -410,11 +405,6 @@ namespace SelteRex.DesktopClient.WPF
             mailListView.ItemsSource = null;
             mailListView.Items.Clear();
 
-            if (_store.Messages != null && _store.Messages.Count > 0)
-            {
-                var mailMessage = _store.Messages[0];
-            }
-
             mailListView.ItemsSource = _store.Messages;
             mailListView.Items.SortDescriptions.Clear();
             mailListView.Items.SortDescriptions.Add(new SortDescription("SentDate", ListSortDirection.Descending));
@@ -459,11 +449,6 @@ namespace SelteRex.DesktopClient.WPF
             mailListView.ItemsSource = null;
             mailListView.Items.Clear();
 
-            if (_store.Messages != null && _store.Messages.Count > 0)
-            {
-                var mailMessage = _store.Messages[0];
-            }
-
             mailListView.ItemsSource = _store.Messages;
             mailListView.Items.SortDescriptions.Clear();
             mailListView.Items.SortDescriptions.Add(new SortDescription("SentDate", ListSortDirection.Descending));
@@ -507,11 +492,6 @@ namespace SelteRex.DesktopClient.WPF
 
             if (String.IsNullOrEmpty(e.PropertyName) || e.PropertyName == "Reply")
             {
-                if (_store.Messages.Count > 0)
-                {
-                    var mailMessage = _store.Messages[0];
-                }
-
                 mailListView.ItemsSource = _store.Messages;
                 mailListView.Items.SortDescriptions.Clear();
                 // Sorts by "Date", while the load methods sort by "SentDate".
@@ -858,7 +838,7 @@ namespace SelteRex.DesktopClient.WPF
 
             foreach (MailMessage mail in mailListView.Items)
             {
-                allMessageList.Add(mail as MailMessage);
+                allMessageList.Add(mail);
             }
 
             // Every listed message is set, including ones already in that state, and the list is
@@ -1257,20 +1237,20 @@ namespace SelteRex.DesktopClient.WPF
             List<MailMessage> messageList = new List<MailMessage>();
             foreach (MailMessage item in mailListView.SelectedItems)
             {
-                messageList.Add(item as MailMessage);
+                messageList.Add(item);
             }
 
-            //need reversetlist
-            SortableBindingList<MailMessage> needRervertList = new SortableBindingList<MailMessage>();
+            //need reversed list
+            SortableBindingList<MailMessage> reversedList = new SortableBindingList<MailMessage>();
 
             // Returns the selection in reverse order of SelectedItems. Move and copy add the
             // messages in this order.
             for (int i = messageList.Count - 1; i >= 0; i--)
             {
-                needRervertList.Add(messageList[i]);
+                reversedList.Add(messageList[i]);
             }
 
-            return needRervertList;
+            return reversedList;
         }
 
 
@@ -1280,7 +1260,7 @@ namespace SelteRex.DesktopClient.WPF
 
             foreach (MailMessage item in mailListView.SelectedItems)
             {
-                messageList.Add(item as MailMessage);
+                messageList.Add(item);
             }
 
             List<MailMessage> oldMessageList = new List<MailMessage>();
@@ -1905,14 +1885,11 @@ namespace SelteRex.DesktopClient.WPF
 
         public void FilterMessages(FindSettings findSettings, AccountSettings.AccountInfo accountInfo)
         {
-            int count = 0;
-            bool isDeleted = false;
-
             List<MailMessage> oldMessageList = new List<MailMessage>();
 
             foreach (MailMessage mail in mailListView.Items)
             {
-                oldMessageList.Add(mail as MailMessage);
+                oldMessageList.Add(mail);
             }
 
             List<MailMessage> newMessageList = new List<MailMessage>();
@@ -1920,18 +1897,13 @@ namespace SelteRex.DesktopClient.WPF
 
             foreach (MailMessage mailMessage in oldMessageList)
             {
-                // Keeps the messages that IsMessageFiltered rejects and binds the list to that
-                // copy; the store itself is left unchanged.
+                // Keeps the messages that pass the criteria and binds the list to that copy; the
+                // store itself is left unchanged.
                 if (!findSettings.IsMessageFiltered(mailMessage, accountInfo))
                 {
 
                     newMessageList.Add(mailMessage);
-
-                    if (!isDeleted)
-                        isDeleted = true;
                 }
-
-                count++;
             }
 
             mailListView.ItemsSource = null;
@@ -2027,8 +1999,7 @@ namespace SelteRex.DesktopClient.WPF
 
             foreach (MailMessage item in mailListView.Items)
             {
-                MailMessage mail = item as MailMessage;
-                messageList.Add(mail);
+                messageList.Add(item);
             }
 
             mailListView.ItemsSource = null;

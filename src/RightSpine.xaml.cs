@@ -292,7 +292,7 @@ namespace SelteRex.DesktopClient.WPF
         /// <summary> 
         /// 展示邮件信息 
         /// </summary> 
-        public void ShwoMailContent(String mailbox, String FolderName = null,ActiveUp.Net.Mail.Message _fileMessage = null)
+        public void ShowMailContent(String mailbox, String FolderName = null,ActiveUp.Net.Mail.Message _fileMessage = null)
         {
             Thread newThread = new Thread(() => System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Background,
                 new GetMailMessage(_GetMailMessage), mailbox, FolderName, _fileMessage));
@@ -1933,7 +1933,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             if (mailHtmlEditor._needOpenMessage == true)
             {
-                this.ShwoMailContent(null, null,
+                this.ShowMailContent(null, null,
                     ActiveUp.Net.Mail.Parser.ParseMessage(mailHtmlEditor._openedMessageString));
                 mailHtmlEditor._needOpenMessage = false;
             }
@@ -1999,7 +1999,7 @@ namespace SelteRex.DesktopClient.WPF
 
         private void bgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            this.ShwoMailContent(_Mailbox_bgWorker, _FolderName_bgWorker);
+            this.ShowMailContent(_Mailbox_bgWorker, _FolderName_bgWorker);
         }
 
         private void tabControlRight_SelectionChanged(object sender, SelectionChangedEventArgs e)
