@@ -104,7 +104,7 @@ namespace SelteRex.DesktopClient.WPF
 
         private int thisDialogIndex = 0;
 
-        private Dictionary<string, System.Windows.Controls.Image> istAttachments = new Dictionary<string, System.Windows.Controls.Image>();
+        private Dictionary<string, System.Windows.Controls.Image> attachmentIcons = new Dictionary<string, System.Windows.Controls.Image>();
 
         public MailSenderDialog()
         {
@@ -331,7 +331,7 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         private bool IsEmpty()
         {
-            bool bi = false;
+            bool isEmpty = false;
             if ((this.tbCc.Text.Trim().Equals(string.Empty))
                 && (this.tbSubject.Text.Trim().Equals(string.Empty))
                 && (this.tbTo.Text.Trim().Equals(string.Empty))
@@ -339,10 +339,10 @@ namespace SelteRex.DesktopClient.WPF
             {
                 if ((htmlEditor.BodyInnerText == null) || (htmlEditor.BodyInnerText.Trim().Equals(string.Empty)))
                 {
-                    bi = true;
+                    isEmpty = true;
                 }
             }
-            return bi;
+            return isEmpty;
         }
 
         private void mailMessageToolStripMenuItem_Click(object sender, EventArgs e)
@@ -353,8 +353,7 @@ namespace SelteRex.DesktopClient.WPF
         /// Records file names for sending and for icons but builds no chips. The panel is cleared
         /// here and refilled by AddAttachment when the message is displayed.
         /// </summary>
-        private void AddAttachmentList(List<string
-         > FileNames)
+        private void AddAttachmentList(List<string> FileNames)
         {
             this.attachmentsPanel.Children.Clear();
             foreach (string filename in FileNames)
@@ -406,12 +405,12 @@ namespace SelteRex.DesktopClient.WPF
                 }
 
                 this.attachmentsPanel.Children.Add(mailAttachmentCheckItem);
-                string iststr = System.IO.Path.GetFileName(filename);
+                string iconName = System.IO.Path.GetFileName(filename);
                 System.Windows.Controls.Image icFile;
                 // The icon map is keyed by file name without folder. This lookup relies on
                 // UpdateAttachmentIcons having just run over a list that contains this file; a
                 // miss leaves icFile null.
-                istAttachments.TryGetValue(iststr, out icFile);
+                attachmentIcons.TryGetValue(iconName, out icFile);
                 mailAttachmentCheckItem.attachmentIcon.Source = icFile.Source;
                 mailAttachmentCheckItem.Tag = filename;
                 mailAttachmentCheckItem.IsChecked = true;
@@ -565,9 +564,9 @@ namespace SelteRex.DesktopClient.WPF
                         string newToString = _fileMessage.From.Merged;
                         if (newToString.Length > 0)
                         {
-                            foreach (ActiveUp.Net.Mail.Address addstr in _fileMessage.To)
+                            foreach (ActiveUp.Net.Mail.Address address in _fileMessage.To)
                             {
-                                newToString = newToString + ", " + addstr.Merged;
+                                newToString = newToString + ", " + address.Merged;
                             }
                         }
 
@@ -577,15 +576,15 @@ namespace SelteRex.DesktopClient.WPF
                     string _CC = "";
                     // Every address is prefixed with ", ", so a non-empty result starts with a
                     // separator. With no Cc the result is "".
-                    foreach (ActiveUp.Net.Mail.Address addstr in _fileMessage.Cc)
+                    foreach (ActiveUp.Net.Mail.Address address in _fileMessage.Cc)
                     {
-                        _CC = _CC + ", " + addstr.Merged;
+                        _CC = _CC + ", " + address.Merged;
                     }
                     _CCText = ActiveUp.Net.Mail.Codec.DecodingEmailAddress(_CC);
 
-                    foreach (ActiveUp.Net.Mail.Address addstr in _fileMessage.To)
+                    foreach (ActiveUp.Net.Mail.Address address in _fileMessage.To)
                     {
-                        mailMessageToAddressString = mailMessageToAddressString + ", " + addstr.Merged;
+                        mailMessageToAddressString = mailMessageToAddressString + ", " + address.Merged;
                     }
 
                     string subject = ActiveUp.Net.Mail.Codec.RFC2047Decode(_fileMessage.Subject);
@@ -739,16 +738,16 @@ namespace SelteRex.DesktopClient.WPF
 
         private ActiveUp.Net.Mail.Message CreateMessage()
         {
-            ActiveUp.Net.Mail.Message msg1 = new ActiveUp.Net.Mail.Message();
+            ActiveUp.Net.Mail.Message message = new ActiveUp.Net.Mail.Message();
             // The body charset is UTF-8 and the subject is RFC 2047 encoded as UTF-8, so non-ASCII
             // subjects keep their characters.
-            msg1.Charset = "utf-8";
+            message.Charset = "utf-8";
 
             // From is left unset when no account is assigned.
             if (_CurrentAccount != null)
             {
-                msg1.From.Name = ActiveUp.Net.Mail.Codec.EncodingEmailAddress(_CurrentAccount.UserName);
-                msg1.From.Email = _CurrentAccount.EmailAddress;
+                message.From.Name = ActiveUp.Net.Mail.Codec.EncodingEmailAddress(_CurrentAccount.UserName);
+                message.From.Email = _CurrentAccount.EmailAddress;
             }
 
             string emailMessageTo = ActiveUp.Net.Mail.Codec.EncodingEmailAddress(this.tbTo.Text);
@@ -756,7 +755,7 @@ namespace SelteRex.DesktopClient.WPF
             {
                 if (addressStr.Trim() != "")
                 {
-                    msg1.To.Add(addressStr.Trim());
+                    message.To.Add(addressStr.Trim());
                 }
             }
             string emailMessageCc = ActiveUp.Net.Mail.Codec.EncodingEmailAddress(this.tbCc.Text);
@@ -764,10 +763,10 @@ namespace SelteRex.DesktopClient.WPF
             {
                 if (addressStr.Trim() != "")
                 {
-                    msg1.Cc.Add(addressStr.Trim());
+                    message.Cc.Add(addressStr.Trim());
                 }
             }
-            msg1.Subject = ActiveUp.Net.Mail.Codec.RFC2047Encode(this.tbSubject.Text, "UTF-8");
+            message.Subject = ActiveUp.Net.Mail.Codec.RFC2047Encode(this.tbSubject.Text, "UTF-8");
 
             string resultHtml = htmlEditor.BodyHtml;
             foreach (string item in OriginalEmbeddeds)
@@ -778,7 +777,7 @@ namespace SelteRex.DesktopClient.WPF
                 {
                     if (File.Exists(item))
                     {
-                        string cid = msg1.EmbeddedObjects.Add(item, true);
+                        string cid = message.EmbeddedObjects.Add(item, true);
                         // The Content-ID returned here is wrapped in angle brackets, but a cid:
                         // URL in src uses the bare id. "<abc@host>" becomes "cid:abc@host".
                         cid = cid.Trim("<> ".ToCharArray());
@@ -799,7 +798,7 @@ namespace SelteRex.DesktopClient.WPF
                 {
                     if (File.Exists(itemUnEscaped))
                     {
-                        string cid = msg1.EmbeddedObjects.Add(itemUnEscaped, true);
+                        string cid = message.EmbeddedObjects.Add(itemUnEscaped, true);
                         cid = cid.Trim("<> ".ToCharArray());
                         resultHtml = resultHtml.Replace("src=\"" + itemUnEscaped + "\"", "src=\"cid:" + cid + "\"");
                         resultHtml = resultHtml.Replace("src=\"file:///" + itemUnEscaped + "\"", "src=\"cid:" + cid + "\"");
@@ -813,15 +812,15 @@ namespace SelteRex.DesktopClient.WPF
             {
                 if (mailAttachmentCheckItem.IsChecked && (File.Exists(mailAttachmentCheckItem.Tag.ToString())))
                 {
-                    string cid = msg1.Attachments.Add(mailAttachmentCheckItem.Tag.ToString(), true);
+                    string cid = message.Attachments.Add(mailAttachmentCheckItem.Tag.ToString(), true);
                     cid = cid.Trim("<> ".ToCharArray());
                     resultHtml = resultHtml.Replace("src=\"" + mailAttachmentCheckItem.Tag.ToString() + "\"", "src=\"cid:" + cid + "\"");
                     resultHtml = resultHtml.Replace("src=\"file:///" + mailAttachmentCheckItem.Tag.ToString() + "\"", "src=\"cid:" + cid + "\"");
                 }
             }
-            msg1.BodyHtml.Text = resultHtml;
+            message.BodyHtml.Text = resultHtml;
 
-            return msg1;
+            return message;
         }
 
         /// <summary>
@@ -1059,16 +1058,15 @@ namespace SelteRex.DesktopClient.WPF
 
         private void UpdateAttachmentIcons(List<string> files)
         {
-            istAttachments.Clear();
+            attachmentIcons.Clear();
 
             foreach (string file in files)
             {
-                string fullFileName = System.IO.Path.GetFileName(file);
                 System.Windows.Controls.Image icFile = new System.Windows.Controls.Image();
-                icFile.Source = (BitmapImage)FileIcon.BitmapToBitmapImage(new System.Drawing.Bitmap(FileIcon.GetFileIcon(file)));
+                icFile.Source = FileIcon.BitmapToBitmapImage(new System.Drawing.Bitmap(FileIcon.GetFileIcon(file)));
                 // The key is the file name only, so two files with the same name in different
                 // folders share one entry, and the later one's icon wins.
-                istAttachments[System.IO.Path.GetFileName(file)] = icFile;
+                attachmentIcons[System.IO.Path.GetFileName(file)] = icFile;
             }
         }
 
@@ -1093,22 +1091,22 @@ namespace SelteRex.DesktopClient.WPF
         public void FindControl(System.Windows.DependencyObject root, List<System.Windows.Controls.Control> controls)
         {
             controls.Clear();
-            Queue<System.Windows.DependencyObject> quene = new Queue<System.Windows.DependencyObject>();
-            quene.Enqueue(root);
-            while (quene.Count > 0)
+            Queue<System.Windows.DependencyObject> queue = new Queue<System.Windows.DependencyObject>();
+            queue.Enqueue(root);
+            while (queue.Count > 0)
             {
-                System.Windows.DependencyObject list = quene.Dequeue();
-                System.Windows.Controls.Control control = list as System.Windows.Controls.Control;
+                System.Windows.DependencyObject current = queue.Dequeue();
+                System.Windows.Controls.Control control = current as System.Windows.Controls.Control;
                 if (control != null)
                 {
                     controls.Add(control);
                 }
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(list); i++)
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(current); i++)
                 {
-                    System.Windows.DependencyObject child = VisualTreeHelper.GetChild(list, i);
+                    System.Windows.DependencyObject child = VisualTreeHelper.GetChild(current, i);
                     if (child != null)
                     {
-                        quene.Enqueue(child);
+                        queue.Enqueue(child);
                     }
                 }
             }
@@ -1427,8 +1425,8 @@ namespace SelteRex.DesktopClient.WPF
 
             if (saveDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {               
-                ActiveUp.Net.Mail.Message msg1 = this.CreateMessage();
-                msg1.StoreToFile(saveDlg.FileName);
+                ActiveUp.Net.Mail.Message message = this.CreateMessage();
+                message.StoreToFile(saveDlg.FileName);
 
                 System.Windows.MessageBox.Show("保存邮件成功！！！", "SelteRex Desktop Client", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
@@ -1460,12 +1458,12 @@ namespace SelteRex.DesktopClient.WPF
 
         private void addAttachmentBtn_Click(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog openFileDialog1 = new OpenFileDialog();
-            openFileDialog1.Multiselect = true;
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Multiselect = true;
 
-            if (openFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                foreach (string fileName in openFileDialog1.FileNames)
+                foreach (string fileName in openFileDialog.FileNames)
                 {
                     if (!_displayAttachmentIconList.Contains(fileName))
                     {
@@ -1480,11 +1478,9 @@ namespace SelteRex.DesktopClient.WPF
                 // and newly chosen files.
                 UpdateAttachmentIcons(_displayAttachmentIconList);
 
-                foreach (string filename in openFileDialog1.FileNames)
+                foreach (string filename in openFileDialog.FileNames)
                 {
-                    string tmpfilename = filename;
-
-                    FileInfo fileInfo = new FileInfo(tmpfilename);
+                    FileInfo fileInfo = new FileInfo(filename);
 
                     MailAttachmentCheckItem mailAttachmentCheckItem = new MailAttachmentCheckItem();
 
@@ -1503,13 +1499,13 @@ namespace SelteRex.DesktopClient.WPF
                     }
 
                     this.attachmentsPanel.Children.Add(mailAttachmentCheckItem);
-                    string iststr = System.IO.Path.GetFileName(filename);
+                    string iconName = System.IO.Path.GetFileName(filename);
 
                     System.Windows.Controls.Image icFile;
-                    istAttachments.TryGetValue(iststr, out icFile);
+                    attachmentIcons.TryGetValue(iconName, out icFile);
 
                     mailAttachmentCheckItem.attachmentIcon.Source = icFile.Source;
-                    mailAttachmentCheckItem.Tag = tmpfilename;
+                    mailAttachmentCheckItem.Tag = filename;
                     mailAttachmentCheckItem.IsChecked = true;
                     mailAttachmentCheckItem.ToolTip = "附件文件名：" + fileInfo.FullName;
                 }
