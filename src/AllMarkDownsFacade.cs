@@ -13,11 +13,11 @@ namespace SelteRex.DesktopClient.WPF
     {
         public static string _MarkDownsInfoFolderPath = "";
         public static AllMarkDownsFoldersInfo _allMarkDownsFoldersInfo = null;
-        public static AllMarkDownsFoldersNode _allMarkDownsFolerNode = null;
+        public static AllMarkDownsFoldersNode _allMarkDownsFolderNode = null;
 
         public static List<MarkDownsFolder> _listMarkDownsFolder = new List<MarkDownsFolder>();
         public static AllMarkDownsFacade _MarkDownsFacade = null;
-        public static MarkDownsFolder _currenMarkDownFolder = null;
+        public static MarkDownsFolder _currentMarkDownFolder = null;
         public static string _MarkDownRootFolderPath = "";
     
         private AllMarkDownsFacade()

@@ -161,12 +161,12 @@ namespace SelteRex.DesktopClient.WPF
                 _AllMarkDownsFoldersInfo.MarkDownsFolderInfoList.Add(info);
 
                 MarkDownsFolderNode node = new MarkDownsFolderNode(_MarkDownTreeView, info, this, _AllMarkDownsFoldersInfo);
-                MarkDownsFolder folder1 = new MarkDownsFolder(info, node, _AllMarkDownsFoldersInfo, this);
-                node._MarkDownsFolder = folder1;
+                MarkDownsFolder markDownsFolder = new MarkDownsFolder(info, node, _AllMarkDownsFoldersInfo, this);
+                node._MarkDownsFolder = markDownsFolder;
                 node.Add_PropertyChanged();
                 // Each new node adds itself to MarkDownsFolderNodeList, which was emptied above.
-                _MarkDownsFolderList.Add(folder1);
-                folder1.LoadMarkDownsFolder();
+                _MarkDownsFolderList.Add(markDownsFolder);
+                markDownsFolder.LoadMarkDownsFolder();
             }
             AllMarkDownsFoldersInfo.Save(_AllMarkDownsFolderCfgFileName, _AllMarkDownsFoldersInfo);
             _MarkDownTreeView.Items.Add(_Node);

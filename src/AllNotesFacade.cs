@@ -37,7 +37,7 @@ namespace SelteRex.DesktopClient.WPF
 
         public static AllNotesFoldersInfo _allNotesFoldersInfo = null;
 
-        public static AllNotesFoldersNode _allNotesFolerNode = null;
+        public static AllNotesFoldersNode _allNotesFolderNode = null;
 
         public static List<NotesFolder> _listNotesFolder = new List<NotesFolder>();
 

@@ -78,7 +78,7 @@ namespace SelteRex.DesktopClient.WPF
 
             XmlSerializer xmlserializer = new XmlSerializer(typeof(AllNotesFoldersInfo));
 
-            StreamReader steramreader = File.OpenText(file);
+            StreamReader streamReader = File.OpenText(file);
 
             AllNotesFoldersInfo newnotesfolder = new AllNotesFoldersInfo();
             // Clearing the shared static list here empties it even if deserialization later fails.
@@ -86,7 +86,7 @@ namespace SelteRex.DesktopClient.WPF
             try
             {
                 // A malformed file gives an instance with an empty list, and is kept as .bak.
-                newnotesfolder = (AllNotesFoldersInfo)xmlserializer.Deserialize(steramreader);
+                newnotesfolder = (AllNotesFoldersInfo)xmlserializer.Deserialize(streamReader);
             }
             catch (Exception ex)
             {
@@ -94,7 +94,7 @@ namespace SelteRex.DesktopClient.WPF
                 File.Copy(file, file + ".bak", true);
                 System.Windows.Forms.MessageBox.Show(ex.Message + "\n" + file + ".bak");
             }
-            steramreader.Close();
+            streamReader.Close();
 
             return newnotesfolder;
         }

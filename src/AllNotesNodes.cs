@@ -272,11 +272,11 @@ namespace SelteRex.DesktopClient.WPF
                     }
                     else
                     {
-                        foreach (NotesFolder nf2 in _NotesFolderList)
+                        foreach (NotesFolder oldFolder in _NotesFolderList)
                         {
-                            if (nf2._NotesFolderInfo._FolderName == OldFolderName)
+                            if (oldFolder._NotesFolderInfo._FolderName == OldFolderName)
                             {
-                                string srcfolder = nf2._NotesFolderInfo._FolderPath;
+                                string srcfolder = oldFolder._NotesFolderInfo._FolderPath;
 
                                 if (Directory.Exists(srcfolder))
                                 {

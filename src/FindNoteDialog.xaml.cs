@@ -30,7 +30,7 @@ namespace SelteRex.DesktopClient.WPF
             }
             this.txtBody.Text = findNoteSettings.Body;
             this.txtTitle.Text = findNoteSettings.Title;
-            this.chkAttachments.IsChecked = findNoteSettings.Attachemnt;
+            this.chkAttachments.IsChecked = findNoteSettings.Attachment;
             this.chkRedFlag.IsChecked = findNoteSettings.RedFlag;
             this.chkIgnoreFilter.IsChecked = findNoteSettings.IgnoreFilter;
             // An empty string means no lower bound; DateFrom must not be null, or Equals throws

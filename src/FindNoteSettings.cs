@@ -67,7 +67,7 @@ namespace SelteRex.DesktopClient.WPF
 			set { _dateTo = value; }
 		}
 
-		public bool Attachemnt
+		public bool Attachment
 		{
 			get { return _attachment; }
 			set { _attachment = value; }

@@ -850,9 +850,9 @@ namespace SelteRex.DesktopClient.WPF
                 // they are loaded.
                 MainWindow._MainWindow.folderView._AllCustomFolderNodes.SaveAllCustomFolderMessage();
                 AllCustomFoldersInfo.Save(MainWindow._MainWindow.folderView._AllCustomFolderNodes._AllCustomFolderCfgFileName, MainWindow._MainWindow.folderView._AllCustomFolderNodes._AllCustomFoldersInfo);
-                if (NoteList.busyfrom != null)
+                if (NoteList.busyForm != null)
                 {
-                    NoteList.busyfrom.Close();
+                    NoteList.busyForm.Close();
                 }
                 _formClose = true;
             }

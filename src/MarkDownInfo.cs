@@ -141,7 +141,7 @@ namespace SelteRex.DesktopClient.WPF
         /// 记录_PropertyChanged事件绑定的方法
         /// </summary>
         /// <param name="methodName"></param>
-        public void PropertyChangedRegiste(string methodName)
+        public void PropertyChangedRegister(string methodName)
         {
             _MethodName = methodName;
         }
@@ -151,7 +151,7 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged
         {
-            // Handlers are dropped only while the last name passed to PropertyChangedRegiste is
+            // Handlers are dropped only while the last name passed to PropertyChangedRegister is
             // "MarkDownInfo_PropertyChanged", so register the name before subscribing.
             add
             {

@@ -40,7 +40,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             this.InitializeComponent();
 
-            NoteList.busyfrom.Hide();
+            NoteList.busyForm.Hide();
             BusyForm._MarkDownsFolder_Operation_Finished_Func += new BusyForm.MarkDownsFolder_Operation_Finished_Func(this.MoveCopyFinished);
         }
 
@@ -293,7 +293,7 @@ namespace SelteRex.DesktopClient.WPF
             foreach (object obj in markDownListView.SelectedItems)
                 selectItems.Add(obj as MarkDownInfo);
 
-            NoteList.busyfrom.ShowMe();
+            NoteList.busyForm.ShowMe();
 
             Thread thread = new Thread(delegate()
             {
@@ -336,7 +336,7 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         public void MoveCopyFinished()
         {
-            NoteList.busyfrom.HideMe();
+            NoteList.busyForm.HideMe();
 
             markDownListView.InvalidateVisual();
             MainWindow._MainWindow.markDownView.MarkDownView_Reload();

@@ -190,7 +190,7 @@ namespace SelteRex.DesktopClient.WPF
         /// 记录_PropertyChanged事件绑定的方法
         /// </summary>
         /// <param name="methodName"></param>
-        public void PropertyChangedRegiste(string methodName)
+        public void PropertyChangedRegister(string methodName)
         {
             _MethodName = methodName;
         }
@@ -200,7 +200,7 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged
         {
-            // Handlers are dropped only while the last name passed to PropertyChangedRegiste or
+            // Handlers are dropped only while the last name passed to PropertyChangedRegister or
             // PropertyChangedISEmpty is "NoteInfo_PropertyChanged", so register the name before
             // subscribing.
             add

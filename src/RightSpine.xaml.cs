@@ -692,7 +692,7 @@ namespace SelteRex.DesktopClient.WPF
             if (_noteInfo != null)
             {
                 _noteInfo.PropertyChanged += NoteInfo_PropertyChanged;
-                _noteInfo.PropertyChangedRegiste("NoteInfo_PropertyChanged");
+                _noteInfo.PropertyChangedRegister("NoteInfo_PropertyChanged");
             }
 
             if (_needRefreshHtmleditor)
@@ -748,7 +748,7 @@ namespace SelteRex.DesktopClient.WPF
             if (_markDownInfo != null)
             {
                 _markDownInfo.PropertyChanged += MarkDownInfo_PropertyChanged;
-                _markDownInfo.PropertyChangedRegiste("MarkDownInfo_PropertyChanged");
+                _markDownInfo.PropertyChangedRegister("MarkDownInfo_PropertyChanged");
             }
 
             if (_needRefreshMarkDownEditor)
@@ -800,7 +800,7 @@ namespace SelteRex.DesktopClient.WPF
             if ((_noteInfo != null) && (_noteInfo.PropertyChangedISEmpty("NoteInfo_PropertyChanged") == true))
             {
                 _noteInfo.PropertyChanged += NoteInfo_PropertyChanged;
-                _noteInfo.PropertyChangedRegiste("NoteInfo_PropertyChanged");
+                _noteInfo.PropertyChangedRegister("NoteInfo_PropertyChanged");
             }
 
             if (_needRefreshHtmleditor)

@@ -43,7 +43,7 @@ namespace SelteRex.DesktopClient.WPF
         /// <summary>
         /// One busy form is shared by all instances and is hidden until a move or copy starts.
         /// </summary>
-        public static BusyForm busyfrom = new BusyForm();
+        public static BusyForm busyForm = new BusyForm();
 
         public delegate void DoTask();
 
@@ -52,7 +52,7 @@ namespace SelteRex.DesktopClient.WPF
         {
             this.InitializeComponent();
 
-            busyfrom.Hide();
+            busyForm.Hide();
             // The callback is a static event, so it keeps this control alive and fires for every
             // NoteList instance created.
             BusyForm._NotesFolder_Operation_Finished_Func += new BusyForm.NotesFolder_Operation_Finished_Func(this.MoveCopyFinished);
@@ -295,8 +295,8 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         public void MoveCopyFinished()
         {
-            if (busyfrom != null)
-                busyfrom.HideMe();
+            if (busyForm != null)
+                busyForm.HideMe();
 
             noteListView.InvalidateVisual();
             MainWindow._MainWindow.noteView.NoteView_Reload();
@@ -343,8 +343,8 @@ namespace SelteRex.DesktopClient.WPF
                                 foreach (object obj in noteListView.SelectedItems)
                                     selectItems.Add(obj as NoteInfo);
 
-                                if (busyfrom != null)
-                                    busyfrom.ShowMe();
+                                if (busyForm != null)
+                                    busyForm.ShowMe();
 
                                 List<NoteInfo> newItems = new List<NoteInfo>();
 
@@ -415,8 +415,8 @@ namespace SelteRex.DesktopClient.WPF
                                 selectItems.Add(obj as NoteInfo);
 
 
-                            if (busyfrom != null)
-                            busyfrom.ShowMe();
+                            if (busyForm != null)
+                            busyForm.ShowMe();
 
                             List<NoteInfo> newItems = new List<NoteInfo>();
 
@@ -473,8 +473,8 @@ namespace SelteRex.DesktopClient.WPF
                                 foreach (object obj in noteListView.SelectedItems)
                                     selectItems.Add(obj as NoteInfo);
 
-                                if (busyfrom != null)
-                                    busyfrom.ShowMe();
+                                if (busyForm != null)
+                                    busyForm.ShowMe();
 
                                 List<NoteInfo> newItems = new List<NoteInfo>();
 
@@ -562,8 +562,8 @@ namespace SelteRex.DesktopClient.WPF
                                 selectItems.Add(obj as NoteInfo);
 
                             
-                            if (busyfrom != null)
-                                busyfrom.ShowMe();
+                            if (busyForm != null)
+                                busyForm.ShowMe();
 
                             List<NoteInfo> newItems = new List<NoteInfo>();
 
@@ -615,8 +615,8 @@ namespace SelteRex.DesktopClient.WPF
                                 foreach (object obj in noteListView.SelectedItems)
                                     selectItems.Add(obj as NoteInfo);
 
-                                if (busyfrom != null)
-                                    busyfrom.ShowMe();
+                                if (busyForm != null)
+                                    busyForm.ShowMe();
 
                                 List<NoteInfo> newItems = new List<NoteInfo>();
 
