@@ -789,8 +789,8 @@ namespace SelteRex.DesktopClient.WPF
 
             if (noteInfo != null)
             {
-                bool rf = noteInfo.RedFlag;
-                bool hattas = noteInfo.HasAttachments;
+                bool redFlag = noteInfo.RedFlag;
+                bool hasAttachments = noteInfo.HasAttachments;
                 string str = noteInfo.Tags;
 
                 string strTags = "";
@@ -799,9 +799,9 @@ namespace SelteRex.DesktopClient.WPF
                     string[] tags = str.Trim().Split('|');
                     if (tags.Length > 0)
                     {
-                        foreach (string str1 in tags)
+                        foreach (string tag in tags)
                         {
-                            strTags += "{" + str1 + "}" + " ";
+                            strTags += "{" + tag + "}" + " ";
                         }
                     }
                 }
@@ -813,12 +813,12 @@ namespace SelteRex.DesktopClient.WPF
 
                 // The padding spaces line the values up only when the tooltip font is monospaced.
                 strToolTipText += "标题:           " + noteInfo.Title + "\n";
-                strToolTipText += "重要笔记:     " + ((rf) ? "重要" : "普通") + "\n";
+                strToolTipText += "重要笔记:     " + ((redFlag) ? "重要" : "普通") + "\n";
 
                 strToolTipText += "笔记文件夹:  " + noteInfo.FolderName + "\n";
                 strToolTipText += "笔记标签:     " + strTags + "\n";
                 strToolTipText += "创建时间:     " + noteInfo.Date.ToShortDateString() + " " + noteInfo.Date.ToShortTimeString() + "\n";
-                strToolTipText += "附件:           " + ((hattas) ? "有" : "无") + "\n";
+                strToolTipText += "附件:           " + ((hasAttachments) ? "有" : "无") + "\n";
                 strToolTipText += "笔记ID:        " + noteInfo.Id;
             }
 
