@@ -499,7 +499,7 @@ namespace SelteRex.DesktopClient.WPF
 							}
 
 							// The width of image in HTML body.
-							int _mailmessagewidth = RightSpine.my_Width - 50;
+							int _mailmessagewidth = RightSpine._SpineWidth - 50;
 
 							if (_imagetojpgname != "")
 							{
@@ -591,7 +591,7 @@ namespace SelteRex.DesktopClient.WPF
 							}
 
 							// The width of image in HTML body.
-							int _mailmessagewidth = RightSpine.my_Width - 50;
+							int _mailmessagewidth = RightSpine._SpineWidth - 50;
 
 							if (_imagetojpgname != "")
 							{

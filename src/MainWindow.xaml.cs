@@ -58,7 +58,7 @@ namespace SelteRex.DesktopClient.WPF
         public string _CurrentSelectFolderNodeName;
         private BackgroundWorker bgWorkerReceiveCurrent;
         private BackgroundWorker bgWorkerReceiveAllMails;
-        public bool _mainFormFoused = false;
+        public bool _mainFormFocused = false;
         private DispatcherTimer timerDoWork = new DispatcherTimer();
         private NotifyIcon notifyIcon = new NotifyIcon();
         private BackgroundWorker bgWorkerAutoReceive = null;
@@ -326,27 +326,25 @@ namespace SelteRex.DesktopClient.WPF
                 // The window fills the work area minus 100 device-independent pixels in each
                 // direction. For example, a 1920x1040 work area gives a 1820x940 window.
                 int screen_height = (int)SystemParameters.WorkArea.Height;
-                int screen_wdith = (int)SystemParameters.WorkArea.Width;
+                int screen_width = (int)SystemParameters.WorkArea.Width;
                 this.Height = screen_height - 100;
-                this.Width = screen_wdith - 100;
+                this.Width = screen_width - 100;
                 this._isActionInterFace = MainWindow.ActionInterFace.MailInterFace;
-                int num2 = 0;
-                foreach (AccountSettings.AccountInfo info3 in Facade._accSettings)
+                foreach (AccountSettings.AccountInfo accountInfo in Facade._accSettings)
                 {
                     string strName = "";
                     // The default account is shown with the " (默认账户)" suffix. ChangeCurrentAccount
                     // and SelectCurrAccountComboBoxItem strip that suffix to get the address back,
                     // so both sides must use the same text.
-                    if (info3.EmailAddress == Facade.GetInstance().GetDefaultAccountInfo().EmailAddress)
+                    if (accountInfo.EmailAddress == Facade.GetInstance().GetDefaultAccountInfo().EmailAddress)
                     {
-                        strName = info3.EmailAddress + " (默认账户)";
+                        strName = accountInfo.EmailAddress + " (默认账户)";
                     }
                     else
                     {
-                        strName = info3.EmailAddress;
+                        strName = accountInfo.EmailAddress;
                     }
                     this.mailboxAccountComboBox.Items.Add(strName);
-                    num2++;
                 }
                 this.folderView.FolderView_ReLoad();
                 this.UpdateStatusBar();
@@ -748,14 +746,14 @@ namespace SelteRex.DesktopClient.WPF
             this.mailboxAccountComboBox.Items.Clear();
             int tabcount = 0;
             int selectedIndex = 0;
-            foreach (KeyValuePair<string, OneMailboxFacade> mailboxoracle in Facade._DicOneMailboxFacade)
+            foreach (KeyValuePair<string, OneMailboxFacade> pair in Facade._DicOneMailboxFacade)
             {
-                accountEmailMark = mailboxoracle.Value._AccountInfo.EmailAddress;
+                accountEmailMark = pair.Value._AccountInfo.EmailAddress;
                 if (currOneFacade != null && currOneFacade._AccountInfo.EmailAddress == accountEmailMark)
                 {
                     selectedIndex = tabcount;
                 }
-                if (mailboxoracle.Value._AccountInfo.EmailAddress == Facade.GetInstance().GetDefaultAccountInfo().EmailAddress)
+                if (pair.Value._AccountInfo.EmailAddress == Facade.GetInstance().GetDefaultAccountInfo().EmailAddress)
                 {
                     accountEmailMark += " (默认账户)";
                 }
@@ -816,8 +814,8 @@ namespace SelteRex.DesktopClient.WPF
             if (Facade._clientSettings.NeedAnswerExit)
             {
                 AppExitDialog appexitdlg = new AppExitDialog();
-                bool? singal = appexitdlg.ShowDialog();
-                if (singal == true)
+                bool? signal = appexitdlg.ShowDialog();
+                if (signal == true)
                 {
                     AppExitOpt();
                 }
@@ -928,8 +926,8 @@ namespace SelteRex.DesktopClient.WPF
                     MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                 {
                     SettingsReminderDialog remindersettingsdlg = new SettingsReminderDialog();
-                    bool? singal = remindersettingsdlg.ShowDialog();
-                    if (singal == true)
+                    bool? signal = remindersettingsdlg.ShowDialog();
+                    if (signal == true)
                     {
                         AccountSettingsDialog accountdlg = new AccountSettingsDialog();
                         accountdlg.ShowDialog();
@@ -2126,7 +2124,7 @@ namespace SelteRex.DesktopClient.WPF
             {
                 this.bgWorkerReceiveAllMails = new BackgroundWorker();
                 this.bgWorkerReceiveAllMails.DoWork += new DoWorkEventHandler(bgWorkerReceiveAllMails_DoWork);
-                this.bgWorkerReceiveAllMails.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgWorkerReceiveAllMails_Comleted);
+                this.bgWorkerReceiveAllMails.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgWorkerReceiveAllMails_Completed);
             }
             this.bgWorkerReceiveAllMails.RunWorkerAsync();
         }
@@ -2210,7 +2208,7 @@ namespace SelteRex.DesktopClient.WPF
             Facade._AllMailboxFacade.LoadMessageStore("Drafts", Facade._AllMailboxFacade.GetMessageStoreDrafts());
             this._CurrentMailboxSendReceiveString = "";
         }
-        private void bgWorkerReceiveAllMails_Comleted(object sender, RunWorkerCompletedEventArgs e)
+        private void bgWorkerReceiveAllMails_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
             this.OperationShowFinished();
             if (_receivemaildialog != null)
@@ -2228,7 +2226,7 @@ namespace SelteRex.DesktopClient.WPF
         /// </summary>
         private void timerDoWork_Tick(object sender, EventArgs e)
         {
-            this._mainFormFoused = this.IsFocused;
+            this._mainFormFocused = this.IsFocused;
             this.errorsCountLabel.Text = "错误数: " + GlobalParams._Max_Failure_Restart_Count.ToString() + " | 收取失败的邮箱名: < " + (GlobalParams._Failure_Mail_Account == "" ? "Null" : GlobalParams._Failure_Mail_Account) + " >";
             if (_AutoReceiveOneWorkHaveNewEmail)
             {
@@ -2301,7 +2299,7 @@ namespace SelteRex.DesktopClient.WPF
                 }
                 i++;
                 Thread.Sleep(20000);
-                if ((!this._AutoReceiveOneWorkDoing && !_formClose) && (((!Facade._IsSelteRexMailBusy && !Facade._isSelteRexMailDeleteMessage) && (!this._mainFormFoused)) && !this._AutoReceiveOneWorkDoing))
+                if ((!this._AutoReceiveOneWorkDoing && !_formClose) && (((!Facade._IsSelteRexMailBusy && !Facade._isSelteRexMailDeleteMessage) && (!this._mainFormFocused)) && !this._AutoReceiveOneWorkDoing))
                 {
                     // The row count is kept so the list size before the pass can be compared
                     // afterwards.
@@ -2337,7 +2335,7 @@ namespace SelteRex.DesktopClient.WPF
             {
                 return;
             }
-            if ((!Facade._IsSelteRexMailBusy && !Facade._isSelteRexMailDeleteMessage) && (!this._mainFormFoused))
+            if ((!Facade._IsSelteRexMailBusy && !Facade._isSelteRexMailDeleteMessage) && (!this._mainFormFocused))
             {
                 // Copying the dictionary keeps an account added or removed during the pass from
                 // breaking the enumeration.
@@ -2351,7 +2349,7 @@ namespace SelteRex.DesktopClient.WPF
                     try
                     {
                         oneobj.Value.ConnectMailServer();
-                        if (Facade._IsSelteRexMailBusy || Facade._isSelteRexMailDeleteMessage || this._mainFormFoused)
+                        if (Facade._IsSelteRexMailBusy || Facade._isSelteRexMailDeleteMessage || this._mainFormFocused)
                         {
                             oneobj.Value.DisconnectMailServer();
                             return;
@@ -2371,7 +2369,7 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         break;
                     }
-                    if (this._mainFormFoused)
+                    if (this._mainFormFocused)
                     {
                         return;
                     }
@@ -2380,7 +2378,7 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         break;
                     }
-                    if (this._mainFormFoused)
+                    if (this._mainFormFocused)
                     {
                         return;
                     }
@@ -2396,7 +2394,7 @@ namespace SelteRex.DesktopClient.WPF
                     {
                         break;
                     }
-                    if (this._mainFormFoused)
+                    if (this._mainFormFocused)
                     {
                         return;
                     }
@@ -2418,8 +2416,8 @@ namespace SelteRex.DesktopClient.WPF
         private void btnOptions_Click(object sender, RoutedEventArgs e)
         {
             OptionsDialog optdlg = new OptionsDialog();
-            bool? singal = optdlg.ShowDialog();
-            if (singal == true)
+            bool? signal = optdlg.ShowDialog();
+            if (signal == true)
             {
                 if (optdlg._NeedShowDataFolderForm)
                 {
@@ -2705,8 +2703,8 @@ namespace SelteRex.DesktopClient.WPF
             {
                 FindDialog finddlg = new FindDialog();
                 finddlg.LoadFindSettings(this._findSettings);
-                bool? singal = finddlg.ShowDialog();
-                if (singal == true)
+                bool? signal = finddlg.ShowDialog();
+                if (signal == true)
                 {
                     this._findSettings = finddlg.FindSettings;
                     this.folderView.folderTreeView_SelectedItemChanged(sender, null);
@@ -2722,8 +2720,8 @@ namespace SelteRex.DesktopClient.WPF
             {
                 FindNoteDialog finddlg = new FindNoteDialog();
                 finddlg.LoadFindNoteSettings(this._findNoteSettings);
-                bool? singal = finddlg.ShowDialog();
-                if (singal == true)
+                bool? signal = finddlg.ShowDialog();
+                if (signal == true)
                 {
                     this._findNoteSettings = finddlg.FindNoteSettings;
                     this.noteView.noteTreeView_SelectedItemChanged(sender, null);
@@ -2739,8 +2737,8 @@ namespace SelteRex.DesktopClient.WPF
             {
                 FindMarkDownDialog finddlg = new FindMarkDownDialog();
                 finddlg.LoadFindMarkDownSettings(this._findMarkDownSettings);
-                bool? singal = finddlg.ShowDialog();
-                if (singal == true)
+                bool? signal = finddlg.ShowDialog();
+                if (signal == true)
                 {
                     this._findMarkDownSettings = finddlg.FindMarkDownSettings;
                     this.markDownView.markDownTreeView_SelectedItemChanged(sender, null);
@@ -2893,8 +2891,8 @@ namespace SelteRex.DesktopClient.WPF
                     return;
                 }
                 MoveMailToMailsFolderDialog movemaildlg = new MoveMailToMailsFolderDialog();
-                bool? singal = movemaildlg.ShowDialog();
-                if (singal == true)
+                bool? signal = movemaildlg.ShowDialog();
+                if (signal == true)
                 {
                     string passiveSelected = movemaildlg.SelectedFolder;
                     if (this.GetSelectedFolderNode()._TreeNodeHeader.Text == passiveSelected)
@@ -2957,8 +2955,8 @@ namespace SelteRex.DesktopClient.WPF
                 MoveMailToMailsFolderDialog movemaildlg = new MoveMailToMailsFolderDialog();
                 movemaildlg.Title = "拷贝邮件到指定的用户目录";
                 movemaildlg.lblName.Content = "拷贝邮件到选择的用户目录";
-                bool? singal = movemaildlg.ShowDialog();
-                if (singal == true)
+                bool? signal = movemaildlg.ShowDialog();
+                if (signal == true)
                 {
                     string passiveSelected = movemaildlg.SelectedFolder;
                     if (this.GetSelectedFolderNode()._TreeNodeHeader.Text == passiveSelected)
@@ -3078,8 +3076,8 @@ namespace SelteRex.DesktopClient.WPF
             {
                 mm.From.Email = Codec.GetEmailAddress(currMessage.From);
                 mm.From.Name = Codec.GetEmailAddressName(currMessage.From);
-                string[] seperator = { "," };
-                string[] strArray = currMessage.To.Split(seperator, StringSplitOptions.None);
+                string[] separator = { "," };
+                string[] strArray = currMessage.To.Split(separator, StringSplitOptions.None);
                 foreach (string str in strArray)
                 {
                     mm.To.Add(str);

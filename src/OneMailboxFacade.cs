@@ -1093,7 +1093,7 @@ namespace SelteRex.DesktopClient.WPF
                             bmp.Dispose();
                         }
 
-                        int tempRightSpineWidth = RightSpine.my_Width - 50;
+                        int tempRightSpineWidth = RightSpine._SpineWidth - 50;
 
                         if (newFile != "")
                         {
@@ -1199,7 +1199,7 @@ namespace SelteRex.DesktopClient.WPF
                             bmp.Dispose();
                         }
 
-                        int tempRightSpineWidth = RightSpine.my_Width - 50;
+                        int tempRightSpineWidth = RightSpine._SpineWidth - 50;
 
                         if (newFile != "")
                         {

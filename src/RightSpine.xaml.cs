@@ -23,7 +23,7 @@ namespace SelteRex.DesktopClient.WPF
     /// </summary>
     public partial class RightSpine : UserControl
     {
-        public static int my_Width = 0;
+        public static int _SpineWidth = 0;
         public static bool _HasClickedMessageList = false;
         public static List<String> _noteImagesList = new List<String>();
         public static String _noteImageFolderPath = "";
@@ -260,7 +260,7 @@ namespace SelteRex.DesktopClient.WPF
 
         MailMessage _mailmessage = null;
         System.IO.Stream _currentStream = null;
-        Thread TheadGetMailBody = null;
+        Thread ThreadGetMailBody = null;
         public Message _CurrentMessage = null;
 
         private BackgroundWorker bgWorker;
