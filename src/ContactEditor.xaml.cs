@@ -43,7 +43,7 @@ namespace SelteRex.DesktopClient.WPF
             }
             
 
-            if (TxtPhoneCall.Text != "" && !Contacts.IsTurePhoneNo(TxtPhoneCall.Text))
+            if (TxtPhoneCall.Text != "" && !Contacts.IsTruePhoneNo(TxtPhoneCall.Text))
             {
                 System.Windows.MessageBox.Show("不是正确的电话号码格式！", "SelteRex Desktop Client", System.Windows.MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 _IsRightClose = false;

@@ -72,14 +72,14 @@ namespace SelteRex.DesktopClient.WPF
         /// <summary>
         /// 添加联系人
         /// </summary>
-        /// <param name="contantlist"></param>
-        public void AddNewContacts(List<Contact> contantlist)
+        /// <param name="contactList"></param>
+        public void AddNewContacts(List<Contact> contactList)
         {
             if (ContactsList == null) ContactsList = new SortableBindingList<Contact>();
 
             // Contacts added earlier in this loop are already in ContactsList, so repeats inside
-            // contantlist are skipped too. Each added contact gets a new ID.
-            foreach (Contact C in contantlist)
+            // contactList are skipped too. Each added contact gets a new ID.
+            foreach (Contact C in contactList)
             { 
                 bool bfound = false;
                 foreach (Contact _i in ContactsList)
@@ -139,7 +139,7 @@ namespace SelteRex.DesktopClient.WPF
             return return_value;
         }
 
-        public static bool IsTurePhoneNo(string input)
+        public static bool IsTruePhoneNo(string input)
         {
             bool return_value = false;
 

@@ -146,14 +146,14 @@ namespace SelteRex.DesktopClient.WPF
                 // C:\v\Images\clip_GetPicFromVideo.jpg.
                 string newfolder = Path.Combine(fp, "Images");
 
-                string newfortest = Path.Combine(newfolder, Path.GetFileName(filepath).Replace(Path.GetExtension(filepath), "_GetPicFromVideo.jpg"));
+                string thumbnailPath = Path.Combine(newfolder, Path.GetFileName(filepath).Replace(Path.GetExtension(filepath), "_GetPicFromVideo.jpg"));
 
 
                 //判断是否存在
-                if (File.Exists(newfortest))
+                if (File.Exists(thumbnailPath))
                 {
                     // An existing thumbnail is reused instead of being extracted again.
-                    Image bkgrndOriginalImage = Image.FromFile(newfortest);
+                    Image bkgrndOriginalImage = Image.FromFile(thumbnailPath);
                     image = new Bitmap(bkgrndOriginalImage);
                     bkgrndOriginalImage.Dispose();
 

@@ -24,7 +24,7 @@ namespace SelteRex.DesktopClient.WPF
             return null;
         }
 
-        public static T GetDesendentChild<T>(this DependencyObject target) where T : DependencyObject
+        public static T GetDescendantChild<T>(this DependencyObject target) where T : DependencyObject
         {
             Int32 childNum = VisualTreeHelper.GetChildrenCount(target);
             if (childNum == 0)
@@ -34,7 +34,7 @@ namespace SelteRex.DesktopClient.WPF
                 DependencyObject child = VisualTreeHelper.GetChild(target, i);
                 if (child is T)
                     return child as T;
-                T foundChild = GetDesendentChild<T>(child);
+                T foundChild = GetDescendantChild<T>(child);
                 if (foundChild != null)
                     return foundChild;
             }

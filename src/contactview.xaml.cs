@@ -309,8 +309,8 @@ namespace SelteRex.DesktopClient.WPF
 
         private void btnPropertiesContact_Click(object sender, RoutedEventArgs e)
         {
-            ContactViewPropertiesDialog contactViewProperiesDialog = new ContactViewPropertiesDialog();
-            contactViewProperiesDialog.ShowDialog();
+            ContactViewPropertiesDialog contactViewPropertiesDialog = new ContactViewPropertiesDialog();
+            contactViewPropertiesDialog.ShowDialog();
 
             // After the properties dialog closes the settings may have changed, so the columns are
             // rebuilt the same way the constructor does.
